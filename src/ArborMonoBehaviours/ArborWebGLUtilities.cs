@@ -1,0 +1,31 @@
+using UnityEngine.Scripting;
+using UnityEngine;
+
+public class ArborWebGLUtilities : MonoBehaviour
+{
+    public static void DoAlert(string message)
+    {
+        ArborDebug.Log("[ALERT] " + message);
+    }
+
+    public static void DoOpenTab(string link)
+    {
+        Application.OpenURL(link);
+    }
+
+    public static void DoSendGoogleAdsConversion()
+    {
+
+    }
+
+    public static void DoSetUserID(string user_id)
+    {
+        Debug.Log("Setting user id yuyu [" + user_id + "]");
+    }
+
+    [Preserve]
+    public static string DoGetUserID(string user_id)
+    {
+        return ArborUserManager.GetUserID();
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class GameManager : MonoBehaviour {
+
+    // ----------[ INITIALIZATION ]---------- 
+    void Start() {
+    }
+    void Update() {
+    }
+}

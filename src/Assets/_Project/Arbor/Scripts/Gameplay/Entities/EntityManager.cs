@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class EntityManager : MonoBehaviour {
+
+    // ----------[ INITIALIZATION ]----------
+    void Start() {
+    }
+}

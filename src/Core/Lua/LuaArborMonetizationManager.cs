@@ -1,0 +1,8 @@
+using MoonSharp.Interpreter;
+using UnityEngine;
+using UnityEngine.Scripting;
+
+[Preserve, MoonSharpUserData]
+public class ArborMonetizationManagerLuaProxy
+{
+}

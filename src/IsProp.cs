@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class IsProp : MonoBehaviour
+{
+    void Start()
+    {
+
+    }
+}

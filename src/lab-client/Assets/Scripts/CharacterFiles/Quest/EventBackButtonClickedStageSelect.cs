@@ -1,0 +1,9 @@
+using UnityEngine.UI;
+using UnityEngine.Events;
+using UnityEngine;
+
+
+public class EventBackButtonClickedStageSelect
+{
+    public EventBackButtonClickedStageSelect () {}
+}
