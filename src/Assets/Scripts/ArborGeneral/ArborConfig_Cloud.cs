@@ -303,7 +303,7 @@ public partial class ArborConfig {
 																		  null,
 		                                                                  sheet_download_result,
 		                                                                  max_attempts:5, 
-		                                                                  retry_count:20,
+		                                                                  timeout:20,
 		                                                                  false,
 		                                                                  true,
 																		  true), null, "ArborConfig");
@@ -374,7 +374,7 @@ public partial class ArborConfig {
 		// to the main dictionary index right away
 		if(tex != null) {
 			ArborSheet.image_atlas_texture_mappings[asset_key] = tex;
-			ArborSpreadsheet.PersistSpriteDataToDisk(asset_key, sprite:null, texture:tex, raw_bytes:result.data);
+			ArborSpreadsheet.PersistSpriteDataToDisk(asset_key, s:null, tex:tex, raw_data:result.data);
 
 
 		}
@@ -401,7 +401,7 @@ public partial class ArborConfig {
 																		  null,
 		                                                                  result,
 		                                                                  max_attempts:5, 
-		                                                                  retry_count:20,
+		                                                                  timeout:20,
 		                                                                  false,
 		                                                                  true,
 																		  false),null,"");

@@ -61,3 +61,5 @@ internal class LineInfo {
     line = _line;
   }
 }
+
+public enum DialogueCharPosition { LEFT, RIGHT }

@@ -1,0 +1,77 @@
+// The input lines the host reads: each does what a player or the operator would.
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
+
+namespace Host
+{
+	public class Commands
+	{
+		readonly Output output;
+		int frames_to_wait;
+		string until_text;
+		int until_limit;
+
+		public Commands(Output output) { this.output = output; }
+
+		/// <summary>True when the next input line may run.</summary>
+		public bool Ready { get { return frames_to_wait <= 0 && until_text == null; } }
+
+		public void FrameDone()
+		{
+			if (frames_to_wait > 0) frames_to_wait--;
+			if (until_text != null)
+			{
+				if (output.SeenSinceMark(until_text)) until_text = null;
+				else if (--until_limit <= 0) { output.WriteLine("[host] gave up waiting for: " + until_text); until_text = null; }
+			}
+		}
+
+		public void Execute(string line)
+		{
+			string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			if (words.Length == 0 || words[0].StartsWith("#")) return;
+			string rest = string.Join(" ", words.Skip(1));
+			if (words[0] != "until") output.Mark();
+			switch (words[0])
+			{
+				case "wait":
+					frames_to_wait = words.Length > 1 ? int.Parse(words[1]) : 1;
+					break;
+				case "until":
+					until_limit = 3600;
+					if (words.Length > 2 && int.TryParse(words[1], out int limit)) { until_limit = limit; rest = string.Join(" ", words.Skip(2)); }
+					until_text = rest;
+					if (output.SeenSinceMark(until_text)) until_text = null;
+					break;
+				case "screen":
+					PrintScreen();
+					break;
+				case "quit":
+					Application.Quit();
+					break;
+				default:
+					output.WriteLine("[host] unknown command: " + words[0]);
+					break;
+			}
+		}
+
+		void PrintScreen()
+		{
+			output.WriteLine("[screen] scene: " + SceneManager.GetActiveScene().name);
+			foreach (GameObject go in Loop.LiveGameObjects().Where(g => g.activeInHierarchy))
+			{
+				string text = null;
+				var ui_text = go.GetComponent<UnityEngine.UI.Text>();
+				if (ui_text != null && ui_text.enabled) text = ui_text.text;
+				var mesh_text = go.GetComponent<TextMesh>();
+				if (mesh_text != null) text = mesh_text.text;
+				if (!string.IsNullOrWhiteSpace(text)) output.WriteLine("[screen]   " + go.name + ": " + text.Replace("\n", " | "));
+				var button = go.GetComponent<UnityEngine.UI.Button>();
+				if (button != null && button.enabled) output.WriteLine("[screen]   [button] " + go.name);
+			}
+		}
+	}
+}

@@ -1,0 +1,62 @@
+// What the first scene holds and what each scene builder places: only the objects the game's scripts look up.
+using System;
+using System.IO;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
+
+namespace Host
+{
+	public static partial class Game
+	{
+		public static void Start()
+		{
+			if (Settings.resources_path == "") Settings.resources_path = FindResources();
+			SceneManager.activeSceneChanged += (old_scene, new_scene) => Settings.console.WriteLine("[scene] " + new_scene.name);
+			SceneManager.RegisterSceneBuilder("loading", BuildLoading);
+			SceneManager.LoadNow("loading");
+		}
+
+		static string FindResources()
+		{
+			foreach (string start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
+				for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
+				{
+					string candidate = Path.Combine(dir.FullName, "src", "Assets", "Resources");
+					if (Directory.Exists(candidate)) return candidate;
+				}
+			throw new DirectoryNotFoundException("src/Assets/Resources not found above the working directory; set ARBOR_RESOURCES");
+		}
+
+		/// <summary>A blank placeholder sprite (missing art).</summary>
+		public static Sprite Blank(string name, int width = 4, int height = 4)
+		{
+			var sprite = Sprite.Create(new Texture2D(width, height) { name = name }, new Rect(0, 0, width, height), new Vector2(0.5f, 0.5f));
+			sprite.name = name;
+			return sprite;
+		}
+
+		static GameObject Manager<T>(string name) where T : Component
+		{
+			var go = new GameObject(name);
+			go.AddComponent<T>();
+			return go;
+		}
+
+		/// <summary>The first scene: the persistent managers (each keeps itself with DontDestroyOnLoad).</summary>
+		static void BuildLoading()
+		{
+			Manager<ArborDebug>("ArborDebug");
+			var sprite_bank = new GameObject("SpriteBank");
+			sprite_bank.SetActive(false);
+			sprite_bank.AddComponent<SpriteBank>().sprites.Add(new SpriteBankEntry { id = "default_error_image", s = Blank("default_error_image") });
+			sprite_bank.SetActive(true);
+			Manager<ArborWeb>("ArborWeb");
+			var audio = new GameObject("ArborAudioManager2");
+			audio.AddComponent<AudioSource>();
+			audio.AddComponent<AudioSource>();
+			audio.AddComponent<ArborAudioManager2>();
+			Manager<ArborConfigManager>("ArborConfigManager");
+		}
+	}
+}

@@ -1,0 +1,171 @@
+// Stand-in for Unity: colliders with world bounds, raycasts against them and trigger messages between overlapping colliders. No rigid-body solver beyond moving by velocity.
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.StandIn;
+
+namespace UnityEngine
+{
+	public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+	public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+	public enum RigidbodyConstraints { None = 0, FreezePositionY = 4, FreezeRotation = 112, FreezeAll = 126 }
+
+	public class Collider : Component
+	{
+		public bool enabled = true;
+		public bool isTrigger;
+		public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
+		public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
+		public Vector3 ClosestPoint(Vector3 p) { return bounds.ClosestPoint(p); }
+		internal bool Live { get { return enabled && !destroyed && gameObject.activeInHierarchy; } }
+	}
+	public class BoxCollider : Collider
+	{
+		public Vector3 center = Vector3.zero;
+		public Vector3 size = Vector3.one;
+		public override Bounds bounds
+		{
+			get
+			{
+				Vector3 s = Vector3.Scale(size, transform.lossyScale);
+				Vector3 r = transform.rotation * s;
+				return new Bounds(transform.TransformPoint(center), new Vector3(Mathf.Abs(r.x), Mathf.Abs(r.y), Mathf.Abs(r.z)));
+			}
+		}
+	}
+	public class SphereCollider : Collider
+	{
+		public Vector3 center = Vector3.zero;
+		public float radius = 0.5f;
+		public override Bounds bounds
+		{
+			get
+			{
+				Vector3 ls = transform.lossyScale;
+				float r = radius * Mathf.Max(Mathf.Abs(ls.x), Mathf.Max(Mathf.Abs(ls.y), Mathf.Abs(ls.z)));
+				return new Bounds(transform.TransformPoint(center), Vector3.one * r * 2f);
+			}
+		}
+	}
+	public class CapsuleCollider : SphereCollider { public float height = 2f; }
+	public class MeshCollider : BoxCollider { }
+
+	public class Rigidbody : Component
+	{
+		public Vector3 velocity;
+		public Vector3 angularVelocity;
+		public bool isKinematic, useGravity = true, detectCollisions = true;
+		public float mass = 1f, drag, angularDrag = 0.05f;
+		public RigidbodyConstraints constraints;
+		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
+		public void AddForce(Vector3 f, ForceMode mode = ForceMode.Force)
+		{
+			if (mode == ForceMode.Impulse) velocity += f / mass;
+			else if (mode == ForceMode.VelocityChange) velocity += f;
+			else if (mode == ForceMode.Acceleration) velocity += f * Time.fixedDeltaTime;
+			else velocity += f / mass * Time.fixedDeltaTime;
+		}
+		public void MovePosition(Vector3 p) { transform.position = p; }
+		public void Sleep() { velocity = Vector3.zero; }
+	}
+
+	public struct RaycastHit
+	{
+		public Collider collider { get; internal set; }
+		public Vector3 point { get; internal set; }
+		public Vector3 normal { get; internal set; }
+		public float distance { get; internal set; }
+		public Transform transform { get { return collider == null ? null : collider.transform; } }
+		public Rigidbody rigidbody { get { return collider == null ? null : collider.attachedRigidbody; } }
+	}
+
+	public static class Physics
+	{
+		public static bool autoSimulation = true;
+		public static bool queriesHitTriggers = true;
+		public static bool queriesHitBackfaces;
+		public static Vector3 gravity = new Vector3(0, -9.81f, 0);
+		static readonly HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
+
+		static IEnumerable<Collider> All() { return Loop.LiveGameObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<Collider>()).Where(c => c.Live); }
+
+		public static RaycastHit[] RaycastAll(Ray ray, float max_distance = Mathf.Infinity, int layer_mask = -1, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+		{
+			bool triggers = q == QueryTriggerInteraction.Collide || (q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
+			var hits = new List<RaycastHit>();
+			foreach (var c in All())
+			{
+				if ((layer_mask & (1 << c.gameObject.layer)) == 0 || (c.isTrigger && !triggers)) continue;
+				Bounds b = c.bounds;
+				if (!b.IntersectRay(ray, out float d) || d > max_distance) continue;
+				Vector3 p = ray.GetPoint(d);
+				Vector3 n = p - b.center;
+				Vector3 e = b.extents;
+				Vector3 rel = new Vector3(e.x == 0 ? 0 : n.x / e.x, e.y == 0 ? 0 : n.y / e.y, e.z == 0 ? 0 : n.z / e.z);
+				Vector3 normal = Mathf.Abs(rel.x) >= Mathf.Abs(rel.y) && Mathf.Abs(rel.x) >= Mathf.Abs(rel.z) ? new Vector3(Mathf.Sign(rel.x), 0, 0)
+					: Mathf.Abs(rel.y) >= Mathf.Abs(rel.z) ? new Vector3(0, Mathf.Sign(rel.y), 0) : new Vector3(0, 0, Mathf.Sign(rel.z));
+				hits.Add(new RaycastHit { collider = c, point = p, normal = normal, distance = d });
+			}
+			return hits.OrderBy(h => h.distance).ToArray();
+		}
+		public static bool Raycast(Ray ray, out RaycastHit hit, float max_distance = Mathf.Infinity, int layer_mask = -1, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+		{
+			var all = RaycastAll(ray, max_distance, layer_mask, q);
+			hit = all.FirstOrDefault();
+			return all.Length > 0;
+		}
+		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float max_distance = Mathf.Infinity, int layer_mask = -1)
+		{
+			return Raycast(new Ray(origin, direction), out hit, max_distance, layer_mask);
+		}
+		public static bool Raycast(Vector3 origin, Vector3 direction, float max_distance = Mathf.Infinity, int layer_mask = -1)
+		{
+			return Raycast(new Ray(origin, direction), out _, max_distance, layer_mask);
+		}
+		public static bool Raycast(Ray ray, float max_distance = Mathf.Infinity, int layer_mask = -1) { return Raycast(ray, out _, max_distance, layer_mask); }
+		public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float max_distance = Mathf.Infinity, int layer_mask = -1, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+		{
+			var all = RaycastAll(ray, max_distance, layer_mask, q);
+			int n = Mathf.Min(all.Length, results.Length);
+			for (int i = 0; i < n; i++) results[i] = all[i];
+			return n;
+		}
+		public static Collider[] OverlapSphere(Vector3 p, float r, int layer_mask = -1)
+		{
+			return All().Where(c => (layer_mask & (1 << c.gameObject.layer)) != 0 && (c.bounds.ClosestPoint(p) - p).sqrMagnitude <= r * r).ToArray();
+		}
+
+		/// <summary>Moves bodies by their velocity and sends trigger messages for pairs that start, stay and stop overlapping.</summary>
+		public static void Simulate(float step)
+		{
+			foreach (var rb in Loop.LiveGameObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<Rigidbody>()).ToList())
+			{
+				if (rb.isKinematic) continue;
+				if (rb.useGravity) rb.velocity += gravity * step;
+				if (rb.velocity != Vector3.zero) rb.transform.position += rb.velocity * step;
+			}
+			var cols = All().ToList();
+			var now = new HashSet<(Collider, Collider)>();
+			for (int i = 0; i < cols.Count; i++)
+				for (int j = i + 1; j < cols.Count; j++)
+				{
+					Collider a = cols[i], b = cols[j];
+					if (!a.isTrigger && !b.isTrigger) continue;
+					if (a.attachedRigidbody == null && b.attachedRigidbody == null) continue;
+					if (a.gameObject == b.gameObject || !a.bounds.Intersects(b.bounds)) continue;
+					now.Add((a, b));
+				}
+			foreach (var pair in now) Notify(pair, touching.Contains(pair) ? "OnTriggerStay" : "OnTriggerEnter");
+			foreach (var pair in touching.Where(p => !now.Contains(p)).ToList())
+				if (pair.Item1 != null && pair.Item2 != null) Notify(pair, "OnTriggerExit");
+			touching.Clear();
+			touching.UnionWith(now);
+		}
+		static void Notify((Collider a, Collider b) pair, string message)
+		{
+			foreach (var c in pair.a.gameObject.components.ToList()) if (c is MonoBehaviour && !c.destroyed) Loop.Call(c, message, pair.b);
+			if (pair.a == null || pair.b == null) return;
+			foreach (var c in pair.b.gameObject.components.ToList()) if (c is MonoBehaviour && !c.destroyed) Loop.Call(c, message, pair.a);
+		}
+		internal static void Step() { if (autoSimulation) Simulate(Time.fixedDeltaTime); }
+	}
+}

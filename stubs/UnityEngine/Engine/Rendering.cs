@@ -1,0 +1,208 @@
+// Stand-in for Unity: rendering components as plain data holders (no renderer), and Camera with real projection math.
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+	public class Shader : Object
+	{
+		public static Shader Find(string name) { return new Shader { name = name }; }
+	}
+
+	public class Material : Object
+	{
+		readonly Dictionary<string, object> properties = new Dictionary<string, object>();
+		public Shader shader;
+		public Color color = Color.white;
+		public Texture mainTexture;
+		public Vector2 mainTextureOffset;
+		public Vector2 mainTextureScale = Vector2.one;
+		public int renderQueue = 2000;
+		public Material(Shader shader) { this.shader = shader; }
+		public Material(Material source)
+		{
+			shader = source.shader; color = source.color; mainTexture = source.mainTexture; name = source.name;
+			mainTextureOffset = source.mainTextureOffset; mainTextureScale = source.mainTextureScale; renderQueue = source.renderQueue;
+			foreach (var p in source.properties) properties[p.Key] = p.Value;
+		}
+		public void SetFloat(string n, float v) { properties[n] = v; }
+		public float GetFloat(string n) { return properties.TryGetValue(n, out var v) && v is float f ? f : 0f; }
+		public void SetColor(string n, Color v) { if (n == "_Color") color = v; properties[n] = v; }
+		public Color GetColor(string n) { return n == "_Color" ? color : properties.TryGetValue(n, out var v) && v is Color c ? c : Color.clear; }
+		public void SetTexture(string n, Texture t) { if (n == "_MainTex") mainTexture = t; properties[n] = t; }
+		public Texture GetTexture(string n) { return n == "_MainTex" ? mainTexture : properties.TryGetValue(n, out var v) ? v as Texture : null; }
+		public void SetVector(string n, Vector4 v) { properties[n] = v; }
+		public bool HasProperty(string n) { return properties.ContainsKey(n); }
+	}
+
+	public class Renderer : Component
+	{
+		Material[] shared = new Material[] { new Material((Shader)null) };
+		public bool enabled = true;
+		public int sortingOrder;
+		public string sortingLayerName = "Default";
+		public int sortingLayerID;
+		public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
+		public Material material { get { return shared.Length > 0 ? shared[0] : null; } set { shared = new[] { value }; } }
+		public Material sharedMaterial { get { return material; } set { material = value; } }
+		public Material[] materials { get { return shared; } set { shared = value; } }
+		public Material[] sharedMaterials { get { return shared; } set { shared = value; } }
+		public virtual Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
+	}
+
+	public enum SpriteDrawMode { Simple, Sliced, Tiled }
+	public class SpriteRenderer : Renderer
+	{
+		public Sprite sprite;
+		public Color color = Color.white;
+		public bool flipX, flipY;
+		public SpriteDrawMode drawMode;
+		public Vector2 size = Vector2.one;
+		public override Bounds bounds
+		{
+			get
+			{
+				if (sprite == null) return new Bounds(transform.position, Vector3.zero);
+				Bounds b = sprite.bounds;
+				return new Bounds(transform.TransformPoint(b.center), Vector3.Scale(b.size, transform.lossyScale));
+			}
+		}
+	}
+
+	public class Mesh : Object
+	{
+		public Vector3[] vertices = new Vector3[0];
+		public int[] triangles = new int[0];
+		public Vector2[] uv = new Vector2[0];
+		public Vector3[] normals = new Vector3[0];
+		public Bounds bounds;
+		public void RecalculateBounds()
+		{
+			if (vertices.Length == 0) { bounds = new Bounds(); return; }
+			Vector3 min = vertices[0], max = vertices[0];
+			foreach (var v in vertices) { min = Vector3.Min(min, v); max = Vector3.Max(max, v); }
+			bounds = new Bounds((min + max) / 2f, max - min);
+		}
+		public void RecalculateNormals() { normals = Enumerable.Repeat(Vector3.back, vertices.Length).ToArray(); }
+		public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; uv = new Vector2[0]; normals = new Vector3[0]; }
+	}
+	public class MeshFilter : Component
+	{
+		public Mesh sharedMesh;
+		public Mesh mesh { get { return sharedMesh ?? (sharedMesh = new Mesh()); } set { sharedMesh = value; } }
+	}
+	public class MeshRenderer : Renderer { }
+
+	public class LineRenderer : Renderer
+	{
+		Vector3[] positions = new Vector3[2];
+		public bool useWorldSpace = true, loop;
+		public float startWidth = 1f, endWidth = 1f, widthMultiplier = 1f;
+		public Color startColor = Color.white, endColor = Color.white;
+		public int positionCount { get { return positions.Length; } set { System.Array.Resize(ref positions, value); } }
+		public void SetPosition(int i, Vector3 p) { positions[i] = p; }
+		public Vector3 GetPosition(int i) { return positions[i]; }
+		public void SetPositions(Vector3[] ps) { positions = (Vector3[])ps.Clone(); }
+	}
+	public class TrailRenderer : Renderer
+	{
+		public float time = 5f, startWidth = 1f, endWidth = 1f;
+		public Color startColor = Color.white, endColor = Color.white;
+		public bool emitting = true;
+		public void Clear() { }
+	}
+
+	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+	public enum TextAlignment { Left, Center, Right }
+	public class TextMesh : Component
+	{
+		public string text = "";
+		public Color color = Color.white;
+		public int fontSize;
+		public float characterSize = 1f;
+		public TextAnchor anchor;
+		public TextAlignment alignment;
+		public Font font;
+	}
+	public class Font : Object
+	{
+		public Font() { }
+		public Font(string name) { this.name = name; }
+		public static Font CreateDynamicFontFromOSFont(string name, int size) { return new Font(name); }
+	}
+
+	public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+
+	public class Camera : Behaviour
+	{
+		public bool orthographic;
+		public float orthographicSize = 5f;
+		public float fieldOfView = 60f;
+		public float nearClipPlane = 0.3f, farClipPlane = 1000f;
+		public Color backgroundColor = Color.black;
+		public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
+		public int cullingMask = -1;
+		public float depth;
+		public RenderTexture targetTexture;
+		public Rect rect = new Rect(0, 0, 1, 1);
+
+		public static Camera main
+		{
+			get
+			{
+				foreach (var go in StandIn.Loop.LiveGameObjects())
+					if (go.activeInHierarchy && go.tag == "MainCamera") { var c = go.GetComponent<Camera>(); if (c != null && c.enabled) return c; }
+				return null;
+			}
+		}
+		public static Camera[] allCameras { get { return FindObjectsOfType<Camera>(); } }
+		public int pixelWidth { get { return (int)(Screen.width * rect.width); } }
+		public int pixelHeight { get { return (int)(Screen.height * rect.height); } }
+		public float aspect { get { return (float)pixelWidth / pixelHeight; } }
+
+		public Matrix4x4 projectionMatrix
+		{
+			get { return orthographic ? Matrix4x4.Ortho(-orthographicSize * aspect, orthographicSize * aspect, -orthographicSize, orthographicSize, nearClipPlane, farClipPlane) : Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane); }
+		}
+		/// <summary>World to camera space (camera looks down -z in this space, as Unity's).</summary>
+		public Matrix4x4 worldToCameraMatrix
+		{
+			get { return Matrix4x4.Scale(new Vector3(1, 1, -1)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse; }
+		}
+
+		public Vector3 WorldToViewportPoint(Vector3 p)
+		{
+			Vector3 cam = worldToCameraMatrix.MultiplyPoint(p);
+			Vector4 clip = projectionMatrix * new Vector4(cam.x, cam.y, cam.z, 1f);
+			float w = clip.w == 0f ? 1f : clip.w;
+			return new Vector3(clip.x / w * 0.5f + 0.5f, clip.y / w * 0.5f + 0.5f, -cam.z);
+		}
+		public Vector3 WorldToScreenPoint(Vector3 p)
+		{
+			Vector3 v = WorldToViewportPoint(p);
+			return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z);
+		}
+		public Vector3 ViewportToWorldPoint(Vector3 v)
+		{
+			Vector3 ndc = new Vector3(v.x * 2f - 1f, v.y * 2f - 1f, 0f);
+			Vector3 cam;
+			if (orthographic) cam = new Vector3(ndc.x * orthographicSize * aspect, ndc.y * orthographicSize, -v.z);
+			else
+			{
+				float h = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad) * v.z;
+				cam = new Vector3(ndc.x * h * aspect, ndc.y * h, -v.z);
+			}
+			return worldToCameraMatrix.inverse.MultiplyPoint(cam);
+		}
+		public Vector3 ScreenToWorldPoint(Vector3 p) { return ViewportToWorldPoint(new Vector3(p.x / pixelWidth, p.y / pixelHeight, p.z)); }
+		public Vector3 ScreenToViewportPoint(Vector3 p) { return new Vector3(p.x / pixelWidth, p.y / pixelHeight, p.z); }
+		public Ray ViewportPointToRay(Vector3 v)
+		{
+			Vector3 near = ViewportToWorldPoint(new Vector3(v.x, v.y, nearClipPlane));
+			Vector3 far = ViewportToWorldPoint(new Vector3(v.x, v.y, nearClipPlane + 1f));
+			return new Ray(near, far - near);
+		}
+		public Ray ScreenPointToRay(Vector3 p) { return ViewportPointToRay(new Vector3(p.x / pixelWidth, p.y / pixelHeight, 0f)); }
+		public void Render() { }
+	}
+}
