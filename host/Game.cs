@@ -36,6 +36,32 @@ namespace Host
 			return sprite;
 		}
 
+		static GameObject prefab_container;
+		/// <summary>Prefabs for PrefabBank, by id (filled by the Build* methods before PrefabBank is made).</summary>
+		public static readonly System.Collections.Generic.List<(string id, GameObject prefab)> bank_prefabs = new System.Collections.Generic.List<(string, GameObject)>();
+
+		/// <summary>A prefab: a GameObject under an inactive container, so its scripts don't run until it is instantiated.</summary>
+		public static GameObject NewPrefab(string name, params Type[] components)
+		{
+			if (prefab_container == null)
+			{
+				prefab_container = new GameObject("_Prefabs");
+				prefab_container.SetActive(false);
+				UnityEngine.Object.DontDestroyOnLoad(prefab_container);
+			}
+			var go = new GameObject(name, components);
+			go.transform.SetParent(prefab_container.transform, false);
+			return go;
+		}
+
+		/// <summary>A child object under parent, with the given components.</summary>
+		public static GameObject Child(GameObject parent, string name, params Type[] components)
+		{
+			var go = new GameObject(name, components);
+			go.transform.SetParent(parent.transform, false);
+			return go;
+		}
+
 		static GameObject Manager<T>(string name) where T : Component
 		{
 			var go = new GameObject(name);
