@@ -1,0 +1,43 @@
+using System;
+using System.IO;
+using System.Threading;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>One game booted in this process through the host's own start, against the stand-in server.</summary>
+	public sealed class BootedGame : IDisposable
+	{
+		public readonly StandInServer server = new StandInServer();
+		readonly StringWriter log = new StringWriter();
+
+		public BootedGame()
+		{
+			Settings.data_path = Paths.Temp("data");
+			Settings.server = server.url;
+			Settings.console = TextWriter.Synchronized(log);
+			Host.Game.Start();
+			if (!RunUntil(() => ArborConfig.IsInitialized(), 20000)) throw new TimeoutException("config did not initialize:\n" + Log);
+		}
+
+		public string Log { get { return log.ToString(); } }
+
+		/// <summary>Runs frames until the condition holds; false when max_frames pass first.</summary>
+		public bool RunUntil(Func<bool> condition, int max_frames = 3000)
+		{
+			for (int i = 0; i < max_frames; i++)
+			{
+				if (condition()) return true;
+				Loop.Step();
+				Thread.Sleep(1);
+			}
+			return condition();
+		}
+
+		public void Dispose() { server.Dispose(); }
+	}
+
+	[CollectionDefinition("booted")]
+	public class BootedCollection : ICollectionFixture<BootedGame> { }
+}
