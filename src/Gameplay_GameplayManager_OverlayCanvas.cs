@@ -730,7 +730,7 @@ public class GameplayManager : MonoBehaviour
 	{
 		yield return new WaitForSeconds(1f);
 
-		while(WaveManager.current_state == WaveState.RESTING)
+		while(WaveManager.IsResting())
 		{
 			yield return null;
 		}
@@ -760,7 +760,7 @@ public class GameplayManager : MonoBehaviour
 
 			if(entities.Count > 0)
 			{
-				if(WaveManager.current_state != WaveState.RESTING)
+				if(!WaveManager.IsResting())
 				{
 					//create list of entities on each team
                     try

@@ -30,7 +30,7 @@ public class AffSell : Affordance {
         int x = Mathf.RoundToInt(transform.position.x);
         int z = Mathf.RoundToInt(transform.position.z);
 
-        Tower.Remove(x, z, return_resources: true, sell_fraction: sell_fraction);
+        Tower.Remove(x, z, player_selling: true, player_sell_fraction: sell_fraction);
     }
 
     public override bool ShouldCloseAfterSelected() {

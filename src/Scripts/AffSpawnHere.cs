@@ -29,7 +29,7 @@ public class AffSpawnHere : Affordance {
         List<Action> callbacks = new List<Action>();
 
         foreach (string sheet_name in sheet_names) {
-            List<string> tags = ArborConfig.GetSheetTags(sheet_name);
+            HashSet<string> tags = ArborConfig.GetSheetTags(sheet_name);
             if (tags.Contains("gameplay_physical")) {
                 names.Add(sheet_name);
                 callbacks.Add(() => {
@@ -47,7 +47,7 @@ public class AffSpawnHere : Affordance {
         List<string> names = new List<string>();
         List<Action> callbacks = new List<Action>();
 
-        Dictionary<string, Dictionary<string, string>> table = ArborConfig.ParseLargeDatabaseSTR(sheet_name, MAX_LINES: 100, MAX_RANGE: 500);
+        Dictionary<string, Dictionary<string, string>> table = ArborConfig.ParseLargeDatabaseSTR(sheet_name, headers_to_scan: 100, rows_to_scan: 500);
         foreach (string id in table.Keys) {
             names.Add(table[id]["display_name"]);
             callbacks.Add(() => {

@@ -23,7 +23,7 @@ public class DISPOSE_upgrade_tester : MonoBehaviour
     stat_view_infos.Add(new ArborMenuSimpleStringViewInfo("Required Material"){desired_dims = new Vector2(0, 60)});
     stat_view_infos.Add(new ArborMenuGameObjectWrapperViewInfo(ReqView.Create().GetComponent<RectTransform>()));
     stat_view_infos.Add(new ArborMenuSimpleStringViewInfo("Stats"){desired_dims = new Vector2(0, 60)});
-    stat_view_infos.Add(new ArborMenuGameObjectWrapperViewInfo(UnitStatView.Create().GetComponent<RectTransform>()));
+    stat_view_infos.Add(new ArborMenuGameObjectWrapperViewInfo(UnitStatView.Create(Unit.GetEntityForPlayer()).GetComponent<RectTransform>()));
     stat_view_infos.Add(new ArborMenuSimpleStringViewInfo("Confirm Rank Up!", () => {
       ArborDebug.Log("RANK UP PLS");
     }){desired_dims = new Vector2(0, 60)});

@@ -166,13 +166,13 @@ public class ArborPlayerPrefs : MonoBehaviour
     
     /// Typesafe getters
     
-    public static float GetFloat(string key, float default_val)
+    public static float GetFloat(string key, float default_val = 0f)
     {
         if(_data.ContainsKey(key)) return _data[key].ToObject<float>();
         return default_val;
     }
     
-    public static int GetInt(string key, int default_val)
+    public static int GetInt(string key, int default_val = 0)
     {
         if(_data.ContainsKey(key)) return _data[key].ToObject<int>();
         return default_val;
@@ -195,7 +195,7 @@ public class ArborPlayerPrefs : MonoBehaviour
         return default_val;
     }
     
-    public static string GetString(string key, string default_val)
+    public static string GetString(string key, string default_val = "")
     {
         if(_data.ContainsKey(key)) return _data[key].ToObject<string>();
         return default_val;

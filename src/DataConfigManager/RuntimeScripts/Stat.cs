@@ -23,7 +23,7 @@ public class Stat : MonoBehaviour
         if (initialized || !ArborConfig.IsInitialized()) {
             return;
         }
-        _data = ArborConfig.ParseLargeDatabaseSTR("stats", MAX_LINES: 30, MAX_RANGE: 50);
+        _data = ArborConfig.ParseLargeDatabaseSTR("stats", headers_to_scan: 30, rows_to_scan: 50);
         initialized = true;
     }
 

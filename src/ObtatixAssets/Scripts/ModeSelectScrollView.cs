@@ -13,7 +13,7 @@ public class ModeSelectScrollView : MonoBehaviour {
         _Init();
     }
     void _Init() {
-        Dictionary<string, Dictionary<string, string>> top_bar_data = ObtatixConfig.ParseLargeDatabaseSTR(sheet_name, 100, 500);
+        Dictionary<string, Dictionary<string, string>> top_bar_data = ArborConfig.ParseLargeDatabaseSTR(sheet_name, 100, 500);
         List<string> keys = new List<string>(top_bar_data.Keys);
         if (reverse_list) {
             keys.Reverse();
@@ -22,7 +22,7 @@ public class ModeSelectScrollView : MonoBehaviour {
             Dictionary<string,string> iter_data = top_bar_data[icon_name];
             string visibility_lua = iter_data["visibility_lua"];
             if (visibility_lua != null && visibility_lua != "") {
-                MoonSharp.Interpreter.DynValue visibility_result = ObtatixLuaManager.ExecuteLuaScript(visibility_lua, "availability_lua_" + icon_name);
+                MoonSharp.Interpreter.DynValue visibility_result = ArborLuaManager.ExecuteLuaScript(visibility_lua, "availability_lua_" + icon_name);
 
                 if (visibility_result != null && !visibility_result.Boolean) {
                     continue;

@@ -46,7 +46,7 @@ public class TutorialManager : MonoBehaviour {
 	//Placing towers 1 ==================
 	private IEnumerator PlacingTowers1(){
 
-		while(GameplayManager.GetCurrentState() == default(GameplayManager.State)){
+		while(GameplayManager.GetCurrentState() == default(GameplayState)){
 			yield return null;
 		}
 

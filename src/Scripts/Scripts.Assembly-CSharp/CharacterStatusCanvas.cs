@@ -730,7 +730,7 @@ public class CharacterStatusCanvas : MonoBehaviour
         public LineInfo current_line;
         public System.Action request_new_line_callback;
 
-        public Yarn.OptionSet current_options = null;
+        public Yarn.OptionSet current_options;
         public System.Action<int> current_options_selection_callback;
 
         public void OnLineReached(Yarn.Line line, System.Action continue_action)

@@ -251,7 +251,7 @@ public class HasBrain : MonoBehaviour
             interest.parent_interest.child_interests.Remove(interest);
     }
 
-    public T StartInterest<T>(T interest, Interest parent_interest) where T : Interest
+    public T StartInterest<T>(T interest, Interest parent_interest = null) where T : Interest
     {
         interest.brain = this;
         this.new_interests.Add(interest);

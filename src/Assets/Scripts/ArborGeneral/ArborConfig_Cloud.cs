@@ -949,7 +949,7 @@ public partial class ArborConfig {
 	/// <returns>The lookup.</returns>
 	/// <param name="table_name">Table name.</param>
 	/// <param name="key">Key.</param>
-	public static string DB(string key, string sheet_name) {
+	public static string DB(string key, string sheet_name = "db_strings") {
 		if(IsInitialized() == false) {
 			ArborDebug.LogError("Spreadsheet is not finished initializing. Please try again later.");
 			return null;

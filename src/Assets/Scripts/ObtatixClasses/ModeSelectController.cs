@@ -41,23 +41,23 @@ public class ModeSelectController : MonoBehaviour {
         Character.InitializeIfNecessary();
         if (!TitleManager.game_started_already) {
             AnalyticsEvent.GameStart();
-            ObtatixWebGLUtilities.DoSendGoogleAdsConversion();
+            ArborWebGLUtilities.DoSendGoogleAdsConversion();
             
             TitleManager.WarningPrompt();
             
             TitleManager.game_started_already = true;
         }
-        sub = ObtatixEventBus.Subscribe<EventModeSelection>(_SelectMode);
-        ObtatixAudioManager2.RequestBGM("bgm_character_select", 1.5f, true);
-        AudioClip cur_vocal = ObtatixConfig.DBClip("vocal_mode_select", "db_aud");
+        sub = ArborEventBus.Subscribe<EventModeSelection>(_SelectMode);
+        ArborAudioManager2.RequestBGM("bgm_character_select", 1.5f, true);
+        AudioClip cur_vocal = ArborConfig.DBClip("vocal_mode_select", "db_aud");
         if (cur_vocal != null) {
-            ObtatixAudioManager2.RequestVocal(cur_vocal);
+            ArborAudioManager2.RequestVocal(cur_vocal);
         }
 #endregion
     }
     public static Dictionary<string, Dictionary<string, string>> GetModeData() {
         if (instance._mode_data == null || instance._mode_data.Count <= 0) {
-            instance._mode_data = ObtatixConfig.ParseLargeDatabaseSTR("mode_select", 100, 500);
+            instance._mode_data = ArborConfig.ParseLargeDatabaseSTR("mode_select", 100, 500);
         }
         return instance._mode_data;
     }
@@ -68,7 +68,7 @@ public class ModeSelectController : MonoBehaviour {
 
             string availability_lua = mode_data[name]["availability_lua"];
             if (availability_lua != null && availability_lua != "") {
-                DynValue result = ObtatixLuaManager.ExecuteLuaScript(availability_lua);
+                DynValue result = ArborLuaManager.ExecuteLuaScript(availability_lua);
                 if (!result.Boolean)
                     continue;
             }
@@ -76,11 +76,11 @@ public class ModeSelectController : MonoBehaviour {
             Dictionary<string,string> current_mode_data = mode_data[name];
             Sprite icon_sprite = SpriteBank.GetSprite("default_error_image");
             if (current_mode_data.ContainsKey("icon")) {
-                icon_sprite = ObtatixConfig.GetSprite(current_mode_data["icon"], "mode_select");
+                icon_sprite = ArborConfig.GetSprite(current_mode_data["icon"], "mode_select");
             }
             
             UnityEngine.Events.UnityAction callback = delegate {
-                ObtatixLuaManager.ExecuteLuaScript(mode_data[name]["on_clicked_lua"]);
+                ArborLuaManager.ExecuteLuaScript(mode_data[name]["on_clicked_lua"]);
             };
             
             GameModeIcon gmi = new GameModeIcon(current_mode_data["id"], current_mode_data["display_name"], icon_sprite, callback, current_mode_data["description_text"]);
@@ -149,8 +149,8 @@ public class ModeSelectController : MonoBehaviour {
             
             mode_button_rt.anchoredPosition = Vector3.LerpUnclamped(initial_pos, final_pos, instance.mode_button_clicked_ease.Evaluate(progress));
             mode_button_rt.localScale = Vector3.Lerp(Vector3.one, Vector3.one * 1.5f, instance.mode_button_clicked_ease.Evaluate(progress));
-            if (ObtatixInput.GetMouseButtonDown(0)) {
-                ObtatixEventBus.Publish<EventModeSelection>(new EventModeSelection(mode_id));
+            if (ArborInput.GetMouseButtonDown(0)) {
+                ArborEventBus.Publish<EventModeSelection>(new EventModeSelection(mode_id));
                 yield break;
             }
             foreach(RectTransform rt in mode_icons) {
@@ -161,22 +161,22 @@ public class ModeSelectController : MonoBehaviour {
             yield return null;
         }
         mode_button_rt.anchoredPosition = final_pos;
-        yield return ObtatixCoroutine.ObtatixStartCoroutineAlt(ObtatixCoroutine.WaitForSecondsClickToSkip(1f), null, "");
-        ObtatixEventBus.Publish<EventModeSelection>(new EventModeSelection(mode_id));
+        yield return ArborCoroutine.ArborStartCoroutineAlt(ArborCoroutine.WaitForSecondsClickToSkip(1f), null, "");
+        ArborEventBus.Publish<EventModeSelection>(new EventModeSelection(mode_id));
     }
     void _SelectMode(EventModeSelection e) {
         if (e == null || e.mode_id == null || e.mode_id.Trim() == "")
             return;
         Dictionary<string, Dictionary<string, string>> mode_data = ModeSelectController.GetModeData();
-        ObtatixDebug.Log("BOOOO [" + e.mode_id + "]");
+        ArborDebug.Log("BOOOO [" + e.mode_id + "]");
         string on_selected_lua = mode_data[e.mode_id]["on_selected_lua"];
         if (on_selected_lua == null || on_selected_lua.Trim() == "")
             return;
-        ObtatixLuaManager.ExecuteLuaScript(on_selected_lua, "mode_select_lua_" + e.mode_id);
+        ArborLuaManager.ExecuteLuaScript(on_selected_lua, "mode_select_lua_" + e.mode_id);
         current_mode = e.mode_id;
     }
     void OnDestroy() {
-        ObtatixEventBus.Unsubscribe<EventModeSelection>(sub);
+        ArborEventBus.Unsubscribe<EventModeSelection>(sub);
     }
 }
 public class GameModeIcon {

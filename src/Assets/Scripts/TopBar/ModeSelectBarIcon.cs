@@ -38,15 +38,15 @@ public class ModeSelectBarIcon : MonoBehaviour {
         quantity_icon = transform.FindDescendentWithName("quantity_icon").GetComponent<Image>();
         quantity_text = transform.FindDescendentWithName("quantity_text").GetComponent<Text>();
         SceneManager.activeSceneChanged += _OnSceneChanged;
-        sub_on_inventory_refreshed = ObtatixEventBus.Subscribe<EventInventoryRefreshed>(_OnEventInventoryRefreshed);
+        sub_on_inventory_refreshed = ArborEventBus.Subscribe<EventInventoryRefreshed>(_OnEventInventoryRefreshed);
         StartCoroutine(DoIntro());
-        notification_quantity_result = ObtatixLuaManager.ExecuteLuaScript(lua_notification_quantity_text, lua_notification_quantity_caching_id);
+        notification_quantity_result = ArborLuaManager.ExecuteLuaScript(lua_notification_quantity_text, lua_notification_quantity_caching_id);
     }
     void _OnEventInventoryRefreshed(EventInventoryRefreshed e) {
         Refresh();
     }
     void _OnSceneChanged(Scene s, Scene a) {
-        if (ObtatixSceneManagerLuaProxy.GetActiveSceneName() != "mode_select") {
+        if (ArborSceneManagerLuaProxy.GetActiveSceneName() != "mode_select") {
             StopAllCoroutines();
         } else {        
             StartCoroutine(DoIntro());
@@ -73,13 +73,13 @@ public class ModeSelectBarIcon : MonoBehaviour {
         AnalyticsEvent.Custom("bar_icon_clicked", new Dictionary<string, object> { 
             { "icon_name", _icon_data["id"] },
         });
-        ObtatixLuaManager.ExecuteLuaScript(_icon_data["on_clicked_lua"], "mode_select_bar_icon_on_clicked_" + _icon_data["id"]);
+        ArborLuaManager.ExecuteLuaScript(_icon_data["on_clicked_lua"], "mode_select_bar_icon_on_clicked_" + _icon_data["id"]);
     }
     void _OnSceneChanged(Scene a, LoadSceneMode __) {
         Refresh();
     }
     void OnDestroy() {
-        ObtatixEventBus.Unsubscribe<EventInventoryRefreshed>(sub_on_inventory_refreshed);
+        ArborEventBus.Unsubscribe<EventInventoryRefreshed>(sub_on_inventory_refreshed);
         GetComponent<Button>().onClick.RemoveListener(_OnClicked);
         SceneManager.activeSceneChanged -= _OnSceneChanged;
         SceneManager.sceneLoaded -= _OnSceneChanged;
@@ -90,14 +90,14 @@ public class ModeSelectBarIcon : MonoBehaviour {
         }
         notification_icon_rt = transform.FindDescendentWithName("notification_icon").GetComponent<RectTransform>();
         transform.GetComponent<Button>().image = transform.FindDescendentWithName("Image").GetComponent<Image>();
-        transform.FindDescendentWithName("Image").GetComponent<Image>().sprite = ObtatixConfig.GetSprite(_icon_data["icon"], "top_bar_icons");
-        DynValue quantity_lua_result = ObtatixLuaManager.ExecuteLuaScript(_icon_data["quantity_lua"], "mode_select_bar_icon_quantity_" + _icon_data["id"]);
+        transform.FindDescendentWithName("Image").GetComponent<Image>().sprite = ArborConfig.GetSprite(_icon_data["icon"], "top_bar_icons");
+        DynValue quantity_lua_result = ArborLuaManager.ExecuteLuaScript(_icon_data["quantity_lua"], "mode_select_bar_icon_quantity_" + _icon_data["id"]);
         if (quantity_lua_result.IsNil()) {
             actual_quantity_count = -1;
         } else {
             actual_quantity_count = (float)quantity_lua_result.Number;
         }
-        DynValue notification_quantity_lua_result = ObtatixLuaManager.ExecuteLuaScript(_icon_data["notification_quantity_lua"], "mode_select_bar_icon_notification_quantity_" + _icon_data["id"]);
+        DynValue notification_quantity_lua_result = ArborLuaManager.ExecuteLuaScript(_icon_data["notification_quantity_lua"], "mode_select_bar_icon_notification_quantity_" + _icon_data["id"]);
         if (notification_quantity_lua_result.IsNil() || notification_quantity_lua_result.Number <= 0) {
             actual_notification_count = 0;
         } else {
@@ -114,7 +114,7 @@ public class ModeSelectBarIcon : MonoBehaviour {
     
     void Update() {
         if (notification_quantity_result == null) {
-            notification_quantity_result = ObtatixLuaManager.ExecuteLuaScript(lua_notification_quantity_text, lua_notification_quantity_caching_id);
+            notification_quantity_result = ArborLuaManager.ExecuteLuaScript(lua_notification_quantity_text, lua_notification_quantity_caching_id);
         }
         if (actual_notification_count <= 0) {
             notification_icon.gameObject.SetActive(false);
@@ -140,7 +140,7 @@ public class ModeSelectBarIcon : MonoBehaviour {
             return;
         if (SceneTransitionManager.GetCurrentSceneName() == "gameplay")
             return;
-        notification_quantity_result = ObtatixLuaManager.ExecuteLuaScript(lua_notification_quantity_text, lua_notification_quantity_caching_id);
+        notification_quantity_result = ArborLuaManager.ExecuteLuaScript(lua_notification_quantity_text, lua_notification_quantity_caching_id);
     }
     IEnumerator DoIntro() {
         transform.localScale = Vector3.zero;

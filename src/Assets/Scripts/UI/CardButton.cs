@@ -58,8 +58,8 @@ public class CardButton : MonoBehaviour
             new Vector3(grid_cell.x, 0.5f, grid_cell.y),
             sight_distance,
             color,
-            scan_line_width: 0.25f,
-            scan_line_fade: 0.1f),
+            _lifetime_sec: 0.25f,
+            _change_ease_factor: 0.1f),
             gameObject.name);
 
     }

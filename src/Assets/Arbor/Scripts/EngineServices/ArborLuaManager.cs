@@ -48,7 +48,7 @@ public class ArborLuaManager : MonoBehaviour {
 
 	static bool data_registration_finished = false;
 
-	public static DynValue ExecuteLuaScript(string script_string, string script_caching_id, DelegateVoidScriptParam context_setter = null){
+	public static DynValue ExecuteLuaScript(string script_string, string script_caching_id = null, DelegateVoidScriptParam context_setter = null){
 
 		Script script = null;
 		DynValue d = null;

@@ -37,7 +37,7 @@ public class UnitStatView : MonoBehaviour
             sprite_to_use = ArborConfig.GetSprite(Tower.GetTowerAestheticData(int.Parse(associated_entity.GetDatumString("id"), CultureInfo.InvariantCulture))["standard"], "tower_aesthetics");
         }
 
-        Vector2 normalized_size = TDUtilities.GetNormalizedSizeForSprite(sprite_to_use);
+        Vector2 normalized_size = TDUtilities.GetNormalizedSizeForSprite(sprite_to_use, 256);
 
         character_sprite.GetComponent<RectTransform>().sizeDelta = normalized_size;
         character_sprite.sprite = sprite_to_use;

@@ -98,7 +98,7 @@ public class LoadingManager : MonoBehaviour {
 		ArborDebug.Log("Connected to internet : " + connected_to_internet);
 		if (!connected_to_internet) {
 			yield return new WaitForSeconds(1f);
-			yield return StartCoroutine(ArborUIManager.DoSimpleNotification("Apologies! We're struggling with the network connection. Please restart the game or refresh the web page.", showup_anim: true));
+			yield return StartCoroutine(ArborUIManager.DoSimpleNotification("Apologies! We're struggling with the network connection. Please restart the game or refresh the web page."));
 		}
 
 		yield return StartCoroutine(ArborConfig.InitializeDefaultProjectMetadata());
@@ -115,7 +115,7 @@ public class LoadingManager : MonoBehaviour {
 		if (music_clip == null) {
 			music_clip = Resources.Load<AudioClip>("default_loading_music");
 		}
-		ArborAudioManager2.RequestBGMClip(music_clip, postfade: true);
+		ArborAudioManager2.RequestBGMClip(music_clip);
 		should_show_insta_loading_icon = false;
 
 		float initial_time = Time.time;

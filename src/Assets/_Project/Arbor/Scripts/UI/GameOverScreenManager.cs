@@ -34,7 +34,7 @@ public class GameOverScreenManager : MonoBehaviour {
         fast_mode = fast;
         should_fade_out = _should_fade_out;
         _on_finished_callback = finished_callback;
-        instance.desired_state = GameOverScreenState.VISIBLE;
+        instance.desired_state = ResultsScreenState.VISIBLE;
     }
 
     public static System.Collections.IEnumerator DoLaunch(string db_image_key = "", bool fast = false, bool _should_fade_out = true) {
@@ -49,7 +49,7 @@ public class GameOverScreenManager : MonoBehaviour {
         if(instance == null) {
             return false;
         }
-        return instance.current_state == GameOverScreenState.VISIBLE || instance.desired_state == GameOverScreenState.VISIBLE;
+        return instance.current_state == ResultsScreenState.VISIBLE || instance.desired_state == ResultsScreenState.VISIBLE;
     }
     // =======================================================================================================
 
@@ -62,8 +62,8 @@ public class GameOverScreenManager : MonoBehaviour {
     private CanvasGroup cover_cg;
     private RectTransform primary_result_text_rt;
     private Image cover_image;
-    private GameOverScreenState current_state;
-    private GameOverScreenState desired_state;
+    private ResultsScreenState current_state;
+    private ResultsScreenState desired_state;
     private CanvasGroup character_image_cg;
     public AnimationCurve ease_visible_curve;
     private bool transitioning = false;
@@ -121,7 +121,7 @@ public class GameOverScreenManager : MonoBehaviour {
     void Update() {
         if(current_state != desired_state) {
             if(!transitioning) { 
-                if(desired_state == GameOverScreenState.VISIBLE) {
+                if(desired_state == ResultsScreenState.VISIBLE) {
                     canvas_g.SetActive(true);
                     StartCoroutine(TransitionVisible());
                 }
@@ -134,7 +134,7 @@ public class GameOverScreenManager : MonoBehaviour {
             yield break;
         }
         transitioning = true;
-        current_state = GameOverScreenState.VISIBLE;
+        current_state = ResultsScreenState.VISIBLE;
 
         blur_cover_cg.GetComponent<Image>().material.SetFloat("_Size", 0.0f);
         blur_cover_cg.alpha = 1.0f; // Actually don't do the transition for now, just appear.
@@ -252,8 +252,8 @@ public class GameOverScreenManager : MonoBehaviour {
         if(should_fade_out) {
             cover_cg.alpha = 0;
         }
-        current_state = GameOverScreenState.INVISIBLE;
-        desired_state = GameOverScreenState.INVISIBLE;
+        current_state = ResultsScreenState.INVISIBLE;
+        desired_state = ResultsScreenState.INVISIBLE;
         blur_cover_cg.alpha = 0;
         ArborEventBus.Publish<EventGameOverScreenFinished>(new EventGameOverScreenFinished());
         ArborTimeManager.SetSimFramesPerRender(1);
