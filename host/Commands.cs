@@ -52,6 +52,9 @@ namespace Host
 				case "quit":
 					Application.Quit();
 					break;
+				case "click": case "clickat": case "key": case "hold": case "release": case "mouse": case "scroll": case "type":
+					frames_to_wait = InputLines.Run(words[0], words.Skip(1).ToArray(), output);
+					break;
 				default:
 					output.WriteLine("[host] unknown command: " + words[0]);
 					break;
@@ -63,15 +66,29 @@ namespace Host
 			output.WriteLine("[screen] scene: " + SceneManager.GetActiveScene().name);
 			foreach (GameObject go in Loop.LiveGameObjects().Where(g => g.activeInHierarchy))
 			{
+				if (!Visible(go)) continue;
 				string text = null;
 				var ui_text = go.GetComponent<UnityEngine.UI.Text>();
-				if (ui_text != null && ui_text.enabled) text = ui_text.text;
+				if (ui_text != null && ui_text.enabled && ui_text.color.a > 0f) text = ui_text.text;
 				var mesh_text = go.GetComponent<TextMesh>();
 				if (mesh_text != null) text = mesh_text.text;
 				if (!string.IsNullOrWhiteSpace(text)) output.WriteLine("[screen]   " + go.name + ": " + text.Replace("\n", " | "));
 				var button = go.GetComponent<UnityEngine.UI.Button>();
 				if (button != null && button.enabled) output.WriteLine("[screen]   [button] " + go.name);
 			}
+		}
+
+		/// <summary>False under a hidden canvas group or a disabled canvas.</summary>
+		static bool Visible(GameObject go)
+		{
+			for (Transform t = go.transform; t != null; t = t.parent)
+			{
+				var group = t.GetComponent<CanvasGroup>();
+				if (group != null && group.enabled && group.alpha <= 0.01f) return false;
+				var canvas = t.GetComponent<Canvas>();
+				if (canvas != null && !canvas.enabled) return false;
+			}
+			return true;
 		}
 	}
 }

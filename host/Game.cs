@@ -49,8 +49,10 @@ namespace Host
 				prefab_container.SetActive(false);
 				UnityEngine.Object.DontDestroyOnLoad(prefab_container);
 			}
-			var go = new GameObject(name, components);
+			// Parented before its components are added, so none of their Awakes run on the prefab itself.
+			var go = new GameObject(name, Array.FindAll(components, t => t == typeof(RectTransform)));
 			go.transform.SetParent(prefab_container.transform, false);
+			foreach (Type t in components) if (t != typeof(RectTransform)) go.AddComponent(t);
 			return go;
 		}
 
@@ -72,6 +74,8 @@ namespace Host
 		/// <summary>The first scene: the persistent managers (each keeps itself with DontDestroyOnLoad).</summary>
 		static void BuildLoading()
 		{
+			BuildUI();
+			BuildInput();
 			Manager<ArborDebug>("ArborDebug");
 			var sprite_bank = new GameObject("SpriteBank");
 			sprite_bank.SetActive(false);
@@ -82,6 +86,7 @@ namespace Host
 			audio.AddComponent<AudioSource>();
 			audio.AddComponent<AudioSource>();
 			audio.AddComponent<ArborAudioManager2>();
+			BuildServices();
 			Manager<ArborConfigManager>("ArborConfigManager");
 		}
 	}

@@ -20,6 +20,7 @@ namespace Host
 				else if (args[i] == "--server" && i + 1 < args.Length) Settings.server = args[++i].TrimEnd('/');
 				else if (args[i] == "--fast") fast = true;
 			}
+			Environment.SetEnvironmentVariable("ARBOR_SERVER", Settings.server);
 			var output = new Output(Console.Out);
 			Settings.console = output;
 			Game.Start();

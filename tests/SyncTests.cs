@@ -58,7 +58,7 @@ namespace Tests
 			var manifest = ArborJSON.JSON.Parse(File.ReadAllText(manifest_path));
 			var updated = new ArborJSON.JSONObject();
 			foreach (string key in manifest.Keys.Where(k => k != "sample_dialogue.yarn"))
-				updated[key] = key == "esc_sample_config-db_strings.json" ? "2" : manifest[key].Value;
+				updated[key] = manifest[key].Value + (key == "esc_sample_config-db_strings.json" ? ".1" : "");
 			File.WriteAllText(manifest_path, updated.ToString());
 			File.WriteAllText(Path.Combine(config, "esc_sample_config-__version__.json"), "{\"version\": \"2099-01-01 00:00:00.000000\"}");
 

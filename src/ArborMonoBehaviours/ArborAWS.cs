@@ -7,13 +7,52 @@ public class ArborAWS
 {
     static Amazon.S3.IAmazonS3 s3_client;
 
+    // The client talks to the stand-in server's S3 (path style). The source holds no credentials: they come from
+    // AWS_ACCESS_KEY_ID / AWS_SECRET_ACCESS_KEY when set, else requests go unsigned.
     static void InitializeIfNecessary()
     {
-        
+        if (s3_client != null)
+        {
+            return;
+        }
+
+        string key_id = System.Environment.GetEnvironmentVariable("AWS_ACCESS_KEY_ID");
+        string secret = System.Environment.GetEnvironmentVariable("AWS_SECRET_ACCESS_KEY");
+        Amazon.Runtime.AWSCredentials credentials = string.IsNullOrEmpty(key_id) || string.IsNullOrEmpty(secret)
+            ? new Amazon.Runtime.AnonymousAWSCredentials()
+            : new Amazon.Runtime.BasicAWSCredentials(key_id, secret);
+
+        AmazonS3Config config = new AmazonS3Config
+        {
+            ServiceURL = UnityEngine.StandIn.Settings.server,
+            ForcePathStyle = true,
+            AuthenticationRegion = "us-east-1",
+        };
+        s3_client = new AmazonS3Client(credentials, config);
     }
 
     public static void UploadToS3(string content, string bucket_name, string key_name)
     {
-        
+        InitializeIfNecessary();
+
+        Amazon.S3.Model.PutObjectRequest request = new Amazon.S3.Model.PutObjectRequest
+        {
+            BucketName = bucket_name,
+            Key = key_name,
+            ContentBody = content,
+            ContentType = "application/json",
+        };
+
+        s3_client.PutObjectAsync(request).ContinueWith(task =>
+        {
+            if (task.IsFaulted)
+            {
+                ArborDebug.LogError("[ArborAWS.UploadToS3] Failed to upload [" + bucket_name + "/" + key_name + "] " + task.Exception.GetBaseException().Message);
+            }
+            else
+            {
+                ArborDebug.Log("[ArborAWS.UploadToS3] Uploaded [" + bucket_name + "/" + key_name + "] (" + content.Length + " chars) status [" + (int)task.Result.HttpStatusCode + "]");
+            }
+        });
     }
 }

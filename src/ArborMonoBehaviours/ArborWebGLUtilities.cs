@@ -13,9 +13,10 @@ public class ArborWebGLUtilities : MonoBehaviour
         Application.OpenURL(link);
     }
 
+    // The page's ad-conversion tag; the page outside a WebGL build is only told what to run.
     public static void DoSendGoogleAdsConversion()
     {
-
+        Application.ExternalEval("gtag('event', 'conversion');");
     }
 
     public static void DoSetUserID(string user_id)

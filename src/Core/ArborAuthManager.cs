@@ -5,6 +5,14 @@ public static class ArborAuthManager
 {
 	const string jwt_pref_key = "_arbor_auth_jwt_";
 
+	// Set while the sign-in UI is shown.
+	static bool sign_in_ui_visible;
+
+	public static bool IsVisible()
+	{
+		return sign_in_ui_visible;
+	}
+
 	public static bool IsAuthorized()
 	{
 		return GetAuthJWT() != null;

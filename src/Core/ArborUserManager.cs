@@ -1,12 +1,72 @@
 using UnityEngine;
+using Newtonsoft.Json;
 
-// The signed-in player's identity as the CalmeTec server reported it, kept between runs.
+// The signed-in player's identity as the CalmeTec server reported it, kept between runs, and the last inventory it sent.
 public static class ArborUserManager
 {
 	const string user_id_pref_key = "_arbor_user_id_";
+	const string user_email_pref_key = "_arbor_user_email_";
+
+	static UserInventory last_known_inventory;
+	static bool inventory_request_in_flight;
+	static bool inventory_request_pending;
 
 	public static string GetUserID()
 	{
 		return PlayerPrefs.GetString(user_id_pref_key, "");
+	}
+
+	public static string GetUserEmail()
+	{
+		return PlayerPrefs.GetString(user_email_pref_key, "");
+	}
+
+	// Premium currency from the last inventory the server sent (0 before the first).
+	public static int GetLastKnownPremiumCurrency()
+	{
+		return last_known_inventory == null ? 0 : last_known_inventory.premium_currency;
+	}
+
+	// Something may have changed the server-side inventory (a purchase, a gacha pull): ask for it again,
+	// then publish EventInventoryRefreshed. Calls made while a request is out are folded into one more request.
+	public static void NotifyOfPossibleInventoryChange()
+	{
+		if (inventory_request_in_flight)
+		{
+			inventory_request_pending = true;
+			return;
+		}
+		inventory_request_in_flight = true;
+		ArborWeb.RequestCalmeTec(new CalmeTecGetInventoryRequest(),
+			delegate(string s, byte[] b)
+			{
+				CalmeTecGetInventoryResponse response = JsonConvert.DeserializeObject<CalmeTecGetInventoryResponse>(s);
+				if (response != null && response.inventory != null)
+				{
+					last_known_inventory = response.inventory;
+					if (!string.IsNullOrEmpty(response.pk) && response.pk != GetUserID())
+					{
+						PlayerPrefs.SetString(user_id_pref_key, response.pk);
+					}
+					ArborDebug.Log("[ArborUserManager] Inventory refreshed: premium currency [" + last_known_inventory.premium_currency + "], decks [" + last_known_inventory.character_inventories.Count + "]");
+					ArborEventBus.Publish(new EventInventoryRefreshed());
+				}
+				_InventoryRequestDone();
+			},
+			delegate(string error, string msg, int code)
+			{
+				ArborDebug.LogWarning("[ArborUserManager] Inventory refresh failed [" + code + "] " + msg);
+				_InventoryRequestDone();
+			});
+	}
+
+	static void _InventoryRequestDone()
+	{
+		inventory_request_in_flight = false;
+		if (inventory_request_pending)
+		{
+			inventory_request_pending = false;
+			NotifyOfPossibleInventoryChange();
+		}
 	}
 }

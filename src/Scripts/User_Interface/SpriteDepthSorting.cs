@@ -92,6 +92,7 @@ public class SpriteDepthSorting : MonoBehaviour
         {
             SpriteDepthPriorityQueueNode node = queue.Dequeue();
             node.entity.calculated_current_sorting_order = i + MAX_UNITS - temp_list.Count;
+            node.entity.sr.sortingOrder = node.entity.calculated_current_sorting_order;
 
             temp_list.Add(node);
         }

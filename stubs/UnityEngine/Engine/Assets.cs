@@ -267,7 +267,14 @@ namespace UnityEngine
 			if (result != null) cache[key] = result;
 			return result;
 		}
-		public static T[] LoadAll<T>(string path) where T : Object { var one = Load<T>(path); return one == null ? new T[0] : new[] { one }; }
+		/// <summary>Everything of the type in the folder at path (or the one asset at path).</summary>
+		public static Object[] LoadAll(string path, Type type)
+		{
+			string dir = Path.Combine(Settings.resources_path, path);
+			if (!Directory.Exists(dir)) { var one = Load(path, type); return one == null ? new Object[0] : new[] { one }; }
+			return Directory.GetFiles(dir).Where(f => !f.EndsWith(".meta") && !f.EndsWith(".cs")).Select(f => Load(Path.Combine(path, Path.GetFileNameWithoutExtension(f)), type)).Where(o => o != null).ToArray();
+		}
+		public static T[] LoadAll<T>(string path) where T : Object { return LoadAll(path, typeof(T)).Cast<T>().ToArray(); }
 		public static void UnloadUnusedAssets() { }
 	}
 

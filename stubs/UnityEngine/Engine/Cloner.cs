@@ -50,6 +50,7 @@ namespace UnityEngine.StandIn
 				copy.game_object = go;
 				if (c is Behaviour b) ((Behaviour)copy).enabled = b.enabled;
 				go.components.Add(copy);
+				Loop.ComponentAdded(copy);
 				map[c] = copy;
 			}
 			foreach (Transform child in src.transform.children)

@@ -153,7 +153,7 @@ namespace UnityEngine
 		public static GameObject CreatePrimitive(PrimitiveType type)
 		{
 			var go = new GameObject(type.ToString());
-			go.AddComponent<MeshFilter>();
+			go.AddComponent<MeshFilter>().sharedMesh = Mesh.Primitive(type);
 			go.AddComponent<MeshRenderer>();
 			if (type == PrimitiveType.Sphere) go.AddComponent<SphereCollider>();
 			else if (type == PrimitiveType.Capsule) go.AddComponent<CapsuleCollider>();

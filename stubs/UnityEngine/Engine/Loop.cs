@@ -139,6 +139,7 @@ namespace UnityEngine.StandIn
 		public static void Step()
 		{
 			Time.Advance();
+			InputState.BeginFrame();
 			frame_start?.Invoke();
 			SceneManager.ProcessPendingLoad();
 			RunStarts();

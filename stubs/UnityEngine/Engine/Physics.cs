@@ -80,6 +80,7 @@ namespace UnityEngine
 
 	public static class Physics
 	{
+		public const int DefaultRaycastLayers = ~(1 << 2);
 		public static bool autoSimulation = true;
 		public static bool queriesHitTriggers = true;
 		public static bool queriesHitBackfaces;
@@ -88,7 +89,7 @@ namespace UnityEngine
 
 		static IEnumerable<Collider> All() { return Loop.LiveGameObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<Collider>()).Where(c => c.Live); }
 
-		public static RaycastHit[] RaycastAll(Ray ray, float max_distance = Mathf.Infinity, int layer_mask = -1, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+		public static RaycastHit[] RaycastAll(Ray ray, float max_distance = Mathf.Infinity, int layer_mask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
 		{
 			bool triggers = q == QueryTriggerInteraction.Collide || (q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
 			var hits = new List<RaycastHit>();
@@ -107,27 +108,32 @@ namespace UnityEngine
 			}
 			return hits.OrderBy(h => h.distance).ToArray();
 		}
-		public static bool Raycast(Ray ray, out RaycastHit hit, float max_distance = Mathf.Infinity, int layer_mask = -1, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+		public static bool Raycast(Ray ray, out RaycastHit hit, float max_distance = Mathf.Infinity, int layer_mask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
 		{
 			var all = RaycastAll(ray, max_distance, layer_mask, q);
 			hit = all.FirstOrDefault();
 			return all.Length > 0;
 		}
-		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float max_distance = Mathf.Infinity, int layer_mask = -1)
+		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float max_distance = Mathf.Infinity, int layer_mask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
 		{
-			return Raycast(new Ray(origin, direction), out hit, max_distance, layer_mask);
+			return Raycast(new Ray(origin, direction), out hit, max_distance, layer_mask, q);
 		}
-		public static bool Raycast(Vector3 origin, Vector3 direction, float max_distance = Mathf.Infinity, int layer_mask = -1)
+		public static bool Raycast(Vector3 origin, Vector3 direction, float max_distance = Mathf.Infinity, int layer_mask = DefaultRaycastLayers)
 		{
 			return Raycast(new Ray(origin, direction), out _, max_distance, layer_mask);
 		}
-		public static bool Raycast(Ray ray, float max_distance = Mathf.Infinity, int layer_mask = -1) { return Raycast(ray, out _, max_distance, layer_mask); }
-		public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float max_distance = Mathf.Infinity, int layer_mask = -1, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+		public static bool Raycast(Ray ray, float max_distance = Mathf.Infinity, int layer_mask = DefaultRaycastLayers) { return Raycast(ray, out _, max_distance, layer_mask); }
+		/// <summary>The nearest hits that fit, the nearest last: Unity gives no order, and the game's loops let the last hit win.</summary>
+		public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float max_distance = Mathf.Infinity, int layer_mask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
 		{
 			var all = RaycastAll(ray, max_distance, layer_mask, q);
 			int n = Mathf.Min(all.Length, results.Length);
-			for (int i = 0; i < n; i++) results[i] = all[i];
+			for (int i = 0; i < n; i++) results[i] = all[n - 1 - i];
 			return n;
+		}
+		public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float max_distance = Mathf.Infinity, int layer_mask = DefaultRaycastLayers)
+		{
+			return RaycastNonAlloc(new Ray(origin, direction), results, max_distance, layer_mask);
 		}
 		public static Collider[] OverlapSphere(Vector3 p, float r, int layer_mask = -1)
 		{

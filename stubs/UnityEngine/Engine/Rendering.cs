@@ -35,10 +35,38 @@ namespace UnityEngine
 		public bool HasProperty(string n) { return properties.ContainsKey(n); }
 	}
 
+	/// <summary>Per-renderer material overrides.</summary>
+	public class MaterialPropertyBlock
+	{
+		internal readonly Dictionary<string, object> values = new Dictionary<string, object>();
+		public bool isEmpty { get { return values.Count == 0; } }
+		public void Clear() { values.Clear(); }
+		public void SetTexture(string n, Texture t) { values[n] = t; }
+		public Texture GetTexture(string n) { return values.TryGetValue(n, out var v) ? v as Texture : null; }
+		public void SetColor(string n, Color c) { values[n] = c; }
+		public Color GetColor(string n) { return values.TryGetValue(n, out var v) && v is Color c ? c : Color.clear; }
+		public void SetFloat(string n, float f) { values[n] = f; }
+		public float GetFloat(string n) { return values.TryGetValue(n, out var v) && v is float f ? f : 0f; }
+	}
+
 	public class Renderer : Component
 	{
 		Material[] shared = new Material[] { new Material((Shader)null) };
+		readonly MaterialPropertyBlock property_block = new MaterialPropertyBlock();
 		public bool enabled = true;
+		public bool receiveShadows = true;
+		public Rendering.ShadowCastingMode shadowCastingMode = Rendering.ShadowCastingMode.On;
+		/// <summary>Copies this renderer's overrides into block (Unity replaces the block's contents).</summary>
+		public void GetPropertyBlock(MaterialPropertyBlock block)
+		{
+			block.values.Clear();
+			foreach (var p in property_block.values) block.values[p.Key] = p.Value;
+		}
+		public void SetPropertyBlock(MaterialPropertyBlock block)
+		{
+			property_block.values.Clear();
+			if (block != null) foreach (var p in block.values) property_block.values[p.Key] = p.Value;
+		}
 		public int sortingOrder;
 		public string sortingLayerName = "Default";
 		public int sortingLayerID;
@@ -84,14 +112,83 @@ namespace UnityEngine
 			bounds = new Bounds((min + max) / 2f, max - min);
 		}
 		public void RecalculateNormals() { normals = Enumerable.Repeat(Vector3.back, vertices.Length).ToArray(); }
+		/// <summary>Meshes keep no tangents here (nothing shades them).</summary>
+		public void RecalculateTangents() { }
+
+		/// <summary>The built-in meshes: Unity's quad (4 vertices) and cube (24 vertices, 4 per face); other shapes are empty.</summary>
+		internal static Mesh Primitive(PrimitiveType type)
+		{
+			var mesh = new Mesh { name = type.ToString() };
+			Vector2[] face_uv = { new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 1), new Vector2(1, 1) };
+			if (type == PrimitiveType.Quad)
+			{
+				mesh.vertices = new[] { new Vector3(-0.5f, -0.5f, 0), new Vector3(0.5f, -0.5f, 0), new Vector3(-0.5f, 0.5f, 0), new Vector3(0.5f, 0.5f, 0) };
+				mesh.uv = face_uv;
+				mesh.triangles = new[] { 0, 3, 1, 3, 0, 2 };
+			}
+			else if (type == PrimitiveType.Cube)
+			{
+				// x, y, z signs of the 24 corners, in Unity's order.
+				string corners = "+-+ --+ +++ -++ ++- -+- +-- --- +++ -++ ++- -+- +-- +-+ --+ --- --+ -++ -+- --- +-- ++- +++ +-+";
+				mesh.vertices = corners.Split(' ').Select(c => new Vector3(c[0] == '+' ? 0.5f : -0.5f, c[1] == '+' ? 0.5f : -0.5f, c[2] == '+' ? 0.5f : -0.5f)).ToArray();
+				mesh.uv = Enumerable.Range(0, 24).Select(i => face_uv[i % 4]).ToArray();
+				mesh.triangles = new[] { 0, 2, 3, 0, 3, 1, 8, 4, 5, 8, 5, 9, 10, 6, 7, 10, 7, 11, 12, 13, 14, 12, 14, 15, 16, 17, 18, 16, 18, 19, 20, 21, 22, 20, 22, 23 };
+			}
+			mesh.RecalculateNormals();
+			mesh.RecalculateBounds();
+			return mesh;
+		}
 		public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; uv = new Vector2[0]; normals = new Vector3[0]; }
 	}
 	public class MeshFilter : Component
 	{
 		public Mesh sharedMesh;
-		public Mesh mesh { get { return sharedMesh ?? (sharedMesh = new Mesh()); } set { sharedMesh = value; } }
+		[System.NonSerialized] Mesh own_mesh;
+		/// <summary>As Unity: the first read gives this filter its own copy of the shared mesh.</summary>
+		public Mesh mesh
+		{
+			get
+			{
+				if (own_mesh == null || own_mesh != sharedMesh)
+				{
+					own_mesh = sharedMesh == null ? new Mesh() : new Mesh { name = sharedMesh.name, vertices = (Vector3[])sharedMesh.vertices.Clone(), triangles = (int[])sharedMesh.triangles.Clone(), uv = (Vector2[])sharedMesh.uv.Clone(), normals = (Vector3[])sharedMesh.normals.Clone(), bounds = sharedMesh.bounds };
+					sharedMesh = own_mesh;
+				}
+				return own_mesh;
+			}
+			set { sharedMesh = own_mesh = value; }
+		}
 	}
-	public class MeshRenderer : Renderer { }
+	public class MeshRenderer : Renderer
+	{
+		/// <summary>The world box around the mesh of this object's MeshFilter (as Unity: the mesh bounds' corners through the transform).</summary>
+		public override Bounds bounds
+		{
+			get
+			{
+				var filter = GetComponent<MeshFilter>();
+				if (filter == null || filter.sharedMesh == null || filter.sharedMesh.vertices.Length == 0) return base.bounds;
+				Bounds local = filter.sharedMesh.bounds;
+				var world = new Bounds(transform.TransformPoint(local.min), Vector3.zero);
+				for (int i = 0; i < 8; i++)
+					world.Encapsulate(transform.TransformPoint(new Vector3((i & 1) == 0 ? local.min.x : local.max.x, (i & 2) == 0 ? local.min.y : local.max.y, (i & 4) == 0 ? local.min.z : local.max.z)));
+				return world;
+			}
+		}
+	}
+
+	public static class Graphics
+	{
+		/// <summary>Textures hold no pixels in the stand-in, so there is nothing to copy.</summary>
+		public static void Blit(Texture source, RenderTexture dest, Material mat = null) { }
+	}
+
+	/// <summary>Editor-only drawing: nothing is drawn.</summary>
+	public static class Gizmos
+	{
+		public static Color color = Color.white;
+		public static void DrawLine(Vector3 from, Vector3 to) { }
+	}
 
 	public class LineRenderer : Renderer
 	{
@@ -114,12 +211,14 @@ namespace UnityEngine
 
 	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
 	public enum TextAlignment { Left, Center, Right }
+	[RequireComponent(typeof(MeshRenderer))]
 	public class TextMesh : Component
 	{
 		public string text = "";
 		public Color color = Color.white;
 		public int fontSize;
-		public float characterSize = 1f;
+		public FontStyle fontStyle;
+		public float characterSize = 1f, lineSpacing = 1f;
 		public TextAnchor anchor;
 		public TextAlignment alignment;
 		public Font font;

@@ -92,8 +92,9 @@ namespace UnityEngine.SceneManagement
 			build();
 			Scene s = new Scene(handle);
 			if (mode == LoadSceneMode.Additive) active_scene_handle = previous;
-			sceneLoaded?.Invoke(s, mode);
-			if (mode == LoadSceneMode.Single) activeSceneChanged?.Invoke(old, s);
+			try { sceneLoaded?.Invoke(s, mode); } catch (Exception ex) { Loop.Report(ex); }
+			if (mode == LoadSceneMode.Single)
+				try { activeSceneChanged?.Invoke(old, s); } catch (Exception ex) { Loop.Report(ex); }
 		}
 
 		internal static void ProcessPendingLoad()

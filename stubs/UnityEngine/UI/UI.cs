@@ -1,4 +1,4 @@
-// Stand-in for Unity: UnityEvent and the uGUI components as plain data holders.
+// Stand-in for Unity: UnityEvent, the uGUI components (mostly data holders; Button clicks, InputField text, root canvases cover the screen) and RectTransformUtility.
 using System;
 using System.Collections.Generic;
 
@@ -32,7 +32,9 @@ namespace UnityEngine.Events
 namespace UnityEngine.UI
 {
 	using UnityEngine.Events;
+	using UnityEngine.EventSystems;
 
+	[RequireComponent(typeof(RectTransform))]
 	public class Graphic : Behaviour
 	{
 		public Color color = Color.white;
@@ -72,24 +74,56 @@ namespace UnityEngine.UI
 		public Type type;
 		public FillMethod fillMethod;
 		public float fillAmount = 1f;
-		public bool preserveAspect, fillClockwise = true;
+		public bool preserveAspect, fillClockwise = true, fillCenter = true;
 		public int fillOrigin;
+		public float pixelsPerUnitMultiplier = 1f;
 		public void SetNativeSize() { if (sprite != null && rectTransform != null) rectTransform.sizeDelta = new Vector2(sprite.rect.width, sprite.rect.height); }
 	}
 
-	public class Selectable : Behaviour
+	public class RawImage : MaskableGraphic
+	{
+		public Texture texture;
+		public Rect uvRect = new Rect(0f, 0f, 1f, 1f);
+	}
+
+	public struct ColorBlock
+	{
+		public Color normalColor, highlightedColor, pressedColor, disabledColor;
+		public static ColorBlock defaultColorBlock
+		{
+			get { return new ColorBlock { normalColor = Color.white, highlightedColor = new Color(0.96f, 0.96f, 0.96f), pressedColor = new Color(0.78f, 0.78f, 0.78f), disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f) }; }
+		}
+	}
+
+	/// <summary>An interactable control: it takes the pointer press (and is selected) unless it or a CanvasGroup above it is not interactable.</summary>
+	public class Selectable : Behaviour, IPointerDownHandler, IPointerUpHandler
 	{
 		public bool interactable = true;
 		public Graphic targetGraphic;
+		public ColorBlock colors = ColorBlock.defaultColorBlock;
 		public Image image { get { return targetGraphic as Image; } set { targetGraphic = value; } }
-		public bool IsInteractable() { return interactable && enabled; }
-		public void Select() { }
+		public bool IsInteractable()
+		{
+			if (!interactable) return false;
+			for (Transform t = transform; t != null; t = t.parent)
+			{
+				var group = t.GetComponent<CanvasGroup>();
+				if (group == null || !group.enabled) continue;
+				if (!group.interactable) return false;
+				if (group.ignoreParentGroups) break;
+			}
+			return true;
+		}
+		public void Select() { if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject); }
+		public virtual void OnPointerDown(PointerEventData d) { if (IsInteractable()) Select(); }
+		public virtual void OnPointerUp(PointerEventData d) { }
 	}
 
-	public class Button : Selectable
+	public class Button : Selectable, IPointerClickHandler
 	{
 		[Serializable] public class ButtonClickedEvent : UnityEvent { }
 		public ButtonClickedEvent onClick = new ButtonClickedEvent();
+		public void OnPointerClick(PointerEventData d) { if (isActiveAndEnabled && IsInteractable()) onClick.Invoke(); }
 	}
 
 	public class Slider : Selectable
@@ -113,16 +147,71 @@ namespace UnityEngine.UI
 		public float normalizedValue { get { return Mathf.InverseLerp(minValue, maxValue, value); } set { this.value = Mathf.Lerp(minValue, maxValue, value); } }
 		public void SetValueWithoutNotify(float v) { current = Mathf.Clamp(v, minValue, maxValue); }
 	}
+
+	/// <summary>A one-line text entry: setting text shows it in textComponent, hides the placeholder while there is text, and raises onValueChanged.</summary>
+	public class InputField : Selectable
+	{
+		[Serializable] public class OnChangeEvent : UnityEvent<string> { }
+		[Serializable] public class SubmitEvent : UnityEvent<string> { }
+		public OnChangeEvent onValueChanged = new OnChangeEvent();
+		public SubmitEvent onEndEdit = new SubmitEvent();
+		public Text textComponent;
+		public Graphic placeholder;
+		string current = "";
+		public string text
+		{
+			get { return current; }
+			set
+			{
+				string v = value ?? "";
+				if (v == current) return;
+				current = v;
+				if (textComponent != null) textComponent.text = v;
+				if (placeholder != null) placeholder.enabled = v == "";
+				onValueChanged.Invoke(v);
+			}
+		}
+	}
+
+	[RequireComponent(typeof(RectTransform))]
+	public class LayoutElement : Behaviour { public float preferredHeight = -1f; }
+	[RequireComponent(typeof(RectTransform))]
+	public class VerticalLayoutGroup : Behaviour { }
+	[RequireComponent(typeof(RectTransform))]
+	public class ContentSizeFitter : Behaviour
+	{
+		public enum FitMode { Unconstrained, MinSize, PreferredSize }
+		public FitMode horizontalFit, verticalFit;
+	}
+
+	public class CanvasScaler : Behaviour
+	{
+		public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
+		public ScaleMode uiScaleMode;
+		public float scaleFactor = 1f;
+		public Vector2 referenceResolution = new Vector2(800f, 600f);
+		public float matchWidthOrHeight;
+		/// <summary>The canvas scale for the current screen (ScaleWithScreenSize matches width and height in log space, as Unity does).</summary>
+		internal float Factor()
+		{
+			if (uiScaleMode != ScaleMode.ScaleWithScreenSize || referenceResolution.x <= 0f || referenceResolution.y <= 0f) return scaleFactor;
+			float w = Mathf.Log(Screen.width / referenceResolution.x, 2f), h = Mathf.Log(Screen.height / referenceResolution.y, 2f);
+			return Mathf.Pow(2f, Mathf.Lerp(w, h, matchWidthOrHeight));
+		}
+	}
+	public class GraphicRaycaster : Behaviour { }
+
+	public class Shadow : Behaviour { public Color effectColor = new Color(0f, 0f, 0f, 0.5f); }
+	public class Outline : Shadow { }
 }
 
 namespace UnityEngine
 {
 	public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
-}
 
-namespace UnityEngine
-{
 	public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+	/// <summary>A root screen-space canvas covers the screen: its world units are screen pixels, centred on the screen, sized to the screen over its scale factor.</summary>
+	[RequireComponent(typeof(RectTransform))]
 	public class Canvas : Behaviour
 	{
 		public RenderMode renderMode;
@@ -132,11 +221,52 @@ namespace UnityEngine
 		public bool overrideSorting;
 		public float planeDistance = 100f;
 		public float scaleFactor = 1f;
+		public bool isRootCanvas { get { return transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null; } }
 		public Canvas rootCanvas { get { Canvas top = this; for (Transform t = transform.parent; t != null; t = t.parent) { var c = t.GetComponent<Canvas>(); if (c != null) top = c; } return top; } }
+
+		void OnEnable() { Place(); }
+		void LateUpdate() { Place(); }
+		void Place()
+		{
+			var rt = transform as RectTransform;
+			if (rt == null || renderMode == RenderMode.WorldSpace || (renderMode == RenderMode.ScreenSpaceCamera && worldCamera != null) || !isRootCanvas) return;
+			var scaler = GetComponent<UI.CanvasScaler>();
+			if (scaler != null) scaleFactor = scaler.Factor();
+			rt.sizeDelta = new Vector2(Screen.width, Screen.height) / scaleFactor;
+			rt.localScale = Vector3.one * scaleFactor;
+			rt.localRotation = Quaternion.identity;
+			rt.localPosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+		}
 	}
 	public class CanvasGroup : Behaviour
 	{
 		public float alpha = 1f;
 		public bool interactable = true, blocksRaycasts = true, ignoreParentGroups;
+	}
+
+	/// <summary>Screen and rectangle conversions: a screen-space canvas's world units are screen pixels (see Canvas), so a null camera maps world to screen 1:1.</summary>
+	public static class RectTransformUtility
+	{
+		public static Vector2 WorldToScreenPoint(Camera cam, Vector3 world_point)
+		{
+			return cam == null ? new Vector2(world_point.x, world_point.y) : (Vector2)cam.WorldToScreenPoint(world_point);
+		}
+		static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screen_point, Camera cam, out Vector3 world_point)
+		{
+			world_point = Vector3.zero;
+			if (cam == null) { world_point = new Vector3(screen_point.x, screen_point.y, rect.position.z); return true; }
+			Ray ray = cam.ScreenPointToRay(screen_point);
+			Plane plane = new Plane(rect.rotation * Vector3.back, rect.position);
+			if (!plane.Raycast(ray, out float distance)) return false;
+			world_point = ray.GetPoint(distance);
+			return true;
+		}
+		public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screen_point, Camera cam, out Vector2 local_point)
+		{
+			local_point = Vector2.zero;
+			if (!ScreenPointToWorldPointInRectangle(rect, screen_point, cam, out Vector3 world)) return false;
+			local_point = rect.InverseTransformPoint(world);
+			return true;
+		}
 	}
 }

@@ -28,7 +28,7 @@ public class ModeSelectIcon : MonoBehaviour, IPointerEnterHandler, IPointerExitH
     void Update() {
         Quaternion rot_to_set = Quaternion.identity;
         if (hovered) {
-            float angle = dance_ease.Evaluate(ObtatixAudioManager2.GetBeatProgress(0.5f, 0)) *  0.05f;
+            float angle = dance_ease.Evaluate(ArborAudioManager2.GetBeatProgress(0.5f, 0)) *  0.05f;
             Quaternion rotation = icon_rt.rotation;
             rotation.SetLookRotation(Vector3.forward, new Vector3(Mathf.Sin(angle), Mathf.Cos(angle), 0));
             rot_to_set = rotation;

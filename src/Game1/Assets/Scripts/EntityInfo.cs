@@ -533,11 +533,12 @@ public class EntityInfo {
             foreach (var behave in setBehaviors) {
                 if (behave != null) {
 
+                    // Script delegates take their arguments wrapped in an array
                     object result =
-                    behave.DynamicInvoke(
+                    behave.DynamicInvoke(new object[] { new object[] {
                         float.Parse(old_value, CultureInfo.InvariantCulture),
                         float.Parse(value, CultureInfo.InvariantCulture)
-                    );
+                    } });
 
 
                     if (result != null) {
@@ -653,13 +654,13 @@ public class EntityInfo {
 
         // Only send out "on change" events for things that actually did change.
         if (values_changed && _on_datum_changed_callbacks.ContainsKey(GetEntityKey()) && _on_datum_changed_callbacks[GetEntityKey()].ContainsKey(datum_key) && _on_datum_changed_callbacks[GetEntityKey()][datum_key] != null) {
-            _on_datum_changed_callbacks[GetEntityKey()][datum_key](value, original_old_value, entity_key);
+            _on_datum_changed_callbacks[GetEntityKey()][datum_key](set_to_value, original_old_value, entity_key);
         }
 
         // Auto persist changes
         if (this.persisted_datums.Contains(datum_key) && values_changed) {
             string new_key = GetPersistedDatumKey(datum_key);
-            ArborPlayerPrefs.SetString(new_key, value);
+            ArborPlayerPrefs.SetString(new_key, set_to_value);
         }
     }
 

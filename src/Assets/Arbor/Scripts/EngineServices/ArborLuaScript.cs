@@ -23,9 +23,11 @@ public class ArborLuaBase
 	}
 
 	public static void POST(string url, string data) {
+		ArborWeb.POST(url, data, null, delegate(string error, string msg, int code) { ArborDebug.LogWarning("[LuaBase.POST] [" + url + "] failed [" + code + "] " + error); }, null);
 	}
 
 	public static void GET(string url) {
+		ArborWeb.Get(url, null, null, delegate(string error) { ArborDebug.LogWarning("[LuaBase.GET] [" + url + "] failed " + error); }, null, should_download_texture: false);
 	}
 
 	//Runtime data call

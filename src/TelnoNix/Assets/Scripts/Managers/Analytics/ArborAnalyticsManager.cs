@@ -109,7 +109,18 @@ public class ArborAnalyticsManager : MonoBehaviour
 		}
 	}
 
+	// The packet goes out as a custom analytics event named by its type, its JSON fields as the event's data.
 	public static void SendAnalyticsPacket(string json_datum_type, string json_datum_blob)
 	{
+		Dictionary<string, object> data;
+		try
+		{
+			data = JsonConvert.DeserializeObject<Dictionary<string, object>>(json_datum_blob);
+		}
+		catch (JsonException)
+		{
+			data = new Dictionary<string, object> { { "blob", json_datum_blob } };
+		}
+		UnityEngine.Analytics.AnalyticsEvent.Custom(json_datum_type, data);
 	}
 }

@@ -1,0 +1,108 @@
+// The input lines: what a player does with the mouse and keyboard, set on the engine stand-in's input state.
+using System;
+using System.Globalization;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.StandIn;
+
+namespace Host
+{
+	public static class InputLines
+	{
+		/// <summary>Runs one input line; returns how many frames to let pass before the next line.</summary>
+		public static int Run(string command, string[] args, Output output)
+		{
+			string rest = string.Join(" ", args);
+			switch (command)
+			{
+				case "click":
+					return Click(rest, output);
+				case "clickat":
+					if (args.Length < 2 || !TryFloat(args[0], out float x) || !TryFloat(args[1], out float z)) { output.WriteLine("[host] usage: clickat <world x> <world z>"); return 0; }
+					return ClickWorld(new Vector3(x, 0f, z), "(" + args[0] + ", 0, " + args[1] + ")", output);
+				case "key": case "hold": case "release":
+					if (!InputState.TryParseKey(rest, out KeyCode key)) { output.WriteLine("[host] unknown key: " + rest); return 0; }
+					if (command == "key") { InputState.Tap(key); return 2; }
+					if (command == "hold") InputState.Press(key); else InputState.Release(key);
+					return 1;
+				case "mouse":
+					if (args.Length < 2 || !TryFloat(args[0], out float sx) || !TryFloat(args[1], out float sy)) { output.WriteLine("[host] usage: mouse <screen x> <screen y>"); return 0; }
+					EventSystem.StandInExit();
+					InputState.MoveMouse(new Vector2(sx, sy));
+					return 1;
+				case "scroll":
+					if (!TryFloat(rest, out float amount)) { output.WriteLine("[host] usage: scroll <amount>"); return 0; }
+					InputState.Scroll(amount);
+					return 1;
+				case "type":
+					return Type(args, output);
+			}
+			return 0;
+		}
+
+		static bool TryFloat(string s, out float f) { return float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out f); }
+
+		/// <summary>The active object with that name (or path).</summary>
+		static GameObject FindActive(string name)
+		{
+			return Loop.LiveGameObjects().FirstOrDefault(g => g.activeInHierarchy && g.name == name) ?? GameObject.Find(name);
+		}
+
+		/// <summary>The camera the game's ClickManager raycasts through.</summary>
+		static Camera ClickCamera()
+		{
+			GameObject main = GameObject.Find("Main Camera");
+			Camera cam = main != null ? main.GetComponent<Camera>() : null;
+			return cam != null ? cam : Camera.main;
+		}
+
+		static int Click(string name, Output output)
+		{
+			GameObject go = FindActive(name);
+			if (go == null) { output.WriteLine("[host] no active object named: " + name); return 0; }
+			if (go.transform is RectTransform)
+			{
+				if (!EventSystem.StandInClick(go)) output.WriteLine("[host] " + name + " took no click");
+				return 1;
+			}
+			Collider collider = go.GetComponentInChildren<Collider>();
+			if (collider == null) { output.WriteLine("[host] " + name + " is neither UI nor has a collider"); return 0; }
+			return ClickWorld(collider.bounds.center, name, output);
+		}
+
+		/// <summary>Moves the mouse over a world point and presses the left button there for one frame.</summary>
+		static int ClickWorld(Vector3 world, string what, Output output)
+		{
+			Camera cam = ClickCamera();
+			if (cam == null) { output.WriteLine("[host] no camera to click through"); return 0; }
+			Vector3 screen = cam.WorldToScreenPoint(world);
+			if (screen.z < 0f || screen.x < 0f || screen.y < 0f || screen.x > Screen.width || screen.y > Screen.height)
+			{
+				output.WriteLine("[host] " + what + " is off screen at " + screen);
+				return 0;
+			}
+			EventSystem.StandInExit();
+			InputState.MoveMouse(new Vector2(screen.x, screen.y));
+			InputState.Tap(KeyCode.Mouse0);
+			return 2;
+		}
+
+		/// <summary>type &lt;object name&gt; &lt;text&gt;: the longest leading words that name an active InputField.</summary>
+		static int Type(string[] args, Output output)
+		{
+			for (int n = args.Length - 1; n >= 1; n--)
+			{
+				GameObject go = FindActive(string.Join(" ", args.Take(n)));
+				var field = go != null ? go.GetComponent<UnityEngine.UI.InputField>() : null;
+				if (field == null) continue;
+				string text = string.Join(" ", args.Skip(n));
+				field.text = text;
+				field.onEndEdit.Invoke(text);
+				return 1;
+			}
+			output.WriteLine("[host] usage: type <input field name> <text>");
+			return 0;
+		}
+	}
+}

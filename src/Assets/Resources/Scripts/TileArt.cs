@@ -1,0 +1,20 @@
+using UnityEngine;
+
+// Tile art: the sprite for a tile art id, from the config sheet db_tile_art (key = id, value = sprite).
+public static class TileArt
+{
+	const string sheet_name = "db_tile_art";
+
+	// Null until the config is loaded, or when the game has no tile art sheet.
+	public static Sprite GetTile(string id)
+	{
+		if (!ArborConfig.IsInitialized() || id == null || id == "") {
+			return null;
+		}
+		if (ArborSheet.Get(sheet_name) == null) {
+			ArborDebug.LogError("[TileArt] No [" + sheet_name + "] sheet for tile art [" + id + "]");
+			return null;
+		}
+		return ArborConfig.DBSprite(id, sheet_name);
+	}
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+// Raycast helpers for the selection and cursor code.
+public static class ArborRaycast
+{
+    // The mask of the named layers (unknown names add nothing).
+    public static LayerMask GetLayerMask(params string[] layer_names)
+    {
+        return LayerMask.GetMask(layer_names);
+    }
+}

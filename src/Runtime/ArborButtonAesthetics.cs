@@ -1,0 +1,33 @@
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.EventSystems;
+
+/// <summary>
+/// Swaps a button's image to hovered_image while the pointer is over it, and back to default_image when it leaves.
+/// The image is the Button's target graphic, else the Image on this object.
+/// </summary>
+public class ArborButtonAesthetics : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler {
+	public Sprite default_image;
+	public Sprite hovered_image;
+	private bool hovered = false;
+
+	public void OnPointerEnter (PointerEventData e) {
+		hovered = true;
+	}
+
+	public void OnPointerExit (PointerEventData e) {
+		hovered = false;
+	}
+
+	void LateUpdate () {
+		Button button = GetComponent<Button>();
+		Image im = (button != null && button.image != null) ? button.image : GetComponent<Image>();
+		if (im == null) {
+			return;
+		}
+		if (default_image == null) {
+			default_image = im.sprite;
+		}
+		im.sprite = (hovered && hovered_image != null) ? hovered_image : default_image;
+	}
+}

@@ -1,0 +1,18 @@
+// Input device kinds, player slots and a recorded session, as ArborInput uses them.
+public enum AYDeviceType {
+    KEYBOARD,
+    GAMEPAD
+}
+
+public enum PlayerNumber {
+    ONE,
+    TWO,
+    THREE,
+    FOUR
+}
+
+// The serialized input and position recordings of one session (ArborInput.GetReplayData).
+public class ReplayData {
+    public string input_data;
+    public string position_data;
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+/// <summary>
+/// The settings menu's "Privacy Policy": fetches the privacy policy address and opens it.
+/// </summary>
+public static class PrivacyPolicyButton
+{
+	public static void VisitPrivacyPolicy()
+	{
+		UnityEngine.Analytics.DataPrivacy.FetchPrivacyUrl(
+			(string url) => Application.OpenURL(url),
+			(string error) => ArborDebug.LogWarning("[PrivacyPolicyButton] Failed to fetch the privacy policy address [" + error + "]"));
+	}
+}
