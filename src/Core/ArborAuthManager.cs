@@ -1,12 +1,24 @@
+using System.Collections.Generic;
 using UnityEngine;
+using Newtonsoft.Json;
 
-// Sign-in state: the CalmeTec token (JWT) of the signed-in player, kept between runs.
+// Sign-in: the account popup, guest sign-in, and the CalmeTec token (JWT) of the signed-in player, kept between runs.
+// A guest is an account the game creates with generated credentials that it keeps on this device; the player can
+// later give it a real email and password (CalmeTecChangeUserCredentialsRequest) and keep their progress.
 public static class ArborAuthManager
 {
 	const string jwt_pref_key = "_arbor_auth_jwt_";
+	const string guest_email_pref_key = "_arbor_guest_email_";
+	const string guest_password_pref_key = "_arbor_guest_password_";
 
-	// Set while the sign-in UI is shown.
 	static bool sign_in_ui_visible;
+	static bool skipped;
+	static bool request_in_flight;
+
+	static ArborAuthManager()
+	{
+		ArborEventBus.Subscribe<EventGuestAuthRequested>(_OnGuestAuthRequested);
+	}
 
 	public static bool IsVisible()
 	{
@@ -18,6 +30,12 @@ public static class ArborAuthManager
 		return GetAuthJWT() != null;
 	}
 
+	// Signed in, or the player chose to play without an account.
+	public static bool IsAuthorizedOrSkipped()
+	{
+		return IsAuthorized() || skipped;
+	}
+
 	public static string GetAuthJWT()
 	{
 		string jwt = PlayerPrefs.GetString(jwt_pref_key, "");
@@ -27,5 +45,111 @@ public static class ArborAuthManager
 	public static void ClearAuthJWT()
 	{
 		PlayerPrefs.DeleteKey(jwt_pref_key);
+	}
+
+	public static bool HasGuestCredentials()
+	{
+		return PlayerPrefs.GetString(guest_email_pref_key, "") != "";
+	}
+
+	// The account popup: sign in, create an account, play as a guest, or skip.
+	public static void RequestAuth()
+	{
+		if (sign_in_ui_visible)
+			return;
+		sign_in_ui_visible = true;
+		ArborPopupManager.Create(new ArborPopupConfig {
+			prompt = "Sign in to your CalmeTec account for cloud saves, or play as a guest.",
+			input_fields = { "Email", "Password" },
+			buttons = {
+				new StringFunctionPair("Sign In", delegate {
+					_Send(new CalmeTecAuthUserRequest(ArborNotificationPopup.GetPopupInputValue("Email"), ArborNotificationPopup.GetPopupInputValue("Password")), false);
+				}),
+				new StringFunctionPair("Create Account", delegate {
+					_Send(new CalmeTecCreateUserRequest(ArborNotificationPopup.GetPopupInputValue("Email"), ArborNotificationPopup.GetPopupInputValue("Password")), false);
+				}),
+				new StringFunctionPair("Play As Guest", delegate {
+					sign_in_ui_visible = false;
+					ArborEventBus.Publish(new EventGuestAuthRequested());
+				}),
+				new StringFunctionPair("Skip", delegate {
+					sign_in_ui_visible = false;
+					skipped = true;
+				})
+			}
+		});
+	}
+
+	// Gives the signed-in guest account a real email and password.
+	public static void RequestAccountCreation(string prompt)
+	{
+		ArborPopupManager.Create(new ArborPopupConfig {
+			prompt = prompt,
+			input_fields = { "Email", "Password" },
+			buttons = {
+				new StringFunctionPair("Create Account", delegate {
+					_Send(new CalmeTecChangeUserCredentialsRequest(ArborNotificationPopup.GetPopupInputValue("Email"), ArborNotificationPopup.GetPopupInputValue("Password")), false);
+				}),
+				new StringFunctionPair("Later", null)
+			}
+		});
+	}
+
+	static void _OnGuestAuthRequested(EventGuestAuthRequested e)
+	{
+		if (request_in_flight || IsAuthorized())
+			return;
+		if (HasGuestCredentials())
+		{
+			_Send(new CalmeTecAuthUserRequest(PlayerPrefs.GetString(guest_email_pref_key, ""), PlayerPrefs.GetString(guest_password_pref_key, "")), true);
+		}
+		else if (ArborUserManager.DoesAccountExist())
+		{
+			// A registered account whose sign-in expired: the player has to sign in again.
+			RequestAuth();
+		}
+		else
+		{
+			string guest_id = System.Guid.NewGuid().ToString("N");
+			PlayerPrefs.SetString(guest_email_pref_key, "guest-" + guest_id.Substring(0, 12) + "@guest.calmetec.example");
+			PlayerPrefs.SetString(guest_password_pref_key, guest_id);
+			_Send(new CalmeTecCreateUserRequest(PlayerPrefs.GetString(guest_email_pref_key, ""), guest_id), true);
+		}
+	}
+
+	static void _Send(CalmeTecHTTPRequest request, bool as_guest)
+	{
+		request_in_flight = true;
+		ArborWeb.RequestCalmeTec(request,
+			delegate(string s, byte[] b)
+			{
+				request_in_flight = false;
+				CalmeTecAuthUserResponse response = JsonConvert.DeserializeObject<CalmeTecAuthUserResponse>(s);
+				if (response == null || string.IsNullOrEmpty(response.jwt))
+				{
+					ArborDebug.LogError("[ArborAuthManager] Sign-in answer without a token: " + s);
+					return;
+				}
+				if (!as_guest)
+				{
+					PlayerPrefs.DeleteKey(guest_email_pref_key);
+					PlayerPrefs.DeleteKey(guest_password_pref_key);
+				}
+				PlayerPrefs.SetString(jwt_pref_key, response.jwt);
+				sign_in_ui_visible = false;
+				ArborDebug.Log("[ArborAuthManager] Signed in as [" + response.user_id + "]" + (HasGuestCredentials() ? " (guest)" : ""));
+				ArborUserManager.SetIdentity(response.user_id, response.user_name, response.user_email);
+			},
+			delegate(string error, string msg, int code)
+			{
+				request_in_flight = false;
+				ArborDebug.LogWarning("[ArborAuthManager] Sign-in failed [" + code + "] " + msg);
+				if (!as_guest)
+				{
+					sign_in_ui_visible = false;
+					ArborPopupManager.Create("Sign-in failed (" + code + "). Please try again.");
+					RequestAuth();
+				}
+			});
 	}
 }

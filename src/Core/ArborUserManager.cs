@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using Newtonsoft.Json;
 
@@ -6,6 +7,7 @@ public static class ArborUserManager
 {
 	const string user_id_pref_key = "_arbor_user_id_";
 	const string user_email_pref_key = "_arbor_user_email_";
+	const string user_name_pref_key = "_arbor_user_name_";
 
 	static UserInventory last_known_inventory;
 	static bool inventory_request_in_flight;
@@ -14,6 +16,49 @@ public static class ArborUserManager
 	public static string GetUserID()
 	{
 		return PlayerPrefs.GetString(user_id_pref_key, "");
+	}
+
+	public static string GetUserName()
+	{
+		return PlayerPrefs.GetString(user_name_pref_key, "");
+	}
+
+	// A player who signed in on this device before.
+	public static bool DoesAccountExist()
+	{
+		return GetUserID() != "";
+	}
+
+	// Signed in with the account the game made for this device, not with an email and password of their own.
+	public static bool IsGuestAccount()
+	{
+		return ArborAuthManager.HasGuestCredentials();
+	}
+
+	// The identity the server answered a sign-in with: kept, announced, and the inventory fetched for it.
+	public static void SetIdentity(string user_id, string user_name, string user_email)
+	{
+		PlayerPrefs.SetString(user_id_pref_key, user_id);
+		PlayerPrefs.SetString(user_name_pref_key, user_name ?? "");
+		PlayerPrefs.SetString(user_email_pref_key, user_email ?? "");
+		ArborEventBus.Publish(new EventPostUserIdentityEstablished());
+		NotifyOfPossibleInventoryChange();
+	}
+
+	public static void ShowAccountCreationPromptIfNecessary(string prompt)
+	{
+		if (ArborAuthManager.IsAuthorized() && IsGuestAccount())
+			ArborAuthManager.RequestAccountCreation(prompt);
+	}
+
+	// The cards the server holds for this character (empty before the first inventory).
+	public static List<CardInfo> GetCardsForCharacter(int char_id)
+	{
+		List<CardInfo> cards = new List<CardInfo>();
+		Deck deck;
+		if (last_known_inventory != null && last_known_inventory.character_inventories.TryGetValue(char_id.ToString(), out deck))
+			cards.AddRange(deck.deck.Values);
+		return cards;
 	}
 
 	public static string GetUserEmail()

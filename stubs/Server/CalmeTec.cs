@@ -54,14 +54,14 @@ static class CalmeTec
 			JsonObject user = null;
 			string jwt = Str(request, "jwt");
 			if (token_to_user.TryGetValue(jwt, out string user_id)) user = users[user_id];
-			if (!authed_types.Contains(type) && !open_types.Contains(type) && !type.Contains("Guest")) return Error(400, "unknown request type [" + type + "]", type);
+			if (!authed_types.Contains(type) && !open_types.Contains(type)) return Error(400, "unknown request type [" + type + "]", type);
 			if (authed_types.Contains(type) && user == null) return Error(401, "missing or invalid token", type);
 			switch (type)
 			{
 				case "CalmeTecPingRequest":
 					return Json(200, new JsonObject { ["status"] = "ok", ["server_time"] = DateTime.UtcNow.ToString("o") }, type);
 				case "CalmeTecCreateUserRequest":
-					return CreateUser(user, Str(request, "email", "user_email").Trim(), Str(request, "password", "user_password"), type);
+					return CreateUser(Str(request, "email", "user_email").Trim(), Str(request, "password", "user_password"), type);
 				case "CalmeTecAuthUserRequest":
 					return AuthUser(Str(request, "email", "user_email").Trim(), Str(request, "password", "user_password"), type);
 				case "CalmeTecChangeUserCredentialsRequest":
@@ -77,22 +77,20 @@ static class CalmeTec
 					return GachaPull(user, game_id, Str(request, "character_id", "id"), type);
 				case "CalmeTecStripePaymentIntentRequest":
 					return PaymentIntent(user, Str(request, "deal_id"), type);
-				case "CalmeTecHighScoresGenerationRequest":
-					return HighScores(type);
 				default:
-					return GuestSignIn(user, jwt, type);
+					return HighScores(type);
 			}
 		}
 	}
 
 	// ---- accounts
 
-	static JsonObject NewUser(bool guest)
+	static JsonObject NewUser()
 	{
 		string id = "u_" + Convert.ToHexString(RandomNumberGenerator.GetBytes(6)).ToLowerInvariant();
 		var user = new JsonObject
 		{
-			["user_id"] = id, ["user_name"] = "Guest " + id.Substring(id.Length - 4), ["user_email"] = "", ["is_guest"] = guest,
+			["user_id"] = id, ["user_name"] = "", ["user_email"] = "",
 			["password_salt"] = "", ["password_hash"] = "", ["created"] = DateTime.UtcNow.ToString("o"), ["tokens"] = new JsonArray(),
 			["prefs"] = new JsonObject(), ["inventory"] = new JsonObject { ["premium_currency"] = 0, ["character_inventories"] = new JsonObject() },
 		};
@@ -129,33 +127,16 @@ static class CalmeTec
 		return Json(200, new JsonObject
 		{
 			["user_id"] = (string)user["user_id"], ["user_name"] = (string)user["user_name"], ["user_email"] = (string)user["user_email"],
-			["jwt"] = token, ["exp"] = DateTime.UtcNow.AddDays(30).ToString("o"), ["is_guest"] = (bool)user["is_guest"],
+			["jwt"] = token, ["exp"] = DateTime.UtcNow.AddDays(30).ToString("o"),
 		}, note);
 	}
 
-	// A valid token signs back into its own account; otherwise a new guest account is made.
-	static (int, string, string) GuestSignIn(JsonObject user, string jwt, string note)
-	{
-		if (user != null) return AuthResponse(user, jwt, note + " (existing)");
-		user = NewUser(true);
-		string token = IssueToken(user);
-		Save(user);
-		return AuthResponse(user, token, note + " " + user["user_id"]);
-	}
-
-	// A signed-in guest is upgraded in place (keeping its saves and inventory); otherwise a new account is made.
-	static (int, string, string) CreateUser(JsonObject user, string email, string password, string note)
+	static (int, string, string) CreateUser(string email, string password, string note)
 	{
 		if (!email.Contains('@') || password == "") return Error(400, "an email and a password are required", note);
 		if (FindByEmail(email) != null) return Error(409, "email already registered", note);
-		string token = null;
-		if (user == null || !(bool)user["is_guest"])
-		{
-			user = NewUser(false);
-			token = IssueToken(user);
-		}
-		else token = user["tokens"].AsArray().Last().ToString();
-		user["is_guest"] = false;
+		JsonObject user = NewUser();
+		string token = IssueToken(user);
 		user["user_email"] = email;
 		user["user_name"] = email.Split('@')[0];
 		SetPassword(user, password);
@@ -183,7 +164,6 @@ static class CalmeTec
 			user["user_name"] = new_email.Split('@')[0];
 		}
 		if (new_password != "") SetPassword(user, new_password);
-		if ((string)user["user_email"] != "" && (string)user["password_hash"] != "") user["is_guest"] = false;
 		Save(user);
 		return AuthResponse(user, jwt, note);
 	}

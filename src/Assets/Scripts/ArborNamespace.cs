@@ -1,2 +1,4 @@
-// The "Arbor" namespace that some scripts import; the framework's classes live in the global namespace.
+// Namespaces that some scripts import (Arbor, Arbor.Utilitys, Cutscene); the framework's classes live in the global namespace.
 namespace Arbor { }
+namespace Arbor.Utilitys { }
+namespace Cutscene { }

@@ -16,6 +16,7 @@ namespace UnityEngine
 		public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
 		public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 		public Vector3 ClosestPoint(Vector3 p) { return bounds.ClosestPoint(p); }
+		public Vector3 ClosestPointOnBounds(Vector3 p) { return bounds.ClosestPoint(p); }
 		internal bool Live { get { return enabled && !destroyed && gameObject.activeInHierarchy; } }
 	}
 	public class BoxCollider : Collider

@@ -228,7 +228,16 @@ namespace UnityEngine
 		public Font() { }
 		public Font(string name) { this.name = name; }
 		public static Font CreateDynamicFontFromOSFont(string name, int size) { return new Font(name); }
+		/// <summary>Metrics of a plain monospace font: each glyph advances half the font size.</summary>
+		public int lineHeight { get { return 16; } }
+		public void RequestCharactersInTexture(string characters, int size = 0, FontStyle style = FontStyle.Normal) { }
+		public bool GetCharacterInfo(char ch, out CharacterInfo info, int size = 0, FontStyle style = FontStyle.Normal)
+		{
+			info = new CharacterInfo { index = ch, advance = Mathf.Max(1, (size == 0 ? 14 : size) / 2) };
+			return true;
+		}
 	}
+	public struct CharacterInfo { public int index; public int advance; }
 
 	public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
 

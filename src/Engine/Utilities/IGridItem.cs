@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+
+// Something that fills cells of an ArborGrid.
+public interface IGridItem
+{
+	bool IsGridCellFilled(int x, int y);
+}
+
+// A node of a graph that ArborPath searches breadth-first.
+public interface IGridItem2
+{
+	List<IGridItem2> GetNeighbors();
+	void Visit();
+}
