@@ -52,6 +52,11 @@ namespace Host
 				case "quit":
 					Application.Quit();
 					break;
+				case "lua":
+					// The operator's Lua console: runs a line as config Lua runs (e.g. a mode tile's on_clicked_lua).
+					var result = ArborLuaManager.ExecuteLuaScript(rest);
+					output.WriteLine("[lua] " + (result == null ? "error" : result.ToPrintString()));
+					break;
 				case "click": case "clickat": case "key": case "hold": case "release": case "mouse": case "scroll": case "type":
 					frames_to_wait = InputLines.Run(words[0], words.Skip(1).ToArray(), output);
 					break;

@@ -14,6 +14,9 @@ namespace Host
 			if (Settings.resources_path == "") Settings.resources_path = FindResources();
 			SceneManager.activeSceneChanged += (old_scene, new_scene) => Settings.console.WriteLine("[scene] " + new_scene.name);
 			SceneManager.RegisterSceneBuilder("loading", BuildLoading);
+			SceneManager.RegisterSceneBuilder("character_select", BuildCharacterSelect);
+			SceneManager.RegisterSceneBuilder("stage_select", BuildStageSelect);
+			SceneManager.RegisterSceneBuilder("lab_stageselect", BuildLabStageselect);
 			SceneManager.LoadNow("loading");
 		}
 
@@ -86,6 +89,7 @@ namespace Host
 			audio.AddComponent<AudioSource>();
 			audio.AddComponent<AudioSource>();
 			audio.AddComponent<ArborAudioManager2>();
+			BuildModes();
 			BuildServices();
 			Manager<ArborConfigManager>("ArborConfigManager");
 		}

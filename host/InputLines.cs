@@ -46,7 +46,9 @@ namespace Host
 		/// <summary>The active object with that name (or path).</summary>
 		static GameObject FindActive(string name)
 		{
-			return Loop.LiveGameObjects().FirstOrDefault(g => g.activeInHierarchy && g.name == name) ?? GameObject.Find(name);
+			return Loop.LiveGameObjects().FirstOrDefault(g => g.activeInHierarchy && g.name == name) ?? GameObject.Find(name)
+				?? Loop.LiveGameObjects().FirstOrDefault(g => g.activeInHierarchy && g.GetComponent<UnityEngine.UI.Button>() != null
+					&& g.GetComponentsInChildren<UnityEngine.UI.Text>().Any(t => System.Text.RegularExpressions.Regex.Replace(t.text ?? "", "<[^>]*>", "") == name)); // a button by its label
 		}
 
 		/// <summary>The camera the game's ClickManager raycasts through.</summary>

@@ -64,7 +64,7 @@ public class ArborMailManager : MonoBehaviour
             string should_appear_script = all_system_mail[mail_id]["should_appear_lua"];
             sb.Clear();
             sb.Insert(0, "should_appear_lua_");
-            sb.Append(all_system_mail[mail_id]);
+            sb.Append(mail_id);
             DynValue result = ArborLuaManager.ExecuteLuaScript(should_appear_script, sb.ToString(), null);
             if (result != null && result.Boolean)
                 viewable_system_mail[mail_id] = all_system_mail[mail_id];

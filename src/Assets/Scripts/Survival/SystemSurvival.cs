@@ -68,7 +68,7 @@ public class SystemSurvival
         {
             potential_stages = Stage.GetAllStageIDs();
             potential_stages.Remove("b"); // Remove BONUS stage
-            string level_to_load = potential_stages[UnityEngine.Random.Range(0, 30)];
+            string level_to_load = potential_stages[UnityEngine.Random.Range(0, potential_stages.Count)];
 
             Unit.enemy_level_interrupt += EnemyLevelInterrupt;
             GameplayManager.lower_intro_text_interrupt += GameplayIntroLowerTextInterrupt;

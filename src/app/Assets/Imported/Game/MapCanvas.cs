@@ -22,6 +22,8 @@ public class MapCanvas : MonoBehaviour {
         lab_button = transform.FindDescendentWithName("lab_button").GetComponent<Button>();
 
         lab_button.onClick.AddListener(_OnLabClicked);
+        home_button = transform.FindDescendentWithName("home_button")?.GetComponent<Button>();
+        if (home_button != null) home_button.onClick.AddListener(_OnHomeClicked);
 
 
 
@@ -45,13 +47,13 @@ public class MapCanvas : MonoBehaviour {
 
     void _OnHomeClicked()
     {
-
+        ArborEventBus.Publish(new EventBackButtonIntent());
 
     }
 
     void _OnLabClicked()
     {
-        
+        SystemBase.RequestBase(true);
     }
 
     void Update () {

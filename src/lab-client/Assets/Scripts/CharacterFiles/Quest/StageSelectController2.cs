@@ -103,7 +103,7 @@ public class StageSelectController2:MonoBehaviour
 			ChapterMapInfo chapter_info = JsonConvert.DeserializeObject<ChapterMapInfo>(ArborPlayerPrefs.GetJsonObject(persisted_nodes_key).ToString());
 
 			StageNodeInfo.id_to_info = chapter_info.node_data;
-			StageNodeView.selected_stage_node_info_id = chapter_info.player_map_unit_previous_position;
+			StageNodeView.selected_stage_node_info_id = chapter_info.player_map_unit_position;
 			StageNodeView.previous_stage_node_info_id = chapter_info.player_map_unit_previous_position;
 			
 			List<int> sorted_keys = new List<int>(StageNodeInfo.id_to_info.Keys);
@@ -124,6 +124,7 @@ public class StageSelectController2:MonoBehaviour
 		ChapterMapInfo chapter_info = new ChapterMapInfo();
 		chapter_info.node_data = StageNodeInfo.id_to_info;
 		chapter_info.boss_node_id = boss_node.stage_node_id;
+		chapter_info.player_map_unit_previous_position = StageNodeView.previous_stage_node_info_id;
 		if (StageNodeView.selected_stage_node_info_id != -1)
 		{
 			chapter_info.player_map_unit_position = StageNodeView.selected_stage_node_info_id;
@@ -299,7 +300,7 @@ public class StageSelectController2:MonoBehaviour
 		if(UnityEngine.Random.Range(0.0f,1.0f) > 0.4f)
 		{
 			new_node.stage_id = "s"+UnityEngine.Random.Range(1,15);
-			previous_node.node_type = "battle";
+			new_node.node_type = "battle";
 			new_node.cleared = false;
 		}
 		else
@@ -643,6 +644,7 @@ public class StageSelectController2:MonoBehaviour
 			if(stage_result.gameplay_stage_end_status.ToLowerInvariant().Trim() == "victory") {
 				yield return new WaitForSeconds(2);
 				info.cleared = true;
+				PersistMap();
 			}
 
 			
