@@ -14,6 +14,7 @@ namespace Host
 			if (Settings.resources_path == "") Settings.resources_path = FindResources();
 			SceneManager.activeSceneChanged += (old_scene, new_scene) => Settings.console.WriteLine("[scene] " + new_scene.name);
 			SceneManager.RegisterSceneBuilder("loading", BuildLoading);
+			SceneManager.RegisterSceneBuilder("cutscene", BuildCutsceneScene);
 			SceneManager.LoadNow("loading");
 		}
 
@@ -87,6 +88,10 @@ namespace Host
 			audio.AddComponent<AudioSource>();
 			audio.AddComponent<ArborAudioManager2>();
 			BuildServices();
+			BuildCutscene();
+			BuildDialogue();
+			BuildLoadingScreen();
+			BuildMuteButton();
 			Manager<ArborConfigManager>("ArborConfigManager");
 		}
 	}

@@ -57,9 +57,16 @@ namespace Host
 			return cam != null ? cam : Camera.main;
 		}
 
+		/// <summary>An active button whose label (a Text under it) reads text, for buttons that share a name.</summary>
+		static GameObject FindButtonLabelled(string text)
+		{
+			return Loop.LiveGameObjects().FirstOrDefault(g => g.activeInHierarchy && g.GetComponent<UnityEngine.UI.Button>() != null
+				&& g.GetComponentsInChildren<UnityEngine.UI.Text>().Any(t => t.text == text));
+		}
+
 		static int Click(string name, Output output)
 		{
-			GameObject go = FindActive(name);
+			GameObject go = FindActive(name) ?? FindButtonLabelled(name);
 			if (go == null) { output.WriteLine("[host] no active object named: " + name); return 0; }
 			if (go.transform is RectTransform)
 			{

@@ -331,6 +331,7 @@ public class ArborPlayerPrefs : MonoBehaviour
         } 
         instance = this;
         ArborGameObject.DontDestroyOnLoad(this.gameObject);
+        InitializeFromDisk();
     }
 
     void Update()
