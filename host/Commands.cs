@@ -52,7 +52,11 @@ namespace Host
 				case "quit":
 					Application.Quit();
 					break;
-				case "click": case "clickat": case "key": case "hold": case "release": case "mouse": case "scroll": case "type":
+				case "lua":
+					var result = ArborLuaManager.ExecuteLuaScript(rest);
+					if (result != null && !result.IsNil()) output.WriteLine("[lua] " + result.ToPrintString());
+					break;
+				case "click": case "clickat": case "key": case "hold": case "release": case "mouse": case "scroll": case "type": case "slide":
 					frames_to_wait = InputLines.Run(words[0], words.Skip(1).ToArray(), output);
 					break;
 				default:

@@ -37,6 +37,8 @@ namespace Host
 					return 1;
 				case "type":
 					return Type(args, output);
+				case "slide":
+					return Slide(args, output);
 			}
 			return 0;
 		}
@@ -93,6 +95,16 @@ namespace Host
 			InputState.MoveMouse(new Vector2(screen.x, screen.y));
 			InputState.Tap(KeyCode.Mouse0);
 			return 2;
+		}
+
+		/// <summary>slide &lt;slider name&gt; &lt;value&gt;: drags the slider's handle to that value (clamped to its range).</summary>
+		static int Slide(string[] args, Output output)
+		{
+			GameObject go = args.Length == 2 ? FindActive(args[0]) : null;
+			var slider = go != null ? go.GetComponent<UnityEngine.UI.Slider>() : null;
+			if (slider == null || !TryFloat(args[1], out float value)) { output.WriteLine("[host] usage: slide <slider name> <value>"); return 0; }
+			slider.value = value;
+			return 1;
 		}
 
 		/// <summary>type &lt;object name&gt; &lt;text&gt;: the longest leading words that name an active InputField.</summary>
