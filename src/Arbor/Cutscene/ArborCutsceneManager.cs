@@ -550,7 +550,7 @@ public class ArborCutsceneManager : ClickableBehavior {
 
         Dictionary<string, string> slide_data = ReadRow(query, headers, 0, i);
         if (image_layers.Count > 0) {
-          SlideData slide = new SlideData(slide_data, image_layers, slide_transition_type, slide_config, display_type);
+          SlideData slide = new SlideData(slide_data, image_layers, slide_transition_type, display_type, slide_config);
           current_cutscene.slide_list.Add(slide);
         }
       }

@@ -48,6 +48,7 @@ public class LuaScript : MonoBehaviour {
 		script.Globals["data"] = new HasDataLuaProxy(hd.GetEntity());
 		script.Globals["transform"] = new TransformLuaProxy(transform);
 		script.Globals["AI"] = new AILuaProxy(gameObject);
+		script.Globals["Team"] = new TeamLuaProxy(gameObject);
 		script.Globals["CutsceneManager"] = new ArborCutsceneManagerLuaProxy();
 		script.Globals["DialogueManager"] = new ArborDialogueManagerLuaProxy();
 
@@ -89,6 +90,7 @@ public class LuaScript : MonoBehaviour {
 		UserData.RegisterType<ArborAudioSettingsLuaProxy>();
 		UserData.RegisterType<BuffLuaProxy>();
 		UserData.RegisterType<GameManagerLuaProxy>();
+		UserData.RegisterType<CharacterStatusCanvasLuaProxy>();
 		LuaScript._custom_type_initialization_complete = true;
 	}
 
@@ -107,6 +109,7 @@ public class LuaScript : MonoBehaviour {
 		s.Globals["ArborAudioSettings"] = new ArborAudioSettingsLuaProxy();
 		s.Globals["Buff"] = new BuffLuaProxy();
 		s.Globals["GameManager"] = new GameManagerLuaProxy();
+		s.Globals["CharacterStatusCanvas"] = new CharacterStatusCanvasLuaProxy();
 	}
 
 	private void ApplyParams(Script s) {

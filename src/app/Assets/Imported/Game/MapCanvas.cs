@@ -45,13 +45,12 @@ public class MapCanvas : MonoBehaviour {
 
     void _OnHomeClicked()
     {
-
-
+        SceneTransitionManager.RequestSceneTransitionFade("mode_select");
     }
 
     void _OnLabClicked()
     {
-        
+        SystemBase.RequestBase(true);
     }
 
     void Update () {

@@ -424,6 +424,7 @@ public class CharacterStatusCanvasLuaProxy
         {
             ArborDebug.LogWarning("[AharacterStatusCanvasLuaProxy.LaunchContinueScreen] Failed to locate image [" + img_name + "] in sheet db_img");
         }
+        ResultsScreenManager.RequestResultsScreen();
     }
 }
 
