@@ -55,9 +55,9 @@ namespace Host
 				case "lua":
 					// The operator's Lua console: runs a line as config Lua runs (e.g. a mode tile's on_clicked_lua).
 					var result = ArborLuaManager.ExecuteLuaScript(rest);
-					output.WriteLine("[lua] " + (result == null ? "error" : result.ToPrintString()));
+					if (result != null && !result.IsNil()) output.WriteLine("[lua] " + result.ToPrintString());
 					break;
-				case "click": case "clickat": case "key": case "hold": case "release": case "mouse": case "scroll": case "type":
+				case "click": case "clickat": case "key": case "hold": case "release": case "mouse": case "scroll": case "type": case "slide":
 					frames_to_wait = InputLines.Run(words[0], words.Skip(1).ToArray(), output);
 					break;
 				default:

@@ -17,6 +17,7 @@ namespace Host
 			SceneManager.RegisterSceneBuilder("character_select", BuildCharacterSelect);
 			SceneManager.RegisterSceneBuilder("stage_select", BuildStageSelect);
 			SceneManager.RegisterSceneBuilder("lab_stageselect", BuildLabStageselect);
+			SceneManager.RegisterSceneBuilder("cutscene", BuildCutsceneScene);
 			SceneManager.LoadNow("loading");
 		}
 
@@ -91,6 +92,10 @@ namespace Host
 			audio.AddComponent<ArborAudioManager2>();
 			BuildModes();
 			BuildServices();
+			BuildCutscene();
+			BuildDialogue();
+			BuildLoadingScreen();
+			BuildMuteButton();
 			Manager<ArborConfigManager>("ArborConfigManager");
 		}
 	}
