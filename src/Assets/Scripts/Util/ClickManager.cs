@@ -177,6 +177,7 @@ public class ClickManager : MonoBehaviour
 
             SetHovered(cb);
         }
+        if (num_collisions == 0) SetHovered(null);
 
 
     }
