@@ -100,6 +100,14 @@ namespace Host
 			fade.GetComponent<CanvasGroup>().alpha = 0f;
 			UIText(fade, "Text");
 			toast.SetActive(true);
+			// PB:toast_block: a block that slides in on the toast canvas while its condition holds (`message_block/Text/character_icon`);
+			// a nested canvas, so it shows while the toast canvas itself is switched off.
+			GameObject toast_block = NewPrefab("toast_block", typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup));
+			var block = toast_block.AddComponent<ToastBlock>();
+			block.ease_in = Ease("out");
+			block.ease_out = Ease("in");
+			Child(UIText(Child(toast_block, "message_block", typeof(RectTransform), typeof(Image)), "Text").gameObject, "character_icon", typeof(RectTransform), typeof(Image));
+			bank_prefabs.Add(("toast_block", toast_block));
 
 			// SplashManager: `splash_image`.
 			GameObject splash = UICanvas("SplashManager", typeof(CanvasGroup));

@@ -78,15 +78,17 @@ namespace Host
 			}
 		}
 
-		/// <summary>False under a hidden canvas group or a disabled canvas.</summary>
+		/// <summary>False under a hidden canvas group or when the nearest canvas is disabled (a nested canvas draws on its own).</summary>
 		static bool Visible(GameObject go)
 		{
+			bool canvas_seen = false;
 			for (Transform t = go.transform; t != null; t = t.parent)
 			{
 				var group = t.GetComponent<CanvasGroup>();
 				if (group != null && group.enabled && group.alpha <= 0.01f) return false;
 				var canvas = t.GetComponent<Canvas>();
-				if (canvas != null && !canvas.enabled) return false;
+				if (canvas != null && !canvas_seen && !canvas.enabled) return false;
+				canvas_seen |= canvas != null;
 			}
 			return true;
 		}

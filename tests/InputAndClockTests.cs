@@ -195,5 +195,34 @@ namespace Tests
 				Object.Destroy(rig);
 			}
 		}
+
+		// J96: with the camera on a rig, a mouse drag over the world pans the rig against the drag, and a click stores
+		// where the player's avatar should go.
+		[Fact]
+		public void DraggingPansTheCameraRigAndAClickSetsTheAvatarDestination()
+		{
+			Transform cam = Camera.main.transform;
+			var rig = new GameObject("test_cursor_rig");
+			var position = rig.AddComponent<HasDesiredPosition>();
+			cam.SetParent(rig.transform, true);
+			var cursor = new GameObject("test_cursor_manager").AddComponent<CursorManager>();
+			try
+			{
+				HostLines.Run("mouse 960 540", "hold Mouse0", "mouse 1260 540", "wait 2", "release Mouse0", "wait 1");
+				Assert.True(position.GetDesiredPosition().x < -1f);
+				Assert.Equal(0f, position.GetDesiredPosition().z, 3);
+				CursorManager.SetDesiredAvatarPosition(Vector3.one * -9999f);
+				HostLines.Run("mouse 1200 540", "key Mouse0", "wait 1");
+				Vector3 world = Camera.main.ScreenToWorldPoint(new Vector3(1200f, 540f, 0f));
+				Assert.Equal(world.x, CursorManager.GetDesiredAvatarPosition().x, 3);
+			}
+			finally
+			{
+				cam.SetParent(null, true);
+				Object.Destroy(rig);
+				Object.Destroy(cursor.gameObject);
+				HostLines.Run("mouse 5 5", "wait 1");
+			}
+		}
 	}
 }

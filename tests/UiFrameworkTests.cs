@@ -74,6 +74,35 @@ namespace Tests
 			Assert.Equal(0, ArborUIManager.NumMenusInStack("note"));
 		}
 
+		// J13: a searchable list hides the options the typed text doesn't match; a world-anchored menu follows its
+		// anchor and closes once the anchor is gone.
+		[Fact]
+		public void MenuListsFilterAndWorldMenusFollowTheirAnchor()
+		{
+			var options = new System.Collections.Generic.List<string> { "Apple", "Banana", "Apricot" };
+			ArborUIManager.SimpleMenu(null, options, new System.Collections.Generic.List<System.Action> { null, null, null }, "fruit", false, true, 0f, 0f, false, true);
+			HostLines.Run("wait 20", "type search_bar ap", "wait 2");
+			string screen = HostLines.Run("screen");
+			Assert.Contains("inner_text: Apple", screen);
+			Assert.Contains("inner_text: Apricot", screen);
+			Assert.DoesNotContain("Banana", screen);
+			ArborUIManager.CloseMenuStack("fruit");
+
+			var anchor = new GameObject("menu_anchor");
+			var config = new ArborMenuConfig { name = "anchored", anchored_to_world = true, transform_anchor = anchor.transform, width = 200f, height = 100f };
+			RectTransform menu = ArborUIManager.RequestMenu(config);
+			game.RunUntil(() => false, 40);
+			Vector2 at_origin = menu.anchoredPosition;
+			anchor.transform.position = new Vector3(2f, 0f, 0f);
+			game.RunUntil(() => false, 20);
+			Assert.True(menu.anchoredPosition.x > at_origin.x + 50f);
+			Object.Destroy(anchor);
+			game.RunUntil(() => false, 30);
+			Assert.Equal(0, ArborUIManager.NumMenusInStack("anchored"));
+			Assert.True(menu == null);
+			game.RunUntil(() => false, 30);
+		}
+
 		// J14: a popup's input is typed and submitted with its button; the value is kept and the popup slides away.
 		[Fact]
 		public void APopupInputIsTypedAndSubmitted()
@@ -113,6 +142,19 @@ namespace Tests
 			ToastCanvas.Request("Hello toast");
 			Assert.Contains("Text: Hello toast", HostLines.Run("wait 20", "screen"));
 			Assert.DoesNotContain("Hello toast", HostLines.Run("wait 120", "screen"));
+		}
+
+		// J15: a conditional toast block slides in, keeps its generated text while its condition holds, then slides out.
+		[Fact]
+		public void AConditionalToastBlockStaysWhileItsConditionHolds()
+		{
+			bool loading = true;
+			int percent = 10;
+			ToastBlock.CreateWithCondition("Loading...", 0f, _ => loading, null, () => "Loading " + percent + "%");
+			percent = 60;
+			Assert.Contains("Text:   Loading 60%", HostLines.Run("wait 60", "screen"));
+			loading = false;
+			Assert.True(game.RunUntil(() => Object.FindObjectOfType<ToastBlock>() == null, 60));
 		}
 
 		// J16: center text types its message letter by letter, holds it, fades, and the yielding caller goes on.
