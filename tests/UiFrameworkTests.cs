@@ -103,6 +103,27 @@ namespace Tests
 			game.RunUntil(() => false, 30);
 		}
 
+		// J13: a menu is dragged by its title bar, and a menu that persists its location opens again where it was left.
+		[Fact]
+		public void AMenuDraggedByItsTitleBarReopensWhereItWasLeft()
+		{
+			System.Func<RectTransform> open = () => ArborUIManager.RequestMenu(new ArborMenuConfig { name = "dragme", stack_name = "drag", persist_location = true, width = 400f, height = 300f });
+			RectTransform menu = open();
+			HostLines.Run("wait 30", "mouse 960 540");
+			GameObject bar = GameObject.Find("dragme/Title Bar");
+			UnityEngine.EventSystems.EventSystem.StandInPress(bar);
+			HostLines.Run("mouse 1060 490", "wait 2");
+			UnityEngine.EventSystems.EventSystem.StandInRelease(bar);
+			Assert.Equal(new Vector2(100f, -50f), menu.anchoredPosition);
+			ArborUIManager.CloseMenuStack("drag");
+			HostLines.Run("wait 30");
+			menu = open();
+			HostLines.Run("wait 30");
+			Assert.Equal(new Vector2(100f, -50f), menu.anchoredPosition);
+			ArborUIManager.CloseMenuStack("drag");
+			HostLines.Run("mouse 5 5", "wait 30");
+		}
+
 		// J14: a popup's input is typed and submitted with its button; the value is kept and the popup slides away.
 		[Fact]
 		public void APopupInputIsTypedAndSubmitted()
