@@ -14,6 +14,8 @@ namespace Host
 			if (Settings.resources_path == "") Settings.resources_path = FindResources();
 			SceneManager.activeSceneChanged += (old_scene, new_scene) => Settings.console.WriteLine("[scene] " + new_scene.name);
 			SceneManager.RegisterSceneBuilder("loading", BuildLoading);
+			SceneManager.RegisterSceneBuilder("title", BuildTitle);
+			SceneManager.RegisterSceneBuilder("mode_select", BuildModeSelect);
 			SceneManager.LoadNow("loading");
 		}
 
@@ -86,8 +88,9 @@ namespace Host
 			audio.AddComponent<AudioSource>();
 			audio.AddComponent<AudioSource>();
 			audio.AddComponent<ArborAudioManager2>();
+			BuildMenus();
 			BuildServices();
-			Manager<ArborConfigManager>("ArborConfigManager");
+			Inactive<ArborConfigManager>("ArborConfigManager", m => m.automatically_initialize = false).SetActive(true);
 		}
 	}
 }

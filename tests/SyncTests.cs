@@ -32,13 +32,14 @@ namespace Tests
 			}
 		}
 
-		// J4: with the server down, the cached config still loads.
+		// J1, J4: with the server down, the loading screen's network notice appears; after it the cached config loads.
 		[Fact]
 		public void WithTheServerDownTheCachedConfigLoads()
 		{
 			string data = Paths.Temp("data");
 			using (var server = new StandInServer()) Game.Run(server.url, data, initialized);
-			string output = Game.Run(Game.Offline, data, initialized);
+			string output = Game.Run(Game.Offline, data, "until Connected to internet", "wait 90", "screen", "click Gotcha", initialized);
+			Assert.Contains("Apologies! We're struggling with the network connection.", output);
 			Assert.Contains("Failed to download cloud version file", output);
 			Assert.Contains("All Initialization Complete", output);
 			Assert.DoesNotContain("failed to load texture from disk", output);

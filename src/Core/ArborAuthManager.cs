@@ -63,14 +63,14 @@ public static class ArborAuthManager
 			input_fields = { "Email", "Password" },
 			buttons = {
 				new StringFunctionPair("Sign In", delegate {
-					_Send(new CalmeTecAuthUserRequest(ArborNotificationPopup.GetPopupInputValue("Email"), ArborNotificationPopup.GetPopupInputValue("Password")), false);
+					_Send(new CalmeTecAuthUserRequest(ArborNotificationPopup.GetPopupInputValue("Email"), ArborNotificationPopup.GetPopupInputValue("Password")), false, true);
 				}),
 				new StringFunctionPair("Create Account", delegate {
-					_Send(new CalmeTecCreateUserRequest(ArborNotificationPopup.GetPopupInputValue("Email"), ArborNotificationPopup.GetPopupInputValue("Password")), false);
+					_Send(new CalmeTecCreateUserRequest(ArborNotificationPopup.GetPopupInputValue("Email"), ArborNotificationPopup.GetPopupInputValue("Password")), false, true);
 				}),
 				new StringFunctionPair("Play As Guest", delegate {
 					sign_in_ui_visible = false;
-					ArborEventBus.Publish(new EventGuestAuthRequested());
+					_SignInAsGuest(true);
 				}),
 				new StringFunctionPair("Skip", delegate {
 					sign_in_ui_visible = false;
@@ -88,36 +88,44 @@ public static class ArborAuthManager
 			input_fields = { "Email", "Password" },
 			buttons = {
 				new StringFunctionPair("Create Account", delegate {
-					_Send(new CalmeTecChangeUserCredentialsRequest(ArborNotificationPopup.GetPopupInputValue("Email"), ArborNotificationPopup.GetPopupInputValue("Password")), false);
+					_Send(new CalmeTecChangeUserCredentialsRequest(ArborNotificationPopup.GetPopupInputValue("Email"), ArborNotificationPopup.GetPopupInputValue("Password")), false, true);
 				}),
 				new StringFunctionPair("Later", null)
 			}
 		});
 	}
 
+	// LoadingManager asks every half second until signed in, when this device signed in before.
 	static void _OnGuestAuthRequested(EventGuestAuthRequested e)
 	{
-		if (request_in_flight || IsAuthorized())
+		if (request_in_flight || skipped || IsAuthorized())
 			return;
-		if (HasGuestCredentials())
-		{
-			_Send(new CalmeTecAuthUserRequest(PlayerPrefs.GetString(guest_email_pref_key, ""), PlayerPrefs.GetString(guest_password_pref_key, "")), true);
-		}
-		else if (ArborUserManager.DoesAccountExist())
+		if (!HasGuestCredentials() && ArborUserManager.DoesAccountExist())
 		{
 			// A registered account whose sign-in expired: the player has to sign in again.
 			RequestAuth();
+			return;
 		}
-		else
+		_SignInAsGuest(false);
+	}
+
+	// Signs in with the guest account kept on this device, or creates one with generated credentials.
+	static void _SignInAsGuest(bool from_popup)
+	{
+		if (request_in_flight)
+			return;
+		if (!HasGuestCredentials())
 		{
 			string guest_id = System.Guid.NewGuid().ToString("N");
 			PlayerPrefs.SetString(guest_email_pref_key, "guest-" + guest_id.Substring(0, 12) + "@guest.calmetec.example");
 			PlayerPrefs.SetString(guest_password_pref_key, guest_id);
-			_Send(new CalmeTecCreateUserRequest(PlayerPrefs.GetString(guest_email_pref_key, ""), guest_id), true);
+			_Send(new CalmeTecCreateUserRequest(PlayerPrefs.GetString(guest_email_pref_key, ""), guest_id), true, from_popup);
+			return;
 		}
+		_Send(new CalmeTecAuthUserRequest(PlayerPrefs.GetString(guest_email_pref_key, ""), PlayerPrefs.GetString(guest_password_pref_key, "")), true, from_popup);
 	}
 
-	static void _Send(CalmeTecHTTPRequest request, bool as_guest)
+	static void _Send(CalmeTecHTTPRequest request, bool as_guest, bool from_popup)
 	{
 		request_in_flight = true;
 		ArborWeb.RequestCalmeTec(request,
@@ -144,7 +152,13 @@ public static class ArborAuthManager
 			{
 				request_in_flight = false;
 				ArborDebug.LogWarning("[ArborAuthManager] Sign-in failed [" + code + "] " + msg);
-				if (!as_guest)
+				if (as_guest && code == 403)
+				{
+					// The server no longer knows this device's guest account: the next sign-in makes a new one, or the player signs in.
+					PlayerPrefs.DeleteKey(guest_email_pref_key);
+					PlayerPrefs.DeleteKey(guest_password_pref_key);
+				}
+				if (from_popup)
 				{
 					sign_in_ui_visible = false;
 					ArborPopupManager.Create("Sign-in failed (" + code + "). Please try again.");

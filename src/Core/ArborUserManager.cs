@@ -41,6 +41,15 @@ public static class ArborUserManager
 		PlayerPrefs.SetString(user_id_pref_key, user_id);
 		PlayerPrefs.SetString(user_name_pref_key, user_name ?? "");
 		PlayerPrefs.SetString(user_email_pref_key, user_email ?? "");
+		AnnounceIdentity();
+	}
+
+	// Once the signed-in identity is known (a sign-in now, or one kept from an earlier run at startup):
+	// published for the cloud save sync, and the inventory fetched for it.
+	public static void AnnounceIdentity()
+	{
+		if (!ArborAuthManager.IsAuthorized() || !DoesAccountExist())
+			return;
 		ArborEventBus.Publish(new EventPostUserIdentityEstablished());
 		NotifyOfPossibleInventoryChange();
 	}

@@ -331,6 +331,8 @@ public class ArborPlayerPrefs : MonoBehaviour
         } 
         instance = this;
         ArborGameObject.DontDestroyOnLoad(this.gameObject);
+        InitializeFromDisk();
+        ArborUserManager.AnnounceIdentity();
     }
 
     void Update()

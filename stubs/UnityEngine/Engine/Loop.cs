@@ -125,7 +125,7 @@ namespace UnityEngine.StandIn
 				var todo = Running().Where(b => !b.started).ToList();
 				if (todo.Count == 0) return;
 				foreach (var b in todo)
-					if (!b.started && !b.destroyed && b.isActiveAndEnabled) { b.started = true; Call(b, "Start"); }
+					if (!b.started && !b.destroyed && !b.gameObject.destroy_pending && b.isActiveAndEnabled) { b.started = true; Call(b, "Start"); }
 			}
 		}
 

@@ -37,7 +37,7 @@ public class TitleManager : MonoBehaviour
     }
 
     public static void WarningPrompt() {
-        if (in_development_warning_shown==false) {
+        if (in_development_warning_shown==false && !ArborPlayerPrefs.GetBool("visited_discord", false)) {
             // Do warning
             in_development_warning_shown = true;
             

@@ -38,6 +38,7 @@ public class ArborLuaManager : MonoBehaviour {
 
 		LuaScript._RegisterCustomTypes();
 		RegisterScriptInitializationProcessor(LuaScript._InitializeTDTScript);
+		ArborConfig.RegisterOnRefreshedCallback(_InitializeStartupScripts);
 
 
 		Script.GlobalOptions.RethrowExceptionNested = true;

@@ -43,6 +43,8 @@ public class LoadingManager : MonoBehaviour {
 
 		desired_loading_bar_dimensions = new Vector2(ArborConfig.GetCompletionPercentage() * loading_bar_max_width, loading_bar_rt.sizeDelta.y);
 		StartCoroutine(DoLoadingProcess());
+		StartCoroutine(DoLoadingAnimation());
+		ArborConfig.RegisterOnRefreshedCallback(_OnRefresh);
 	}
 
 	private int num_dots = 1;
