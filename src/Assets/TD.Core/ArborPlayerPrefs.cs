@@ -122,11 +122,12 @@ public class ArborPlayerPrefs : MonoBehaviour
 
         if(cloud_init_finished)
         {
+            string sent_data = data_to_commit;
             ContactArborCloudSync(
-                data_to_commit,
+                sent_data,
                 delegate(string msg, byte[] _)
                 {
-                    last_commit = data_to_commit;
+                    last_commit = sent_data;
                 },
                 delegate(string error, string msg, int code)
                 {
