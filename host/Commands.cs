@@ -24,8 +24,8 @@ namespace Host
 			if (frames_to_wait > 0) frames_to_wait--;
 			if (until_text != null)
 			{
-				if (output.SeenSinceMark(until_text)) until_text = null;
-				else if (--until_limit <= 0) { output.WriteLine("[host] gave up waiting for: " + until_text); until_text = null; }
+				if (output.SeenSinceMark(until_text)) { until_text = null; output.Mark(); }
+				else if (--until_limit <= 0) { output.WriteLine("[host] gave up waiting for: " + until_text); until_text = null; output.Mark(); }
 			}
 		}
 
@@ -34,7 +34,6 @@ namespace Host
 			string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
 			if (words.Length == 0 || words[0].StartsWith("#")) return;
 			string rest = string.Join(" ", words.Skip(1));
-			if (words[0] != "until") output.Mark();
 			switch (words[0])
 			{
 				case "wait":
@@ -44,7 +43,7 @@ namespace Host
 					until_limit = 3600;
 					if (words.Length > 2 && int.TryParse(words[1], out int limit)) { until_limit = limit; rest = string.Join(" ", words.Skip(2)); }
 					until_text = rest;
-					if (output.SeenSinceMark(until_text)) until_text = null;
+					if (output.SeenSinceMark(until_text)) { until_text = null; output.Mark(); }
 					break;
 				case "screen":
 					PrintScreen();

@@ -18,6 +18,8 @@ namespace Host
 			SceneManager.RegisterSceneBuilder("stage_select", BuildStageSelect);
 			SceneManager.RegisterSceneBuilder("lab_stageselect", BuildLabStageselect);
 			SceneManager.RegisterSceneBuilder("cutscene", BuildCutsceneScene);
+			SceneManager.RegisterSceneBuilder("title", BuildTitle);
+			SceneManager.RegisterSceneBuilder("mode_select", BuildModeSelect);
 			SceneManager.LoadNow("loading");
 		}
 
@@ -90,13 +92,12 @@ namespace Host
 			audio.AddComponent<AudioSource>();
 			audio.AddComponent<AudioSource>();
 			audio.AddComponent<ArborAudioManager2>();
+			BuildMenus();
 			BuildModes();
 			BuildServices();
 			BuildCutscene();
 			BuildDialogue();
-			BuildLoadingScreen();
-			BuildMuteButton();
-			Manager<ArborConfigManager>("ArborConfigManager");
+			Inactive<ArborConfigManager>("ArborConfigManager", m => m.automatically_initialize = false).SetActive(true);
 		}
 	}
 }

@@ -19,6 +19,13 @@ namespace Tests
 			Settings.console = TextWriter.Synchronized(log);
 			Host.Game.Start();
 			if (!RunUntil(() => ArborConfig.IsInitialized(), 20000)) throw new TimeoutException("config did not initialize:\n" + Log);
+			// The boot goes on through the pretitle cutscene (skipped here) to the title, where the tests start.
+			bool title = RunUntil(() =>
+			{
+				ArborEventBus.Publish(new EventCutsceneSkipRequest());
+				return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "title";
+			}, 3000);
+			if (!title) throw new TimeoutException("the title did not come:\n" + Log);
 		}
 
 		public string Log { get { return log.ToString(); } }
@@ -33,6 +40,13 @@ namespace Tests
 				Thread.Sleep(1);
 			}
 			return condition();
+		}
+
+		/// <summary>Loads a scene the way the game does and runs until it is the active one.</summary>
+		public void InScene(string scene)
+		{
+			UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
+			if (!RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == scene, 600)) throw new TimeoutException(scene);
 		}
 
 		public void Dispose() { server.Dispose(); }

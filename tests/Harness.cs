@@ -76,13 +76,17 @@ namespace Tests
 				p.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
 				p.BeginOutputReadLine();
 				p.BeginErrorReadLine();
-				foreach (string line in lines.Concat(new[] { "quit" })) p.StandardInput.WriteLine(line);
+				foreach (string line in lines.SelectMany(l => l == ToTitle ? to_title : new[] { l }).Concat(new[] { "quit" })) p.StandardInput.WriteLine(line);
 				p.StandardInput.Close();
 				if (!p.WaitForExit(180000)) { p.Kill(true); throw new TimeoutException("the game did not quit:\n" + output); }
 				p.WaitForExit();
 				lock (output) return output.ToString();
 			}
 		}
+
+		/// <summary>A line that stands for the way to the title: the pretitle cutscene clicked through (first start) or skipped (later starts).</summary>
+		public const string ToTitle = "<through the pretitle cutscene to the title>";
+		static readonly string[] to_title = { "until [cutscene] pretitle slide 1", "wait 60", "click skip_button", "wait 45", "click slide_1", "wait 45", "click slide_1", "wait 45", "click slide_1", "wait 45", "click slide_1", "until [scene] title" };
 
 		/// <summary>A server address where nothing listens.</summary>
 		public static string Offline { get { return "http://127.0.0.1:" + Paths.FreePort(); } }

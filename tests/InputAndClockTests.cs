@@ -137,6 +137,7 @@ namespace Tests
 		[Fact]
 		public void AWorldClickReachesTheClickableUnderIt()
 		{
+			game.InScene("cutscene");
 			GameObject box = GameObject.CreatePrimitive(PrimitiveType.Cube);
 			var button = box.AddComponent<BouncyButton>();
 			int downs = 0, ups = 0;

@@ -9,7 +9,7 @@ namespace Tests
 	public class StoryAudioTests
 	{
 		// The first start: sign in as a guest, then the pretitle cutscene plays once the config is in.
-		static readonly string[] first_start = { "until Refresh concluded", "wait 30", "click Play As Guest", "until pretitle lua_on_start", "wait 60" };
+		static readonly string[] first_start = { "until Refresh concluded", "wait 30", "until pretitle lua_on_start", "wait 60" };
 		static readonly string[] skip_pretitle = { "until pretitle lua_on_start", "wait 60", "click skip_button", "until pretitle lua_on_complete" };
 
 		static int Count(string text, string part) { return Regex.Matches(text, Regex.Escape(part)).Count; }
@@ -93,7 +93,7 @@ namespace Tests
 					"lua ArborSettings.Launch()", "wait 30", "click Audio Settings", "wait 30", "slide bgm_slider 0.25", "wait 90", "screen" }).ToArray());
 				Assert.Contains("bgm_text: Background Music (25%)", set);
 				// The mute button lives on the loading screen: pressed while the pretitle cutscene plays.
-				string again = Game.Run(server.url, data, "until pretitle lua_on_start", "click disable_audio_button", "wait 60", "click skip_button",
+				string again = Game.Run(server.url, data, "until pretitle lua_on_start", "click audio_button", "wait 60", "click skip_button",
 					"until pretitle lua_on_complete", "lua ArborAudioSettings.Launch()", "wait 30", "screen");
 				Assert.Contains("bgm_text: Background Music (25%)", again);
 				Assert.Contains("master_text: Master Audio (0%)", again);

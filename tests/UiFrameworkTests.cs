@@ -248,6 +248,7 @@ namespace Tests
 		[Fact]
 		public void ABouncyButtonGrowsOnHoverUnlessItsConditionFails()
 		{
+			game.InScene("cutscene");
 			GameObject box = GameObject.CreatePrimitive(PrimitiveType.Cube);
 			box.name = "bouncy_box";
 			var button = box.AddComponent<BouncyButton>();
