@@ -14,7 +14,12 @@ namespace Host
 			if (Settings.resources_path == "") Settings.resources_path = FindResources();
 			SceneManager.activeSceneChanged += (old_scene, new_scene) => Settings.console.WriteLine("[scene] " + new_scene.name);
 			SceneManager.RegisterSceneBuilder("loading", BuildLoading);
+			SceneManager.RegisterSceneBuilder("shop", BuildShop);
+			SceneManager.RegisterSceneBuilder("lab_3d_environment", BuildLab3DEnvironment);
+			SceneManager.RegisterSceneBuilder("lab_beatemup", BuildLabBeatemup);
+			SceneManager.RegisterSceneBuilder("lab_wave_generator", BuildLabWaveGenerator);
 			SceneManager.LoadNow("loading");
+			if (start_scene != null) LoadStartSceneAfterFirstFrame();
 		}
 
 		static string FindResources()

@@ -43,10 +43,12 @@ namespace Host
 
 		static bool TryFloat(string s, out float f) { return float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out f); }
 
-		/// <summary>The active object with that name (or path).</summary>
+		/// <summary>The active object with that name (or path), else the active button whose label reads that text.</summary>
 		static GameObject FindActive(string name)
 		{
-			return Loop.LiveGameObjects().FirstOrDefault(g => g.activeInHierarchy && g.name == name) ?? GameObject.Find(name);
+			return Loop.LiveGameObjects().FirstOrDefault(g => g.activeInHierarchy && g.name == name) ?? GameObject.Find(name)
+				?? Loop.LiveGameObjects().FirstOrDefault(g => g.activeInHierarchy && g.GetComponent<UnityEngine.UI.Button>() != null
+					&& g.GetComponentsInChildren<UnityEngine.UI.Text>().Any(t => t.text == name));
 		}
 
 		/// <summary>The camera the game's ClickManager raycasts through.</summary>

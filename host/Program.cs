@@ -19,6 +19,10 @@ namespace Host
 				if (args[i] == "--data" && i + 1 < args.Length) Settings.data_path = Path.GetFullPath(args[++i]);
 				else if (args[i] == "--server" && i + 1 < args.Length) Settings.server = args[++i].TrimEnd('/');
 				else if (args[i] == "--fast") fast = true;
+				else if (args[i] == "--scene" && i + 1 < args.Length) Game.start_scene = args[++i];
+				else if (args[i] == "--record") Game.playback_mode = ArborInputPlaybackMode.RECORD;
+				else if (args[i] == "--playback") Game.playback_mode = ArborInputPlaybackMode.PLAYBACK;
+				else if (args[i] == "--assets" && i + 1 < args.Length) Settings.assets_path = Path.GetFullPath(args[++i]);
 			}
 			Environment.SetEnvironmentVariable("ARBOR_SERVER", Settings.server);
 			var output = new Output(Console.Out);
@@ -50,6 +54,7 @@ namespace Host
 				long due = fast ? 1 : frame * 1000 / 60 - clock.ElapsedMilliseconds;
 				if (due > 0) Thread.Sleep((int)due);
 			}
+			Game.Quit();
 			output.Flush();
 			return 0;
 		}

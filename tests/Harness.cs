@@ -65,9 +65,12 @@ namespace Tests
 	/// <summary>Starts the game the way a user does (the host), types the lines, and returns what it printed.</summary>
 	public static class Game
 	{
-		public static string Run(string server_url, string data_dir, params string[] lines)
+		public static string Run(string server_url, string data_dir, params string[] lines) { return RunWith("", server_url, data_dir, lines); }
+
+		/// <summary>The same, with more command-line arguments for the host (e.g. "--scene lab_3d_environment", "testingmode").</summary>
+		public static string RunWith(string args, string server_url, string data_dir, params string[] lines)
 		{
-			var info = new ProcessStartInfo("dotnet", "\"" + Paths.Built("host", "host.dll") + "\" --fast --data \"" + data_dir + "\" --server " + server_url)
+			var info = new ProcessStartInfo("dotnet", "\"" + Paths.Built("host", "host.dll") + "\" --fast --data \"" + data_dir + "\" --server " + server_url + " " + args)
 			{ RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false, WorkingDirectory = Paths.repo };
 			using (var p = Process.Start(info))
 			{

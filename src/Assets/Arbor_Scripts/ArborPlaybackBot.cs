@@ -95,6 +95,7 @@ public class ArborPlaybackBot : MonoBehaviour {
 				// record the initial cursor position & key down state
 				var init_state = PlayerInputState.GetCurrentState();
 				previous_state = init_state;
+				recorded_data.initial_state = init_state;
 			}
 
 			if (current_mode == ArborInputPlaybackMode.PLAYBACK) {

@@ -17,6 +17,8 @@ namespace UnityEngine.StandIn
 		public static string data_path = Path.GetFullPath(Env("ARBOR_DATA", "arbor_data"));
 		/// <summary>The folder Resources.Load reads (src/Assets/Resources).</summary>
 		public static string resources_path = Env("ARBOR_RESOURCES", "");
+		/// <summary>Application.dataPath (the game's own folder): the folder above Resources unless set.</summary>
+		public static string assets_path = Env("ARBOR_ASSETS", "");
 		/// <summary>The stand-in server; the hosts the game names are mapped onto it.</summary>
 		public static string server = Env("ARBOR_SERVER", "http://127.0.0.1:5480").TrimEnd('/');
 		/// <summary>Print Debug.Log lines (warnings and errors always print).</summary>
@@ -82,7 +84,7 @@ namespace UnityEngine
 		}
 
 		public static string persistentDataPath { get { Directory.CreateDirectory(Settings.data_path); return Settings.data_path; } }
-		public static string dataPath { get { return Path.GetDirectoryName(Settings.resources_path.TrimEnd('/', '\\')); } }
+		public static string dataPath { get { return Settings.assets_path != "" ? Settings.assets_path : Path.GetDirectoryName(Settings.resources_path.TrimEnd('/', '\\')); } }
 		public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
 		public static string temporaryCachePath { get { return Path.Combine(persistentDataPath, "cache"); } }
 		public static bool isEditor { get { return false; } }

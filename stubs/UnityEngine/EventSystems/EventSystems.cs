@@ -88,6 +88,15 @@ namespace UnityEngine.EventSystems
 	{
 		public BaseInput inputOverride;
 		BaseInput default_input;
+		Vector2 last_pointer;
+		/// <summary>UI here has no geometry: a pointer that an override moves (a replay) leaves the UI object it was over, as the host's mouse lines do.</summary>
+		void Update()
+		{
+			if (inputOverride == null) return;
+			Vector2 pointer = inputOverride.mousePosition;
+			if (pointer != last_pointer) EventSystem.StandInExit();
+			last_pointer = pointer;
+		}
 		public BaseInput input
 		{
 			get

@@ -80,6 +80,8 @@ public class ArborGachaManager : MonoBehaviour
 
         while (!download_finished)
             yield return null;
+        if (new_card_data == null)
+            yield break; // refused (no premium currency) or failed: no cards, no vortex
 
         icons.Clear();
         Sprite currency_icon = ArborConfig.DBSprite("img_premium_currency_icon", "db_img");

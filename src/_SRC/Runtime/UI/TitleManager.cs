@@ -14,6 +14,8 @@ public class TitleManager : MonoBehaviour
     public static bool game_started_already;
     
     private Subscription<EventTitleProceedIntention> sub_EventTitleProceedIntention;
+    private Subscription<EventMouseDown> sub_EventMouseDown;
+    private bool leaving;
 
     // Start is called before the first frame update
     void Start()
@@ -30,6 +32,8 @@ public class TitleManager : MonoBehaviour
         StartCoroutine(DoDelayedTitleCall());
 
         sub_EventTitleProceedIntention = ArborEventBus.Subscribe<EventTitleProceedIntention>(_OnEventTitleProceedIntention);
+        // A tap anywhere (no menu open) proceeds, once: the first shows the warning, the next leaves for mode select.
+        sub_EventMouseDown = ArborEventBus.Subscribe<EventMouseDown>(e => { if (!leaving && !ArborUIManager.ExistsAnyView()) { leaving = in_development_warning_shown; WarningPrompt(); } });
     }
 
     void _OnEventTitleProceedIntention(EventTitleProceedIntention e) {
@@ -79,5 +83,6 @@ public class TitleManager : MonoBehaviour
 
     private void OnDestroy() {
         ArborEventBus.Unsubscribe(sub_EventTitleProceedIntention);
+        ArborEventBus.Unsubscribe(sub_EventMouseDown);
     }
 }

@@ -227,6 +227,10 @@ public class AuthorizationTestingNode : AIBotTestingNode
     }
     public override void OnUpdate()
     {
+        // Past sign-in as a guest once the delay is over (ArborAuthManager ignores repeats while a sign-in is out).
+        if (ArborTimeManager.GetTime()-began_dt>=waiting_delay) {
+            ArborEventBus.Publish(new EventGuestAuthRequested());
+        }
     }
 }
 
