@@ -34,7 +34,7 @@ namespace Host
 
 		static void BuildServices()
 		{
-			// PB:arbor_visualization_shape (range rings) and PB:stage_object (a tile: a cube "visuals/object").
+			// PB:arbor_visualization_shape (range rings) and PB:stage_object (a tile: a cube "visuals/object", where IsPlaceable looks).
 			bank_prefabs.Add(("arbor_visualization_shape", NewPrefab("arbor_visualization_shape", typeof(LineRenderer), typeof(VisibilityCircleManager))));
 			GameObject stage_object = NewPrefab("stage_object", typeof(StageObject));
 			GameObject tile = GameObject.CreatePrimitive(PrimitiveType.Cube);

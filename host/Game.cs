@@ -20,7 +20,12 @@ namespace Host
 			SceneManager.RegisterSceneBuilder("cutscene", BuildCutsceneScene);
 			SceneManager.RegisterSceneBuilder("title", BuildTitle);
 			SceneManager.RegisterSceneBuilder("mode_select", BuildModeSelect);
+			SceneManager.RegisterSceneBuilder("shop", BuildShop);
+			SceneManager.RegisterSceneBuilder("lab_3d_environment", BuildLab3DEnvironment);
+			SceneManager.RegisterSceneBuilder("lab_beatemup", BuildLabBeatemup);
+			SceneManager.RegisterSceneBuilder("lab_wave_generator", BuildLabWaveGenerator);
 			SceneManager.LoadNow("loading");
+			if (start_scene != null) LoadStartSceneAfterFirstFrame();
 		}
 
 		static string FindResources()
@@ -97,7 +102,8 @@ namespace Host
 			BuildServices();
 			BuildCutscene();
 			BuildDialogue();
-			Inactive<ArborConfigManager>("ArborConfigManager", m => m.automatically_initialize = false).SetActive(true);
+			// The loading screen starts the config load; a scene opened directly (--scene) has none, so the manager starts it itself.
+			Inactive<ArborConfigManager>("ArborConfigManager", m => m.automatically_initialize = start_scene != null).SetActive(true);
 		}
 	}
 }
