@@ -34,12 +34,12 @@ namespace Host
 
 		static void BuildServices()
 		{
-			// PB:arbor_visualization_shape (range rings) and PB:stage_object (a tile: a cube child "object").
+			// PB:arbor_visualization_shape (range rings) and PB:stage_object (a tile: a cube "visuals/object").
 			bank_prefabs.Add(("arbor_visualization_shape", NewPrefab("arbor_visualization_shape", typeof(LineRenderer), typeof(VisibilityCircleManager))));
 			GameObject stage_object = NewPrefab("stage_object", typeof(StageObject));
 			GameObject tile = GameObject.CreatePrimitive(PrimitiveType.Cube);
 			tile.name = "object";
-			tile.transform.SetParent(stage_object.transform, false);
+			tile.transform.SetParent(Child(stage_object, "visuals").transform, false);
 			tile.AddComponent<StageObjectVisuals>();
 			bank_prefabs.Add(("stage_object", stage_object));
 

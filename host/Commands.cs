@@ -64,6 +64,9 @@ namespace Host
 		void PrintScreen()
 		{
 			output.WriteLine("[screen] scene: " + SceneManager.GetActiveScene().name);
+			Camera cam = Camera.main;
+			if (cam != null && cam.transform.parent != null)
+				output.WriteLine("[screen] camera: at (" + cam.transform.position.x.ToString("0.0", System.Globalization.CultureInfo.InvariantCulture) + ", " + cam.transform.position.z.ToString("0.0", System.Globalization.CultureInfo.InvariantCulture) + ") size " + cam.orthographicSize.ToString("0.0", System.Globalization.CultureInfo.InvariantCulture));
 			foreach (GameObject go in Loop.LiveGameObjects().Where(g => g.activeInHierarchy))
 			{
 				if (!Visible(go)) continue;
@@ -75,7 +78,20 @@ namespace Host
 				if (!string.IsNullOrWhiteSpace(text)) output.WriteLine("[screen]   " + go.name + ": " + text.Replace("\n", " | "));
 				var button = go.GetComponent<UnityEngine.UI.Button>();
 				if (button != null && button.enabled) output.WriteLine("[screen]   [button] " + go.name);
+				if (!(go.transform is RectTransform)) PrintWorldObject(go);
 			}
+		}
+
+		/// <summary>A unit, tower or item in the world: its name, label, grid cell and hp.</summary>
+		void PrintWorldObject(GameObject go)
+		{
+			var data = go.GetComponent<HasData>();
+			string label = go.GetComponent<Selectable>() != null ? go.GetComponent<Selectable>().GetTooltip() : "";
+			if (go.GetComponent<IsItem>() != null && data != null && data.IsValid()) label = data.GetDatumString("display_name") + " x" + go.GetComponent<IsItem>().GetQuantity();
+			if (string.IsNullOrWhiteSpace(label)) return;
+			Vector3 p = go.transform.position;
+			string hp = data != null && data.IsValid() && data.HasDatum("hp") ? " hp " + data.GetDatumFloat("hp").ToString("0.#", System.Globalization.CultureInfo.InvariantCulture) + "/" + data.GetDatumFloat("max_hp").ToString("0.#", System.Globalization.CultureInfo.InvariantCulture) : "";
+			output.WriteLine("[screen]   [world] " + go.name + ": " + label.Replace("\n", " | ") + " at (" + Mathf.RoundToInt(p.x) + ", " + Mathf.RoundToInt(p.z) + ")" + hp);
 		}
 
 		/// <summary>False under a hidden canvas group or a disabled canvas.</summary>

@@ -14,6 +14,7 @@ namespace Host
 			if (Settings.resources_path == "") Settings.resources_path = FindResources();
 			SceneManager.activeSceneChanged += (old_scene, new_scene) => Settings.console.WriteLine("[scene] " + new_scene.name);
 			SceneManager.RegisterSceneBuilder("loading", BuildLoading);
+			SceneManager.RegisterSceneBuilder("gameplay", BuildGameplay);
 			SceneManager.LoadNow("loading");
 		}
 
@@ -86,7 +87,9 @@ namespace Host
 			audio.AddComponent<AudioSource>();
 			audio.AddComponent<AudioSource>();
 			audio.AddComponent<ArborAudioManager2>();
+			BuildGameplayPrefabs();
 			BuildServices();
+			BuildGameplayManagers();
 			Manager<ArborConfigManager>("ArborConfigManager");
 		}
 	}

@@ -46,7 +46,22 @@ namespace Host
 		/// <summary>The active object with that name (or path).</summary>
 		static GameObject FindActive(string name)
 		{
-			return Loop.LiveGameObjects().FirstOrDefault(g => g.activeInHierarchy && g.name == name) ?? GameObject.Find(name);
+			// "name#2": the second active object of that name (e.g. the second notepad line)
+			int hash = name.LastIndexOf('#');
+			if (hash > 0 && int.TryParse(name.Substring(hash + 1), out int n) && n >= 1)
+				return Loop.LiveGameObjects().Where(g => g.activeInHierarchy && g.name == name.Substring(0, hash)).Skip(n - 1).FirstOrDefault();
+			// of several with that name, one the player can see (not under a hidden canvas group) first
+			return Loop.LiveGameObjects().Where(g => g.activeInHierarchy && g.name == name).OrderBy(g => Hidden(g) ? 1 : 0).FirstOrDefault() ?? GameObject.Find(name);
+		}
+
+		static bool Hidden(GameObject go)
+		{
+			for (Transform t = go.transform; t != null; t = t.parent)
+			{
+				var group = t.GetComponent<CanvasGroup>();
+				if (group != null && group.enabled && (!group.blocksRaycasts || group.alpha <= 0.01f)) return true;
+			}
+			return false;
 		}
 
 		/// <summary>The camera the game's ClickManager raycasts through.</summary>

@@ -316,7 +316,7 @@ public class GameplayManager : MonoBehaviour
         {
             string key = card_info.card_type_id;
             var card_type = ArborCardManager.GetCardType(key);
-            if(card_type.tags.Contains("unit"))
+            if(card_type.tags.Contains("units"))
             {
                 int unit_id = int.Parse(card_type.attributes["id"], CultureInfo.InvariantCulture);
                 var pos_u = available_slots.Dequeue();
@@ -647,9 +647,9 @@ public class GameplayManager : MonoBehaviour
                 cam_container.GetComponent<LerpToDesiredZoom>().enabled = true;
             }
 
-            if(cam_container.GetComponent<LerpToDesiredZoom>() != null)
+            if(cam_container.GetComponent<LimitDesiredPositionToWithinCurrentStage>() != null)
             {
-                cam_container.GetComponent<LerpToDesiredZoom>().enabled = true;
+                cam_container.GetComponent<LimitDesiredPositionToWithinCurrentStage>().enabled = true;
             }
 
             if(cam_container.GetComponent<ChangeDesiredZoomWithScrollwheel>() != null)

@@ -11,12 +11,13 @@ namespace Tests
 	{
 		public readonly StandInServer server = new StandInServer();
 		readonly StringWriter log = new StringWriter();
+		readonly Host.Output output;
 
 		public BootedGame()
 		{
 			Settings.data_path = Paths.Temp("data");
 			Settings.server = server.url;
-			Settings.console = TextWriter.Synchronized(log);
+			Settings.console = output = new Host.Output(TextWriter.Synchronized(log));
 			Host.Game.Start();
 			if (!RunUntil(() => ArborConfig.IsInitialized(), 20000)) throw new TimeoutException("config did not initialize:\n" + Log);
 		}
@@ -33,6 +34,23 @@ namespace Tests
 				Thread.Sleep(1);
 			}
 			return condition();
+		}
+
+		/// <summary>Types input lines into the host as a player would (see README); returns what the game printed meanwhile.</summary>
+		public string Input(params string[] lines)
+		{
+			int start = log.GetStringBuilder().Length;
+			var commands = new Host.Commands(output);
+			foreach (string line in lines)
+			{
+				commands.Execute(line);
+				while (!commands.Ready)
+				{
+					Loop.Step();
+					commands.FrameDone();
+				}
+			}
+			lock (log) return log.GetStringBuilder().ToString(start, log.GetStringBuilder().Length - start);
 		}
 
 		public void Dispose() { server.Dispose(); }

@@ -10,7 +10,7 @@ public class IsDoorEntry : MonoBehaviour
 
     new string stage = "-1";
 
-    public static Vector2 GetPositionOfDoorEntry(string stage_id, int door_entry_id)
+    public static Vector3 GetPositionOfDoorEntry(string stage_id, int door_entry_id)
     {
         if (!_door_entries.ContainsKey(stage_id))
         {

@@ -150,12 +150,18 @@ public static class Stage
 		}
 
 		Transform container = TDUtilities.GetGameplayContainerTransform();
+		List<GameObject> old_objects = new List<GameObject>();
 		for(int i = container.childCount - 1; i >= 0; --i)
 		{
+			old_objects.Add(container.GetChild(i).gameObject);
 			GameObject.Destroy(container.GetChild(i).gameObject);
 		}
 		// let the old stage's markers unregister before the new ones register
-		yield return null;
+		do
+		{
+			yield return null;
+		}
+		while(old_objects.Exists(g => g != null));
 
 		layouts.Clear();
 		current_stage_id = stage_id;

@@ -133,7 +133,8 @@ namespace UnityEngine
 		{
 			if (name == null) return null;
 			string[] path = name.Trim('/').Split('/');
-			foreach (GameObject go in Loop.LiveGameObjects())
+			// Loaded scenes are searched before the DontDestroyOnLoad scene, as in Unity.
+			foreach (GameObject go in Loop.LiveGameObjects().OrderBy(g => g.transform.root.gameObject.scene_handle == SceneManagement.SceneManager.dont_destroy_scene ? 1 : 0))
 			{
 				if (!go.activeInHierarchy || go.name != path[path.Length - 1]) continue;
 				Transform t = go.transform;

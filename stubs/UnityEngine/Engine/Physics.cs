@@ -150,15 +150,16 @@ namespace UnityEngine
 				if (rb.useGravity) rb.velocity += gravity * step;
 				if (rb.velocity != Vector3.zero) rb.transform.position += rb.velocity * step;
 			}
-			var cols = All().ToList();
+			// bounds and bodies read once per step: the pair loop below is quadratic
+			var cols = All().Select(c => (collider: c, bounds: c.bounds, body: c.attachedRigidbody != null)).ToList();
 			var now = new HashSet<(Collider, Collider)>();
 			for (int i = 0; i < cols.Count; i++)
 				for (int j = i + 1; j < cols.Count; j++)
 				{
-					Collider a = cols[i], b = cols[j];
+					Collider a = cols[i].collider, b = cols[j].collider;
 					if (!a.isTrigger && !b.isTrigger) continue;
-					if (a.attachedRigidbody == null && b.attachedRigidbody == null) continue;
-					if (a.gameObject == b.gameObject || !a.bounds.Intersects(b.bounds)) continue;
+					if (!cols[i].body && !cols[j].body) continue;
+					if (a.gameObject == b.gameObject || !cols[i].bounds.Intersects(cols[j].bounds)) continue;
 					now.Add((a, b));
 				}
 			foreach (var pair in now) Notify(pair, touching.Contains(pair) ? "OnTriggerStay" : "OnTriggerEnter");

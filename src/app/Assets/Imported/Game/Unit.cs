@@ -190,7 +190,7 @@ public static class Unit {
 		char_anchor.SetParent(visuals, false);
 		GameObject character = new GameObject("character", typeof(SpriteRenderer), typeof(UnitCharacterVisuals));
 		character.transform.SetParent(char_anchor, false);
-		new GameObject("shadow").transform.SetParent(unit.transform, false);
+		new GameObject("shadow", typeof(SpriteRenderer)).transform.SetParent(unit.transform, false);
 
 		unit.AddComponent<HasData>().SetEntity(entity);
 		Rigidbody rb = unit.AddComponent<Rigidbody>();

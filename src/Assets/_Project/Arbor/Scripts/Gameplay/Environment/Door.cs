@@ -59,15 +59,15 @@ public class Door : MonoBehaviour {
         }
 
         // Move to door exit position.
-        Vector2 dest_pos = IsDoorEntry.GetPositionOfDoorEntry(stage_id, spawn_point_index);
+        Vector3 dest_pos = IsDoorEntry.GetPositionOfDoorEntry(stage_id, spawn_point_index);
         unit_t.position = dest_pos;
 
         if(player) {
 
             CursorManager.SetDesiredAvatarPosition(dest_pos);
-            Camera.main.transform.position = new Vector3(dest_pos.x, dest_pos.y, Camera.main.transform.position.z);
+            Camera.main.transform.parent.position = dest_pos - Camera.main.transform.parent.forward * 15f;
 
-            Camera.main.GetComponent<HasDesiredPosition>().SetDesiredPosition(dest_pos);
+            Camera.main.transform.parent.GetComponent<HasDesiredPosition>().SetDesiredPosition(dest_pos - Camera.main.transform.parent.forward * 15f);
             Stage.SetCurrentStageID(stage_id);
             // Transition to visible again.
             while(area_transition_panel_cg.alpha > 0.0f) {
