@@ -24,6 +24,7 @@ namespace Host
 			SceneManager.RegisterSceneBuilder("lab_3d_environment", BuildLab3DEnvironment);
 			SceneManager.RegisterSceneBuilder("lab_beatemup", BuildLabBeatemup);
 			SceneManager.RegisterSceneBuilder("lab_wave_generator", BuildLabWaveGenerator);
+			SceneManager.RegisterSceneBuilder("gameplay", BuildGameplay);
 			SceneManager.LoadNow("loading");
 			if (start_scene != null) LoadStartSceneAfterFirstFrame();
 		}
@@ -99,9 +100,10 @@ namespace Host
 			audio.AddComponent<ArborAudioManager2>();
 			BuildMenus();
 			BuildModes();
+			BuildGameplayPrefabs();
 			BuildServices();
 			BuildCutscene();
-			BuildDialogue();
+			BuildGameplayManagers();
 			// The loading screen starts the config load; a scene opened directly (--scene) has none, so the manager starts it itself.
 			Inactive<ArborConfigManager>("ArborConfigManager", m => m.automatically_initialize = start_scene != null).SetActive(true);
 		}
