@@ -17,6 +17,7 @@ namespace Tests
 		{
 			Settings.data_path = Paths.Temp("data");
 			Settings.server = server.url;
+			Environment.SetEnvironmentVariable("ARBOR_SERVER", server.url);
 			Settings.console = output = new Host.Output(TextWriter.Synchronized(log));
 			Host.Game.Start();
 			if (!RunUntil(() => ArborConfig.IsInitialized(), 20000)) throw new TimeoutException("config did not initialize:\n" + Log);
@@ -47,6 +48,7 @@ namespace Tests
 		public void InScene(string scene)
 		{
 			UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
+			Loop.Step();
 			if (!RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == scene, 600)) throw new TimeoutException(scene);
 		}
 

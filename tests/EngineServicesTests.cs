@@ -21,20 +21,20 @@ namespace Tests
 		{
 			EntityInfo announced = null;
 			var sub = ArborEventBus.Subscribe<EventEntityCreated>(e => announced = e.entity_info);
-			EntityInfo hero = EntityInfo.Create("i34_hero", new Dictionary<string, string> { { "hp", "50" }, { "max_hp", "100" } });
+			EntityInfo hero = EntityInfo.Create("i34_hero", new Dictionary<string, string> { { "mana", "50" }, { "max_mana", "100" } });
 			ArborEventBus.Unsubscribe(sub);
 			Assert.Same(hero, announced);
 
-			hero.SetDatum("hp", 150f);
-			Assert.Equal(100f, hero.GetDatumFloat("hp"));
-			hero.SetPersistDatum("hp");
+			hero.SetDatum("mana", 150f);
+			Assert.Equal(100f, hero.GetDatumFloat("mana"));
+			hero.SetPersistDatum("mana");
 
 			string change = null;
-			hero.RegisterForDatumChangeCallback("hp", (now, before, key) => change = key + ":" + before + "->" + now);
+			hero.RegisterForDatumChangeCallback("mana", (now, before, key) => change = key + ":" + before + "->" + now);
 			DynValue halve = ArborLuaManager.ExecuteLuaScript("return function(old, new) if new < old then return old - (old - new) / 2 end return new end");
-			hero.RegisterSetValueInterrupt("hp", halve.Function.GetDelegate());
-			hero.SetDatum("hp", 80f);
-			Assert.Equal(90f, hero.GetDatumFloat("hp"));
+			hero.RegisterSetValueInterrupt("mana", halve.Function.GetDelegate());
+			hero.SetDatum("mana", 80f);
+			Assert.Equal(90f, hero.GetDatumFloat("mana"));
 			Assert.Equal("i34_hero:100->90", change);
 
 			hero.RegisterGetValueInterrupt("atk", new DelegateStringStringParam(v => (float.Parse(v) * 2f).ToString()));
@@ -44,8 +44,8 @@ namespace Tests
 			hero.DestroyEntity();
 			Assert.False(EntityInfo.DoesEntityExist("i34_hero"));
 			Assert.False(hero.IsValid());
-			EntityInfo again = EntityInfo.Create("i34_hero", new Dictionary<string, string> { { "hp", "10" }, { "max_hp", "100" } });
-			Assert.Equal(90f, again.GetDatumFloat("hp"));
+			EntityInfo again = EntityInfo.Create("i34_hero", new Dictionary<string, string> { { "mana", "10" }, { "max_mana", "100" } });
+			Assert.Equal(90f, again.GetDatumFloat("mana"));
 			Assert.Equal("", again.GetDatumString("atk"));
 			again.DestroyEntity();
 		}
@@ -54,6 +54,7 @@ namespace Tests
 		[Fact]
 		public void ParallaxFollowsTheCameraByItsFactor()
 		{
+			game.InScene("cutscene");
 			Transform cam = Camera.main.transform;
 			Vector3 cam_start = cam.position;
 			var layer = new GameObject("test_parallax_layer");
@@ -80,6 +81,7 @@ namespace Tests
 		[Fact]
 		public void FrameFitsOnLoadAndAnchorsFollowTheTopLeft()
 		{
+			game.InScene("cutscene");
 			Camera cam = Camera.main;
 			float size = cam.orthographicSize;
 			var anchored = new GameObject("test_anchored");

@@ -116,8 +116,11 @@ namespace Tests
 
 				EntityInfo entity = unit.GetComponent<HasData>().GetEntity();
 				Dictionary<string, string> row = ArborConfig.ParseLargeDatabase("units")[2];
-				foreach (string column in row.Keys.Where(k => k != "hp"))
+				// The stats the `stats` sheet defines grow with the rank (EntityProgressionManager); the other columns are the sheet's.
+				var stats = ArborConfig.ParseLargeDatabaseSTR("stats").Keys;
+				foreach (string column in row.Keys.Where(k => !stats.Contains(k)))
 					Assert.Equal(row[column], entity.GetDatumString(column));
+				Assert.True(entity.GetDatumFloat("atk") > float.Parse(row["atk"], System.Globalization.CultureInfo.InvariantCulture));
 				Assert.Equal(entity.GetDatumFloat("max_hp"), entity.GetDatumFloat("hp"));
 				Assert.Equal(3, entity.GetDatumInt("rank"));
 				Assert.Equal("enemy", unit.GetComponent<HasTeam>().GetTeamName());

@@ -16,19 +16,17 @@ public static class SceneTransitionManager
 		return SceneManager.GetActiveScene().name;
 	}
 
-	// A request made while another transition runs is dropped, unless force is set.
-	public static void RequestSceneTransitionFade(string scene_name, DelegateVoidNoParam on_done = null, bool force = false)
+	// A request made while another transition runs starts once that one has finished.
+	// from_player: the callers pass true when a player's action asked for the change; the fade is the same.
+	public static void RequestSceneTransitionFade(string scene_name, DelegateVoidNoParam on_done = null, bool from_player = false)
 	{
-		if (transitioning && !force)
-		{
-			ArborDebug.LogWarning("[SceneTransitionManager] Ignoring transition to [" + scene_name + "]; a transition is already running.");
-			return;
-		}
 		ArborCoroutine.ArborStartCoroutine(DoTransition(scene_name, on_done));
 	}
 
 	static IEnumerator DoTransition(string scene_name, DelegateVoidNoParam on_done)
 	{
+		while (transitioning)
+			yield return null;
 		transitioning = true;
 		CanvasGroup fade = GetFade();
 		yield return Fade(fade, 1f);
