@@ -88,6 +88,7 @@ namespace Host
 			audio.AddComponent<AudioSource>();
 			audio.AddComponent<ArborAudioManager2>();
 			BuildGameplayPrefabs();
+			BuildCombatPrefabs();
 			BuildServices();
 			BuildGameplayManagers();
 			Manager<ArborConfigManager>("ArborConfigManager");

@@ -246,6 +246,11 @@ public class GameplayManager : MonoBehaviour
             SpawnStartingCurrencyDrop();
         }
 
+        if(config.use_player_cards)
+        {
+            TowerSelectionGameplayPane.InitItemsTowerConstruction();
+        }
+
         EntityInfo player_entity = Unit.GetEntityForPlayer();
         if(player_entity.GetDatumFloat("hp") <= 0)
         {

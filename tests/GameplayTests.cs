@@ -279,12 +279,12 @@ namespace Tests
 			Vector3 start = rig.position;
 			game.Input("hold RightArrow", "wait 10", "release RightArrow", "wait 60");
 			Assert.True(rig.position.x > start.x + 0.5f);
-			game.Input("hold RightArrow", "wait 300", "release RightArrow", "wait 60");
+			game.Input("hold RightArrow", "wait 150", "release RightArrow", "wait 40");
 			float view_width = Camera.main.orthographicSize * 2f * Screen.width / Screen.height;
 			float x_max = Stage.GetCurrentStageDimensions().x - view_width / 2f + 5f;
 			Assert.Equal(x_max, rig.GetComponent<HasDesiredPosition>().GetDesiredPosition().x, 1);
 			Assert.Equal(x_max, rig.position.x, 1);
-			game.Input("hold LeftArrow", "wait 300", "release LeftArrow", "wait 60");
+			game.Input("hold LeftArrow", "wait 150", "release LeftArrow", "wait 40");
 			Assert.Equal(view_width / 2f - 5f, rig.position.x, 1);
 			float zoom = Camera.main.orthographicSize;
 			game.Input("scroll -240", "wait 60");

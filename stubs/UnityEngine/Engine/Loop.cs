@@ -40,17 +40,24 @@ namespace UnityEngine.StandIn
 		internal static void Register(GameObject go) { if (!roots.Contains(go)) roots.Add(go); }
 		internal static void Unregister(GameObject go) { roots.Remove(go); }
 
+		/// <summary>Every live object, roots in creation order, each followed by its subtree (a snapshot: safe to change the world while iterating).</summary>
 		public static IEnumerable<GameObject> LiveGameObjects()
 		{
-			foreach (GameObject root in roots.ToList())
-				foreach (GameObject go in Walk(root)) yield return go;
+			var all = new List<GameObject>();
+			foreach (GameObject root in roots.ToList()) Collect(root, all);
+			return all;
 		}
 		static IEnumerable<GameObject> Walk(GameObject go)
 		{
-			if (go.destroyed) yield break;
-			yield return go;
-			foreach (Transform c in go.transform.children.ToList())
-				foreach (var d in Walk(c.gameObject)) yield return d;
+			var all = new List<GameObject>();
+			Collect(go, all);
+			return all;
+		}
+		static void Collect(GameObject go, List<GameObject> into)
+		{
+			if (go.destroyed) return;
+			into.Add(go);
+			foreach (Transform c in go.transform.children) Collect(c.gameObject, into);
 		}
 		internal static IEnumerable<GameObject> Roots(int scene_handle) { return roots.Where(r => !r.destroyed && r.scene_handle == scene_handle).ToList(); }
 

@@ -27,9 +27,13 @@ namespace UnityEngine
 		{
 			get
 			{
-				Vector3 s = Vector3.Scale(size, transform.lossyScale);
-				Vector3 r = transform.rotation * s;
-				return new Bounds(transform.TransformPoint(center), new Vector3(Mathf.Abs(r.x), Mathf.Abs(r.y), Mathf.Abs(r.z)));
+				// the world box of the collider: its centre, and the extent of the transformed box along each axis
+				Matrix4x4 m = transform.localToWorldMatrix;
+				Vector3 extent = new Vector3(
+					Mathf.Abs(m.m00) * size.x + Mathf.Abs(m.m01) * size.y + Mathf.Abs(m.m02) * size.z,
+					Mathf.Abs(m.m10) * size.x + Mathf.Abs(m.m11) * size.y + Mathf.Abs(m.m12) * size.z,
+					Mathf.Abs(m.m20) * size.x + Mathf.Abs(m.m21) * size.y + Mathf.Abs(m.m22) * size.z);
+				return new Bounds(m.MultiplyPoint(center), extent);
 			}
 		}
 	}

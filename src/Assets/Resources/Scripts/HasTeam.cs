@@ -165,6 +165,8 @@ public class HasTeam : MonoBehaviour
 
     }
 
+    string registered_team;
+
     private void _RegisterTeamMember(string team_name)
     {
         if (team_name == null)
@@ -180,6 +182,7 @@ public class HasTeam : MonoBehaviour
             _teams[team_name] = new List<HasTeam>();
         }
         _teams[team_name].Add(this);
+        registered_team = team_name;
         if (!_opponents.ContainsKey(team_name))
         {
             _opponents[team_name] = new List<HasTeam>();
@@ -240,6 +243,7 @@ public class HasTeam : MonoBehaviour
 
     private void OnDisable()
     {
-        _UnregisterTeamMember(GetTeamName());
+        // a knocked-out unit's entity is gone before its view, so its team is the one it registered with
+        _UnregisterTeamMember(_entity != null && _entity.IsValid() ? GetTeamName() : registered_team);
     }
 }

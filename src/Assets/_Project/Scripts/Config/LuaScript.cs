@@ -51,6 +51,9 @@ public class LuaScript : MonoBehaviour {
 		script.Globals["CutsceneManager"] = new ArborCutsceneManagerLuaProxy();
 		script.Globals["DialogueManager"] = new ArborDialogueManagerLuaProxy();
 
+		ApplyParams(script);
+		script.DoString(script_text);
+
 		// Caching the beginning protos to avoid the overhead of grabbing them out of the globals object every frame
 		awake_function = script.Globals["Awake"];
 		start_function = script.Globals["Start"];
@@ -60,9 +63,6 @@ public class LuaScript : MonoBehaviour {
 		update_function = script.Globals["Update"];
 		fixed_update_function = script.Globals["FixedUpdate"];
 		late_update_function = script.Globals["LateUpdate"];
-
-		ApplyParams(script);
-		script.DoString(script_text);
 	}
 
 	public static void _RegisterCustomTypes() {
@@ -129,6 +129,9 @@ public class LuaScript : MonoBehaviour {
 
 	void _OnConfigRefresh() {
 		Initialize();
+		if (awake_function != null) {
+			script.Call(awake_function);
+		}
 		if (start_function != null) {
 			script.Call(start_function);
 		}
