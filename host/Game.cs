@@ -101,6 +101,7 @@ namespace Host
 			BuildMenus();
 			BuildModes();
 			BuildGameplayPrefabs();
+			BuildCombatPrefabs();
 			BuildServices();
 			BuildCutscene();
 			BuildGameplayManagers();
