@@ -52,7 +52,6 @@ public class HasTeam : MonoBehaviour
         {
             return new List<HasTeam>();
         }
-        _teams[team_name].RemoveAll(member => member == null); // a member whose entity went first is never unregistered
         return _teams[team_name];
     }
 
@@ -90,7 +89,6 @@ public class HasTeam : MonoBehaviour
         {
             return new List<HasTeam>();
         }
-        _opponents[team_name].RemoveAll(member => member == null);
         return _opponents[team_name];
     }
 
