@@ -21,6 +21,7 @@ namespace Host
 			SceneManager.RegisterSceneBuilder("title", BuildTitle);
 			SceneManager.RegisterSceneBuilder("mode_select", BuildModeSelect);
 			SceneManager.RegisterSceneBuilder("shop", BuildShop);
+			SceneManager.RegisterSceneBuilder("card_select", BuildCardSelect);
 			SceneManager.RegisterSceneBuilder("lab_3d_environment", BuildLab3DEnvironment);
 			SceneManager.RegisterSceneBuilder("lab_beatemup", BuildLabBeatemup);
 			SceneManager.RegisterSceneBuilder("lab_wave_generator", BuildLabWaveGenerator);
@@ -99,6 +100,7 @@ namespace Host
 			audio.AddComponent<ArborAudioManager2>();
 			BuildMenus();
 			BuildModes();
+			BuildResults();
 			BuildServices();
 			BuildCutscene();
 			BuildDialogue();

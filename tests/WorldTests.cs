@@ -116,7 +116,7 @@ namespace Tests
 
 				EntityInfo entity = unit.GetComponent<HasData>().GetEntity();
 				Dictionary<string, string> row = ArborConfig.ParseLargeDatabase("units")[2];
-				foreach (string column in row.Keys.Where(k => k != "hp"))
+				foreach (string column in row.Keys.Where(k => k != "hp" && !Stat.Exists(k))) // ranked stats follow their equation (StatsTests)
 					Assert.Equal(row[column], entity.GetDatumString(column));
 				Assert.Equal(entity.GetDatumFloat("max_hp"), entity.GetDatumFloat("hp"));
 				Assert.Equal(3, entity.GetDatumInt("rank"));

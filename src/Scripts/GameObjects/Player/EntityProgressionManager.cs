@@ -69,7 +69,7 @@ public class EntityProgressionManager : MonoBehaviour {
 				RankUpEntity(EntityInfo.GetInstance(e.entity_key));
 			}
 
-			Item.ChangeItemInInventory(entity, 14, -coins_to_pay);
+			Item.ChangeItemInInventory(Unit.GetEntityForPlayer(), 14, -coins_to_pay);
 		}
 	}
 
