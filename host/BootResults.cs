@@ -1,5 +1,5 @@
-// The end screens and progression in the first scene: the results (continue / give up) screen, the game-over screen and
-// EntityProgressionManager (rank ups); and the prefabs of the card loadout and the unit stat panel.
+// The end screens in the first scene: the results (continue / give up) screen and the game-over screen; and the prefabs
+// of the card loadout and the unit stat panel (EntityProgressionManager, for rank ups, is built with the gameplay managers).
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -17,7 +17,7 @@ namespace Host
 			return rt.gameObject;
 		}
 
-		/// <summary>The screens' `Canvas` (1920x1080) with its `blur_cover`, whose material takes the blur size.</summary>
+		/// <summary>The screens' `Canvas` (1920x1080) with its `blur_cover`, whose material takes the blur size, and `cover_image`, which it returns.</summary>
 		static GameObject EndScreenCanvas(GameObject screen)
 		{
 			GameObject canvas = Child(screen, "Canvas", typeof(RectTransform), typeof(Canvas), typeof(CanvasScaler));
@@ -26,8 +26,8 @@ namespace Host
 			GameObject blur = FullScreen(canvas, "blur_cover", typeof(Image), typeof(CanvasGroup));
 			blur.GetComponent<Image>().material = new Material(Shader.Find("blur")) { name = "blur" };
 			blur.GetComponent<CanvasGroup>().alpha = 0f;
-			FullScreen(canvas, "cover_image", typeof(Image), typeof(CanvasGroup));
-			return canvas;
+			// The screen's texts lie on the cover, so they fade with it.
+			return FullScreen(canvas, "cover_image", typeof(Image), typeof(CanvasGroup));
 		}
 
 		/// <summary>Called before BuildServices (which makes PrefabBank from bank_prefabs).</summary>
@@ -35,12 +35,13 @@ namespace Host
 		{
 			// ResultsScreenManager: the defeat screen with the character's pose, the lives left and the continue / give-up choice.
 			GameObject results = Inactive<ResultsScreenManager>("ResultsScreenManager", r => r.ease_visible_curve = Ease("out"));
-			GameObject canvas = EndScreenCanvas(results);
+			GameObject cover = EndScreenCanvas(results);
+			GameObject canvas = cover.transform.parent.gameObject;
 			GameObject effects = FullScreen(canvas, "gameover_effects", typeof(Image), typeof(CanvasGroup));
 			effects.GetComponent<CanvasGroup>().alpha = 0f;
 			Panel(canvas, "character_image", typeof(Image), typeof(CanvasGroup)).sizeDelta = new Vector2(600f, 800f);
-			UIText(canvas, "primary_result_text", "Defeat").GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, 400f);
-			UIText(canvas, "results_text").GetComponent<RectTransform>().anchoredPosition = new Vector2(-500f, 0f);
+			UIText(cover, "primary_result_text", "Defeat").GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, 400f);
+			UIText(cover, "results_text").GetComponent<RectTransform>().anchoredPosition = new Vector2(-500f, 0f);
 			GameObject options = Panel(canvas, "continue_options").gameObject;
 			options.GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, -350f);
 			Panel(options, "continue_lives_icon", typeof(Image)).sizeDelta = new Vector2(64f, 64f);
@@ -56,14 +57,13 @@ namespace Host
 
 			// GameOverScreenManager: the game-over face, the background and the game-over count.
 			GameObject game_over = Inactive<GameOverScreenManager>("GameOverScreenManager", g => g.ease_visible_curve = Ease("out"));
-			canvas = EndScreenCanvas(game_over);
+			cover = EndScreenCanvas(game_over);
+			canvas = cover.transform.parent.gameObject;
 			Panel(canvas, "character_image", typeof(Image), typeof(CanvasGroup)).sizeDelta = new Vector2(600f, 600f);
-			UIText(canvas, "primary_result_text", "Game Over").GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, 400f);
+			UIText(cover, "primary_result_text", "Game Over").GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, 400f);
 			UIText(canvas, "game_over_counter_label", "Game Overs", typeof(CanvasGroup)).GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, -300f);
 			UIText(canvas, "game_over_counter", "", typeof(CanvasGroup), typeof(HookesScale)).GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, -380f);
 			game_over.SetActive(true);
-
-			Manager<EntityProgressionManager>("EntityProgressionManager");
 
 			// PB:card_view: a card of the loadout picker (and the tower pane): frame, cost and the entity's icon.
 			GameObject card = NewPrefab("card_view", typeof(RectTransform), typeof(Image), typeof(Button), typeof(CardButton));

@@ -21,6 +21,7 @@ namespace Host
 			SceneManager.RegisterSceneBuilder("title", BuildTitle);
 			SceneManager.RegisterSceneBuilder("mode_select", BuildModeSelect);
 			SceneManager.RegisterSceneBuilder("shop", BuildShop);
+			SceneManager.RegisterSceneBuilder("gameplay", BuildGameplay);
 			SceneManager.RegisterSceneBuilder("card_select", BuildCardSelect);
 			SceneManager.RegisterSceneBuilder("lab_3d_environment", BuildLab3DEnvironment);
 			SceneManager.RegisterSceneBuilder("lab_beatemup", BuildLabBeatemup);
@@ -101,9 +102,11 @@ namespace Host
 			BuildMenus();
 			BuildModes();
 			BuildResults();
+			BuildGameplayPrefabs();
 			BuildServices();
 			BuildCutscene();
 			BuildDialogue();
+			BuildGameplayManagers();
 			// The loading screen starts the config load; a scene opened directly (--scene) has none, so the manager starts it itself.
 			Inactive<ArborConfigManager>("ArborConfigManager", m => m.automatically_initialize = start_scene != null).SetActive(true);
 		}

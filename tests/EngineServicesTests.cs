@@ -54,6 +54,7 @@ namespace Tests
 		[Fact]
 		public void ParallaxFollowsTheCameraByItsFactor()
 		{
+			if (SceneManager.GetActiveScene().name != "title") game.InScene("title"); // a still camera, not a stage's moving rig
 			Transform cam = Camera.main.transform;
 			Vector3 cam_start = cam.position;
 			var layer = new GameObject("test_parallax_layer");
@@ -80,6 +81,7 @@ namespace Tests
 		[Fact]
 		public void FrameFitsOnLoadAndAnchorsFollowTheTopLeft()
 		{
+			if (SceneManager.GetActiveScene().name != "title") game.InScene("title"); // a still camera, not a stage's moving rig
 			Camera cam = Camera.main;
 			float size = cam.orthographicSize;
 			var anchored = new GameObject("test_anchored");

@@ -91,6 +91,7 @@ public class EntityProgressionManager : MonoBehaviour {
 		}
 
 		foreach (string stat_id in stats_with_progression) {
+			bool has_base = true;
 			MoonSharp.Interpreter.DynValue ret = ArborLuaManager.ExecuteLuaScript(Stat.GetDatumForStat(stat_id, _prog_stat_lua_datum),
 				"stat_progression_" + stat_id,
 				(script) => {
@@ -99,6 +100,7 @@ public class EntityProgressionManager : MonoBehaviour {
 						string datum_val = Unit.GetDatumForUnitType(entity.GetDatumInt("id"), stat_id);
 						if (datum_val == null || datum_val == "") {
 							//this is actually really noisy if the person isn't using a stat equation
+							has_base = false;
 							return;
 						}
 						script.Globals["base"] = (object)float.Parse(datum_val, CultureInfo.InvariantCulture);
@@ -109,6 +111,9 @@ public class EntityProgressionManager : MonoBehaviour {
 
 				});
 			
+			if (!has_base) {
+				continue;
+			}
 			float old_val = entity.GetDatumFloat(stat_id);
 			entity.SetDatum(stat_id, (float)ret.Number);
 		}		
