@@ -6,6 +6,14 @@ namespace Host
 {
 	public static partial class Game
 	{
+		/// <summary>A child with a RectTransform and the given components.</summary>
+		static RectTransform Panel(GameObject parent, string name, params System.Type[] components)
+		{
+			var types = new System.Collections.Generic.List<System.Type> { typeof(RectTransform) };
+			types.AddRange(components);
+			return Child(parent, name, types.ToArray()).GetComponent<RectTransform>();
+		}
+
 		/// <summary>Sets a [SerializeField] private field, as Unity's inspector does.</summary>
 		static void SetSerialized(Component component, string field, object value)
 		{

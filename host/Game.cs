@@ -21,10 +21,11 @@ namespace Host
 			SceneManager.RegisterSceneBuilder("title", BuildTitle);
 			SceneManager.RegisterSceneBuilder("mode_select", BuildModeSelect);
 			SceneManager.RegisterSceneBuilder("shop", BuildShop);
+			SceneManager.RegisterSceneBuilder("gameplay", BuildGameplay);
+			SceneManager.RegisterSceneBuilder("card_select", BuildCardSelect);
 			SceneManager.RegisterSceneBuilder("lab_3d_environment", BuildLab3DEnvironment);
 			SceneManager.RegisterSceneBuilder("lab_beatemup", BuildLabBeatemup);
 			SceneManager.RegisterSceneBuilder("lab_wave_generator", BuildLabWaveGenerator);
-			SceneManager.RegisterSceneBuilder("gameplay", BuildGameplay);
 			SceneManager.LoadNow("loading");
 			if (start_scene != null) LoadStartSceneAfterFirstFrame();
 		}
@@ -100,6 +101,7 @@ namespace Host
 			audio.AddComponent<ArborAudioManager2>();
 			BuildMenus();
 			BuildModes();
+			BuildResults();
 			BuildGameplayPrefabs();
 			BuildCombatPrefabs();
 			BuildServices();

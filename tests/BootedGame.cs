@@ -28,6 +28,7 @@ namespace Tests
 				return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "title";
 			}, 3000);
 			if (!title) throw new TimeoutException("the title did not come:\n" + Log);
+			RunUntil(() => false, 30); // its fade in ends (a scene requested while it runs is dropped)
 		}
 
 		public string Log { get { return log.ToString(); } }

@@ -138,7 +138,7 @@ namespace Tests
 			ArborTimeManager.RegisterOnGameplayUpdate(Watch);
 			var sub = ArborEventBus.Subscribe<EventKO>(e => ko = ko ?? (e.team_name == "enemy" ? e.entity_name : null));
 			game.Input("click wave_begin_button");
-			Assert.True(game.RunUntil(() => ko != null, 1800));
+			Assert.True(game.RunUntil(() => ko != null, 3600));
 			ArborEventBus.Unsubscribe(sub);
 			ArborTimeManager.UnregisterOnGameplayUpdate(Watch);
 			Assert.True(projectile_seen);

@@ -21,7 +21,7 @@ namespace Tests
 			var sub = ArborEventBus.Subscribe<EventStageIntroFinished>(e => intro_finished = true);
 			game.Input("wait 1");
 			ArborLuaManager.ExecuteLuaScript("Stage.Load(\"" + stage_id + "\")");
-			Assert.True(game.RunUntil(() => intro_finished, 3000), "the intro of " + stage_id + " did not finish");
+			Assert.True(game.RunUntil(() => intro_finished, 3000), "the intro of " + stage_id + " did not finish " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name + " " + GameplayManager.GetCurrentState() + string.Join("\n", game.Log.Split((char)10).Where(l => l.Contains("xception") || l.Contains("rror") || l.Contains("arning") || l.Contains("scene]") || l.Contains("   at ")).Reverse().Take(60).Reverse()));
 			ArborEventBus.Unsubscribe(sub);
 		}
 

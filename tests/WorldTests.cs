@@ -130,7 +130,9 @@ namespace Tests
 			}
 			finally
 			{
-				unit.GetComponent<HasData>().DestroyEntity();
+				EntityInfo entity = unit.GetComponent<HasData>().GetEntity();
+				UnityEngine.Object.DestroyImmediate(unit); // first, so it leaves its team while it still has one (else later stages see it as an opponent)
+				entity.DestroyEntity();
 			}
 		}
 
