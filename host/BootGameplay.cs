@@ -36,8 +36,6 @@ namespace Host
 
 		static void BuildGameplayManagers()
 		{
-			if (Object.FindObjectOfType<ArborLuaManager>() == null) Manager<ArborLuaManager>("ArborLuaManager");
-
 			// GameplayManager: `Canvas` (CanvasGroup) with the intro shutters `upper_panel`/`lower_panel`, their texts and the lives.
 			GameObject gameplay = Inactive<GameplayManager>("GameplayManager", manager => manager.intro_camera_ease = Ease("inout"));
 			GameObject overlay = UIChild(gameplay, "Canvas", typeof(Canvas), typeof(CanvasScaler), typeof(CanvasGroup));

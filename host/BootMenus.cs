@@ -1,6 +1,6 @@
 // The first scene's menu objects: Lua (ArborLuaManager), save data (ArborPlayerPrefs) and the loading screen
-// (LoadingManager with its children, the loading toast, timer and audio button); the toast prefab the loading toast
-// instantiates; and the persistent menu canvas (MenuUICanvas) of the menu scenes.
+// (LoadingManager with its children, the loading toast, timer and audio button); and the persistent menu canvas
+// (MenuUICanvas) of the menu scenes.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -37,18 +37,6 @@ namespace Host
 		{
 			Manager<ArborLuaManager>("ArborLuaManager");
 			Manager<ArborPlayerPrefs>("ArborPlayerPrefs");
-
-			// PB:toast_block: `message_block/Text/character_icon`.
-			if (!bank_prefabs.Exists(p => p.id == "toast_block"))
-			{
-				GameObject toast_block = NewPrefab("toast_block", typeof(RectTransform), typeof(CanvasGroup));
-				var toast_script = toast_block.AddComponent<ToastBlock>();
-				toast_script.ease_in = Ease("out");
-				toast_script.ease_out = Ease("in");
-				GameObject message_block = Child(toast_block, "message_block", typeof(RectTransform), typeof(Image));
-				Child(UIText(message_block, "Text").gameObject, "character_icon", typeof(RectTransform), typeof(Image));
-				bank_prefabs.Add(("toast_block", toast_block));
-			}
 
 			// The loading screen: background, the panel with the texts and progress bar, the spinning icon and the cover.
 			GameObject loading = UICanvas("LoadingManager");

@@ -1,5 +1,5 @@
-// The mode screens' part of the first scene: the episode map's StageSelectController2 and the mailbox (persistent),
-// the prefabs the character select, stage list and map instantiate, and the managers they call that must exist.
+// The mode screens' part of the first scene: the episode map's StageSelectController2 and the mailbox (persistent), and
+// the prefabs the character select, stage list and map instantiate.
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -8,30 +8,9 @@ namespace Host
 {
 	public static partial class Game
 	{
-		static void AddPrefabIfAbsent(string id, System.Func<GameObject> make)
-		{
-			if (!bank_prefabs.Exists(p => p.id == id)) bank_prefabs.Add((id, make()));
-		}
-
 		/// <summary>Called before BuildServices (which makes PrefabBank from bank_prefabs).</summary>
 		static void BuildModes()
 		{
-			// Managers the mode screens call that other areas place too; each made here only when still absent (all keep one instance).
-			if (Object.FindObjectOfType<ArborLuaManager>() == null) Manager<ArborLuaManager>("ArborLuaManager");
-			if (Object.FindObjectOfType<ArborPlayerPrefs>() == null)
-			{
-				Manager<ArborPlayerPrefs>("ArborPlayerPrefs");
-				ArborPlayerPrefs.InitializeFromDisk();
-			}
-			if (Object.FindObjectOfType<TDSelectionManager>() == null)
-			{
-				// World clicks on map nodes run their affordances; `Canvas` and `debug_text` are looked up.
-				GameObject selection = Inactive<TDSelectionManager>("TDSelectionManager", s => s.cursor_crosshair_sprite = Blank("img_cursor"));
-				UIText(UICanvas("Canvas"), "debug_text").transform.parent.SetParent(selection.transform, false);
-				selection.SetActive(true);
-			}
-			if (!SceneManager.HasSceneBuilder("mode_select")) SceneManager.RegisterSceneBuilder("mode_select", BuildModeSelectStandIn);
-
 			// PB:character_select_item: `icon/icon` is the portrait button.
 			GameObject select_item = NewPrefab("character_select_item", typeof(RectTransform));
 			select_item.GetComponent<RectTransform>().sizeDelta = new Vector2(256f, 256f);
@@ -41,18 +20,6 @@ namespace Host
 			portrait.ease_bounce = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(0.3f, 1.2f), new Keyframe(1f, 1f));
 			portrait.normal_bounce_animation = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 1f), new Keyframe(1f, 0f));
 			bank_prefabs.Add(("character_select_item", select_item));
-
-			// PB:toast_block (the stage list's toast).
-			AddPrefabIfAbsent("toast_block", () =>
-			{
-				GameObject toast_block = NewPrefab("toast_block", typeof(RectTransform), typeof(CanvasGroup));
-				var block = toast_block.AddComponent<ToastBlock>();
-				block.ease_in = Ease("out");
-				block.ease_out = Ease("in");
-				GameObject toast_text = UIText(Child(toast_block, "message_block", typeof(RectTransform), typeof(Image)), "Text").gameObject;
-				Child(toast_text, "character_icon", typeof(RectTransform), typeof(Image));
-				return toast_block;
-			});
 
 			// The episode map: a node (sprite, `outline`, collider for clicks, Travel affordance) and the camera intro ease.
 			GameObject node = NewPrefab("stage_node", typeof(SpriteRenderer), typeof(BoxCollider), typeof(StageNodeView), typeof(Selectable), typeof(BouncyButton), typeof(AffMapNodeTravel));
@@ -79,13 +46,6 @@ namespace Host
 			camera.transform.position = new Vector3(0f, 0f, -10f);
 			foreach (var t in components) camera.AddComponent(t);
 			return camera;
-		}
-
-		/// <summary>Stands for the mode select scene until its own builder is registered: a camera and a title.</summary>
-		static void BuildModeSelectStandIn()
-		{
-			ModesCamera().SetActive(true);
-			UIText(UICanvas("mode_canvas"), "mode_select_title", "Mode Select");
 		}
 	}
 }

@@ -31,8 +31,6 @@ namespace UnityEngine.StandIn
 		static readonly List<(MonoBehaviour owner, string method, float at, float repeat)> invokes = new List<(MonoBehaviour, string, float, float)>();
 		static readonly Dictionary<Type, int> order_cache = new Dictionary<Type, int>();
 
-		/// <summary>Runs after FixedUpdate each frame (physics step); set by Physics.</summary>
-		public static Action physics_step;
 		/// <summary>Runs at the start of each frame, before anything else; the host uses it for input.</summary>
 		public static Action frame_start;
 		public static Action<Exception> exception_hook;
@@ -152,7 +150,6 @@ namespace UnityEngine.StandIn
 			RunStarts();
 			RunMessage("FixedUpdate");
 			Physics.Step();
-			physics_step?.Invoke();
 			RunMessage("Update");
 			RunInvokes();
 			ResumeCoroutines(end_of_frame: false);
@@ -194,7 +191,6 @@ namespace UnityEngine.StandIn
 			switch (w)
 			{
 				case WaitForSeconds s: return Time.time >= co.resume_at;
-				case WaitForSecondsRealtime r: return Time.realtimeSinceStartup >= co.resume_at;
 				case Coroutine other: return other.done;
 				case AsyncOperation op: return op.isDone;
 				default: return true;
@@ -228,7 +224,6 @@ namespace UnityEngine.StandIn
 				if (y is IEnumerator nested) { co.stack.Push(nested); continue; }
 				co.waiting = y;
 				if (y is WaitForSeconds s) co.resume_at = Time.time + s.seconds;
-				else if (y is WaitForSecondsRealtime r) co.resume_at = Time.realtimeSinceStartup + r.seconds;
 				else if (y is Coroutine other && other.done) continue;
 				return;
 			}

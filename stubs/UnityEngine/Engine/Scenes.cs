@@ -41,7 +41,6 @@ namespace UnityEngine.SceneManagement
 		/// <summary>Stand-in only: the host registers what a scene holds.</summary>
 		public static void RegisterSceneBuilder(string scene_name, Action builder) { builders[scene_name] = builder; if (!build_order.Contains(scene_name)) build_order.Add(scene_name); }
 		/// <summary>Stand-in only: whether a builder is registered for the scene.</summary>
-		public static bool HasSceneBuilder(string scene_name) { return builders.ContainsKey(scene_name); }
 		internal static int BuildIndex(string n) { return build_order.IndexOf(n); }
 
 		public static int sceneCount { get { return names.Count - 1; } }
