@@ -130,7 +130,7 @@ namespace Tests
 		{
 			SignIn(game);
 			GameplayTests.Play(game, "s2");
-			BuildTower(4, -1);
+			BuildTower(2, -3);
 			Assert.Single(Object.FindObjectsOfType<IsTower>());
 			bool projectile_seen = false;
 			string ko = null;
@@ -138,7 +138,7 @@ namespace Tests
 			ArborTimeManager.RegisterOnGameplayUpdate(Watch);
 			var sub = ArborEventBus.Subscribe<EventKO>(e => ko = ko ?? (e.team_name == "enemy" ? e.entity_name : null));
 			game.Input("click wave_begin_button");
-			Assert.True(game.RunUntil(() => ko != null, 3600));
+			Assert.True(game.RunUntil(() => ko != null, 1800));
 			ArborEventBus.Unsubscribe(sub);
 			ArborTimeManager.UnregisterOnGameplayUpdate(Watch);
 			Assert.True(projectile_seen);
