@@ -74,15 +74,16 @@ namespace Tests
 			return JObject.Parse(File.ReadAllText(file))["frame_data"].ToDictionary(f => (int)f["frame"], f => f["data"].ToString(Newtonsoft.Json.Formatting.None));
 		}
 
-		// J99: `testingmode` on the command line starts the bot at double speed; with nothing to play in `loading` it waits.
+		// J99: with `testingmode` a new player's start plays itself: through the pretitle cutscene, a tap on the title,
+		// mode "Story" and a character, on to the story's episode map (the bot has no step for the map itself).
 		[Fact]
-		public void TestingModeSwitchStartsTheBot()
+		public void TestingModeBotPlaysFromThePretitleToTheMap()
 		{
 			using (var server = new StandInServer())
 			{
-				string output = Game.RunWith("testingmode", server.url, Paths.Temp("data"), "until Initialization Complete", "wait 90");
+				string output = Game.RunWith("testingmode", server.url, Paths.Temp("data"), "until Initialization Complete", "until 6000 [scene] lab_stageselect");
 				Assert.Contains("=====testingmode", output);
-				Assert.Contains("=====END OF COMMAND LINE PLAYER ARGS=====", output);
+				Assert.Matches(@"\[cutscene\] pretitle lua_on_complete[\s\S]*\[scene\] title[\s\S]*\[scene\] mode_select[\s\S]*\[scene\] character_select[\s\S]*\[analytics\] character_selected[\s\S]*\[scene\] lab_stageselect", output);
 			}
 		}
 	}

@@ -93,5 +93,23 @@ namespace Tests
 				TDTTestingBot.StopPlaying();
 			}
 		}
+
+		// J99: in a stage the HUD's autoplay button sets the bot playing: it builds towers on the free placeable tiles.
+		[Fact]
+		public void AutoplayButtonBuildsTowersInAStage()
+		{
+			GameplayTests.Play(game, "s1");
+			game.Input("click auto_play_button");
+			try
+			{
+				Assert.True(game.RunUntil(() => UnityEngine.Object.FindObjectsOfType<IsTower>().Length > 0, 1200), game.Log);
+			}
+			finally
+			{
+				TDTTestingBot.StopPlaying();
+				TDTTestingBot.SetSpeedFactor(0f);
+				ArborTimeManager.SetSimFramesPerRender(1);
+			}
+		}
 	}
 }

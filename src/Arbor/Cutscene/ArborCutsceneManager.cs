@@ -599,6 +599,10 @@ public class ArborCutsceneManager : ClickableBehavior {
     return cutscene_dict.ContainsKey(cutscene_id);
   }
 
+  public static bool IsPlaying() {
+    return instance != null && instance.is_playing;
+  }
+
   public static bool HasWatchedCutsceneBefore(string cutscene_id) {
     return ArborPlayerPrefs.HasKey("__cutscene__" + cutscene_id);
   }

@@ -90,6 +90,9 @@ public class TDTTestingBot : MonoBehaviour
         else if (ArborAuthManager.IsVisible()) {
             n = new AuthorizationTestingNode();
         }
+        else if (ArborCutsceneManager.IsPlaying()) {
+            n = new CutsceneTestingNode(); // cutscenes play over the current scene (the pretitle over `loading`)
+        }
         else if (scene_name=="title") {
             n = new TitleTestingNode();
         }
