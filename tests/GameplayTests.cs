@@ -151,7 +151,7 @@ namespace Tests
 		{
 			Play(game, "s2");
 			var sets = WaveManager.instance.wave_set_dict;
-			Assert.Equal(new[] { "s1", "s2" }, sets.Keys.OrderBy(k => k).ToArray());
+			Assert.Equal(Enumerable.Range(1, 29).Select(i => "s" + i).OrderBy(k => k), sets.Keys.OrderBy(k => k)); // survival plays a random set of s1-s29, the story s<progress>
 			Assert.Equal(new[] { 2, 1 }, sets["s1"].wave_list.Select(w => w.Count).ToArray());
 			Assert.Equal("call_1", sets["s1"].wave_list[0][0].data["phone_dialogue_id"]);
 			Assert.Equal(new[] { 2 }, sets["s2"].wave_list.Select(w => w.Count).ToArray());
