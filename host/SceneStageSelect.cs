@@ -1,4 +1,4 @@
-// The stage list scene: StageCanvas with its stage buttons (inspector `stage_item_prefab`), the `selected_stage_info_pane` with `stage_text`, the `go_button`, and StageSelectController.
+// The stage list scene: StageCanvas with its stage buttons (inspector `stage_item_prefab`), the `selected_stage_info_pane` with `stage_text`, the `go_button`, a back button to mode select, and StageSelectController.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -22,6 +22,10 @@ namespace Host
 			UIText(pane, "stage_text");
 			UIButton(pane, "go_button").transform.Find("Text").GetComponent<Text>().text = "Go!";
 			stages.SetActive(true);
+			Button back = UIButton(canvas, "stage_list_back_button");
+			back.transform.Find("Text").GetComponent<Text>().text = "Back";
+			Rect(back.gameObject, new Vector2(160f, 50f), new Vector2(-860f, 500f));
+			back.gameObject.AddComponent<ClickForSceneTransition>().scene_name = "mode_select";
 			new GameObject("StageSelectController", typeof(StageSelectController));
 		}
 	}

@@ -148,6 +148,12 @@ public class StageCanvas : MonoBehaviour
 
     void _OnEventStageWasConfirmed(EventStageWasConfirmed e)
     {   
+        // Once the stage ends, come back to the list
+        Subscription<EventGameplayStageEnd> stage_end_sub = null;
+        stage_end_sub = ArborEventBus.Subscribe<EventGameplayStageEnd>((EventGameplayStageEnd end) => {
+            ArborEventBus.Unsubscribe(stage_end_sub);
+            SceneTransitionManager.RequestSceneTransitionFade("stage_select");
+        });
         string intro_cutscene_id = Stage.GetMetadata("intro_cutscene", e.selected_stage_id);
         if(intro_cutscene_id != null && intro_cutscene_id.Trim() != "")
         {
