@@ -243,7 +243,8 @@ namespace Tests
 			EntityInfo player = Unit.GetEntityForPlayer();
 			player.SetDatum("hp", 50f);
 			Assert.Equal(carried + 1, Item.GetItemCount(player, 8));
-			game.Input("click character_status_item(Clone)#2", "wait 5");
+			var entries = UnityEngine.StandIn.Loop.LiveGameObjects().Where(g => g.activeInHierarchy && g.name == "character_status_item(Clone)").ToList();
+			game.Input("click character_status_item(Clone)#" + (entries.FindIndex(e => e.transform.Find("name_text").GetComponent<UnityEngine.UI.Text>().text == "Medkit") + 1), "wait 5");
 			Assert.Equal(75f, player.GetDatumFloat("hp"));
 			Assert.Equal(carried, Item.GetItemCount(player, 8));
 		}
