@@ -6,12 +6,10 @@ namespace Host
 {
 	public static partial class Game
 	{
-		/// <summary>A child with a RectTransform and the given components.</summary>
+		/// <summary>UIChild's RectTransform.</summary>
 		static RectTransform Panel(GameObject parent, string name, params System.Type[] components)
 		{
-			var types = new System.Collections.Generic.List<System.Type> { typeof(RectTransform) };
-			types.AddRange(components);
-			return Child(parent, name, types.ToArray()).GetComponent<RectTransform>();
+			return UIChild(parent, name, components).GetComponent<RectTransform>();
 		}
 
 		/// <summary>Sets a [SerializeField] private field, as Unity's inspector does.</summary>
