@@ -47,15 +47,8 @@ namespace UnityEngine
 		public static float time { get; private set; }
 		public static float unscaledTime { get; private set; }
 		public static float deltaTime { get; private set; }
-		public static float unscaledDeltaTime { get { return frame_seconds; } }
-		public static float smoothDeltaTime { get { return deltaTime; } }
 		public static float fixedDeltaTime { get; set; } = frame_seconds;
-		public static float fixedTime { get { return time; } }
-		public static float timeSinceLevelLoad { get { return time; } }
 		public static int frameCount { get; private set; }
-		/// <summary>Frames advance a fixed 1/60 s, so the real clock is the frame clock.</summary>
-		public static float realtimeSinceStartup { get { return unscaledTime; } }
-		public static double timeAsDouble { get { return time; } }
 		internal static void Advance()
 		{
 			frameCount++;
@@ -68,44 +61,33 @@ namespace UnityEngine
 	public enum LogType { Error, Assert, Warning, Log, Exception }
 	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17 }
 	public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
-	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 	public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
 	public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation, Landscape = 3 }
 
 	public static class Application
 	{
 		public delegate void LogCallback(string condition, string stackTrace, LogType type);
-		public static event LogCallback logMessageReceived;
 		public static event LogCallback logMessageReceivedThreaded;
 		internal static void RaiseLog(string message, string stack, LogType type)
 		{
-			logMessageReceived?.Invoke(message, stack, type);
 			logMessageReceivedThreaded?.Invoke(message, stack, type);
 		}
 
 		public static string persistentDataPath { get { Directory.CreateDirectory(Settings.data_path); return Settings.data_path; } }
 		public static string dataPath { get { return Settings.assets_path != "" ? Settings.assets_path : Path.GetDirectoryName(Settings.resources_path.TrimEnd('/', '\\')); } }
-		public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
-		public static string temporaryCachePath { get { return Path.Combine(persistentDataPath, "cache"); } }
 		public static bool isEditor { get { return false; } }
-		public static bool isPlaying { get { return true; } }
 		public static bool isMobilePlatform { get { return false; } }
-		public static bool isFocused { get { return true; } }
 		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
 		public static string identifier { get { return "com.arbor.esc"; } }
 		public static string productName { get { return "esc"; } }
-		public static string companyName { get { return "Arbor"; } }
 		public static string version { get { return "1.0"; } }
-		public static string unityVersion { get { return "2019.4.stand-in"; } }
 		public static string absoluteURL { get; set; } = "";
 		public static int targetFrameRate { get; set; } = -1;
 		public static bool runInBackground { get; set; }
 		public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
-		public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
 		/// <summary>Set once the game calls Quit; the host stops its loop.</summary>
 		public static bool quit_requested;
-		public static event Action quitting;
-		public static void Quit() { quit_requested = true; quitting?.Invoke(); }
+		public static void Quit() { quit_requested = true; }
 		public static void OpenURL(string url) { Settings.console.WriteLine("[OpenURL] " + url); }
 		public static void ExternalEval(string script) { Settings.console.WriteLine("[ExternalEval] " + script); }
 	}
@@ -124,27 +106,17 @@ namespace UnityEngine
 			Application.RaiseLog(text, type == LogType.Log ? "" : Environment.StackTrace, type);
 		}
 		public static void Log(object message) { Emit(message, LogType.Log); }
-		public static void Log(object message, Object context) { Emit(message, LogType.Log); }
-		public static void LogFormat(string format, params object[] args) { Emit(string.Format(format, args), LogType.Log); }
 		public static void LogWarning(object message) { Emit(message, LogType.Warning); }
-		public static void LogWarning(object message, Object context) { Emit(message, LogType.Warning); }
 		public static void LogError(object message) { Emit(message, LogType.Error); }
-		public static void LogError(object message, Object context) { Emit(message, LogType.Error); }
-		public static void LogErrorFormat(string format, params object[] args) { Emit(string.Format(format, args), LogType.Error); }
 		public static void LogException(Exception ex) { Emit(ex.GetType().Name + ": " + ex.Message + "\n" + ex.StackTrace, LogType.Exception); }
-		public static void Assert(bool condition, object message = null) { if (!condition) Emit(message ?? "Assertion failed", LogType.Assert); }
-		public static bool isDebugBuild { get { return true; } }
 	}
 
 	public static class Screen
 	{
 		public static int width { get; private set; } = 1920;
 		public static int height { get; private set; } = 1080;
-		public static bool fullScreen { get; set; }
 		public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
 		public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
-		public static float dpi { get { return 96f; } }
-		public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
 		public static void SetResolution(int w, int h, FullScreenMode mode) { width = w; height = h; fullScreenMode = mode; }
 	}
 
@@ -164,18 +136,10 @@ namespace UnityEngine
 			}
 		}
 		static void Set(string key, object v) { Values[key] = v; Save(); }
-		public static void SetInt(string key, int v) { Set(key, v); }
-		public static void SetFloat(string key, float v) { Set(key, v); }
 		public static void SetString(string key, string v) { Set(key, v); }
-		public static int GetInt(string key, int d = 0) { return Values.TryGetValue(key, out var v) && (v is long || v is int || v is double) ? Convert.ToInt32(v) : d; }
-		public static float GetFloat(string key, float d = 0f) { return Values.TryGetValue(key, out var v) && (v is double || v is long || v is float) ? Convert.ToSingle(v) : d; }
 		public static string GetString(string key, string d = "") { return Values.TryGetValue(key, out var v) && v is string s ? s : d; }
-		public static bool HasKey(string key) { return Values.ContainsKey(key); }
 		public static void DeleteKey(string key) { Values.Remove(key); Save(); }
-		public static void DeleteAll() { Values.Clear(); Save(); }
 		public static void Save() { File.WriteAllText(FilePath, JsonConvert.SerializeObject(Values)); }
-		/// <summary>Stand-in only: forget the cached values (a new data folder).</summary>
-		public static void Reload() { values = null; }
 	}
 
 	public static class JsonUtility
@@ -198,7 +162,5 @@ namespace UnityEngine
 		static readonly JsonSerializerSettings settings = new JsonSerializerSettings { ContractResolver = new UnityFields(), ReferenceLoopHandling = ReferenceLoopHandling.Ignore };
 		public static string ToJson(object obj, bool pretty = false) { return JsonConvert.SerializeObject(obj, pretty ? Formatting.Indented : Formatting.None, settings); }
 		public static T FromJson<T>(string json) { return JsonConvert.DeserializeObject<T>(json, settings); }
-		public static object FromJson(string json, Type t) { return JsonConvert.DeserializeObject(json, t, settings); }
-		public static void FromJsonOverwrite(string json, object target) { JsonConvert.PopulateObject(json, target, settings); }
 	}
 }
