@@ -31,10 +31,8 @@ namespace UnityEngine
 		}
 
 		public Transform transform { get { return transform_component; } }
-		public GameObject gameObject { get { return this; } }
 		public int layer { get; set; }
 		public string tag { get; set; } = "Untagged";
-		public bool isStatic { get; set; }
 		public bool activeSelf { get { return active_self; } }
 		public bool activeInHierarchy
 		{
@@ -45,8 +43,6 @@ namespace UnityEngine
 				return true;
 			}
 		}
-		public Scene scene { get { return new Scene(transform_component.root.gameObject.scene_handle); } }
-		public bool CompareTag(string t) { return tag == t; }
 
 		public void SetActive(bool value)
 		{
@@ -82,10 +78,7 @@ namespace UnityEngine
 		static bool Usable(Component c) { return !c.destroyed; }
 		public T GetComponent<T>() { foreach (var c in components) if (c is T t && Usable(c)) return t; return default(T); }
 		public Component GetComponent(Type type) { foreach (var c in components) if (type.IsInstanceOfType(c) && Usable(c)) return c; return null; }
-		public Component GetComponent(string type) { foreach (var c in components) if (c.GetType().Name == type && Usable(c)) return c; return null; }
-		public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
 		public T[] GetComponents<T>() { return components.Where(c => c is T && Usable(c)).Cast<T>().ToArray(); }
-		public Component[] GetComponents(Type type) { return components.Where(c => type.IsInstanceOfType(c) && Usable(c)).ToArray(); }
 
 		IEnumerable<GameObject> SelfAndDescendants(bool include_inactive)
 		{
@@ -108,26 +101,6 @@ namespace UnityEngine
 			for (Transform t = transform_component; t != null; t = t.parent) { T c = t.gameObject.GetComponent<T>(); if (c != null) return c; }
 			return default(T);
 		}
-		public T[] GetComponentsInParent<T>(bool include_inactive = false)
-		{
-			var list = new List<T>();
-			for (Transform t = transform_component; t != null; t = t.parent) list.AddRange(t.gameObject.GetComponents<T>());
-			return list.ToArray();
-		}
-
-		public void SendMessage(string method, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			foreach (var c in components.ToList())
-			{
-				var m = Messages.Find(c.GetType(), method);
-				if (m != null) m.Invoke(c, m.GetParameters().Length == 0 ? null : new[] { value });
-			}
-		}
-		public void SendMessage(string method, SendMessageOptions options) { SendMessage(method, null, options); }
-		public void BroadcastMessage(string method, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			foreach (var go in SelfAndDescendants(false).ToList()) go.SendMessage(method, value, options);
-		}
 
 		public static GameObject Find(string name)
 		{
@@ -143,12 +116,6 @@ namespace UnityEngine
 				if (ok && (!name.StartsWith("/") || t.parent == null)) return go;
 			}
 			return null;
-		}
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-		public static GameObject FindGameObjectWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			return Loop.LiveGameObjects().Where(go => go.activeInHierarchy && go.tag == tag).ToArray();
 		}
 
 		public static GameObject CreatePrimitive(PrimitiveType type)

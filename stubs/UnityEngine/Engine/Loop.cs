@@ -28,7 +28,6 @@ namespace UnityEngine.StandIn
 		static readonly List<Coroutine> coroutines = new List<Coroutine>();
 		static readonly List<Object> pending_destroy = new List<Object>();
 		static readonly List<(Object obj, float at)> timed_destroy = new List<(Object, float)>();
-		static readonly List<(MonoBehaviour owner, string method, float at, float repeat)> invokes = new List<(MonoBehaviour, string, float, float)>();
 		static readonly Dictionary<Type, int> order_cache = new Dictionary<Type, int>();
 
 		/// <summary>Runs at the start of each frame, before anything else; the host uses it for input.</summary>
@@ -151,7 +150,6 @@ namespace UnityEngine.StandIn
 			RunMessage("FixedUpdate");
 			Physics.Step();
 			RunMessage("Update");
-			RunInvokes();
 			ResumeCoroutines(end_of_frame: false);
 			RunStarts();
 			RunMessage("LateUpdate");
@@ -229,22 +227,6 @@ namespace UnityEngine.StandIn
 			}
 		}
 
-		// ---- Invoke
-		internal static void Invoke(MonoBehaviour owner, string method, float time, float repeat) { invokes.Add((owner, method, Time.time + time, repeat)); }
-		internal static void CancelInvoke(MonoBehaviour owner, string method) { invokes.RemoveAll(i => i.owner == (object)owner && (method == null || i.method == method)); }
-		internal static bool IsInvoking(MonoBehaviour owner, string method) { return invokes.Any(i => i.owner == (object)owner && i.method == method); }
-		static void RunInvokes()
-		{
-			foreach (var inv in invokes.ToList())
-			{
-				if (inv.owner == null) { invokes.Remove(inv); continue; }
-				if (Time.time < inv.at || !inv.owner.isActiveAndEnabled) continue;
-				invokes.Remove(inv);
-				if (inv.repeat > 0f) invokes.Add((inv.owner, inv.method, inv.at + inv.repeat, inv.repeat));
-				Call(inv.owner, inv.method);
-			}
-		}
-
 		// ---- destroy
 		internal static void MarkDestroy(Object obj) { if (!obj.destroy_pending) { obj.destroy_pending = true; pending_destroy.Add(obj); } }
 		internal static void DestroyLater(Object obj, float at) { timed_destroy.Add((obj, at)); }
@@ -296,7 +278,7 @@ namespace UnityEngine.StandIn
 		public static void Reset()
 		{
 			foreach (var r in roots.ToList()) DestroyNow(r);
-			roots.Clear(); behaviours.Clear(); coroutines.Clear(); pending_destroy.Clear(); timed_destroy.Clear(); invokes.Clear();
+			roots.Clear(); behaviours.Clear(); coroutines.Clear(); pending_destroy.Clear(); timed_destroy.Clear();
 		}
 	}
 }

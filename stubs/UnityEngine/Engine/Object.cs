@@ -46,16 +46,10 @@ namespace UnityEngine
 		}
 
 		public static T Instantiate<T>(T original) where T : Object { return (T)Cloner.Clone(original, null, false, null, null); }
-		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Cloner.Clone(original, parent, false, null, null); }
 		public static T Instantiate<T>(T original, Transform parent, bool world_position_stays) where T : Object { return (T)Cloner.Clone(original, parent, world_position_stays, null, null); }
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Cloner.Clone(original, null, false, position, rotation); }
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Cloner.Clone(original, parent, false, position, rotation); }
-		public static Object Instantiate(Object original) { return Cloner.Clone(original, null, false, null, null); }
-		public static Object Instantiate(Object original, Transform parent) { return Cloner.Clone(original, parent, false, null, null); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Cloner.Clone(original, null, false, position, rotation); }
 
 		public static T FindObjectOfType<T>() where T : Object { return FindObjectsOfType<T>().FirstOrDefault(); }
-		public static Object FindObjectOfType(Type type) { return FindObjectsOfType(type).FirstOrDefault(); }
 		public static T[] FindObjectsOfType<T>() where T : Object { return FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
 		public static T[] FindObjectsOfType<T>(bool include_inactive) where T : Object { return FindObjectsOfType<T>(); }
 		public static Object[] FindObjectsOfType(Type type)
@@ -80,22 +74,11 @@ namespace UnityEngine
 		public GameObject gameObject { get { return game_object; } }
 		public Transform transform { get { return game_object == null ? null : game_object.transform; } }
 		public override string name { get { return game_object == null ? base.name : game_object.name; } set { if (game_object != null) game_object.name = value; } }
-		public string tag { get { return game_object.tag; } set { game_object.tag = value; } }
-		public bool CompareTag(string t) { return game_object.CompareTag(t); }
 		public T GetComponent<T>() { return game_object.GetComponent<T>(); }
-		public Component GetComponent(Type t) { return game_object.GetComponent(t); }
-		public Component GetComponent(string t) { return game_object.GetComponent(t); }
-		public bool TryGetComponent<T>(out T c) { return game_object.TryGetComponent(out c); }
 		public T[] GetComponents<T>() { return game_object.GetComponents<T>(); }
-		public T GetComponentInChildren<T>(bool include_inactive = false) { return game_object.GetComponentInChildren<T>(include_inactive); }
 		public T[] GetComponentsInChildren<T>(bool include_inactive = false) { return game_object.GetComponentsInChildren<T>(include_inactive); }
 		public T GetComponentInParent<T>() { return game_object.GetComponentInParent<T>(); }
-		public T[] GetComponentsInParent<T>(bool include_inactive = false) { return game_object.GetComponentsInParent<T>(include_inactive); }
-		public void SendMessage(string method, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { game_object.SendMessage(method, value, options); }
-		public void SendMessage(string method, SendMessageOptions options) { game_object.SendMessage(method, null, options); }
 	}
-
-	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
 	public class Behaviour : Component
 	{
@@ -117,24 +100,12 @@ namespace UnityEngine
 
 	public class MonoBehaviour : Behaviour
 	{
-		public bool useGUILayout = true;
 		public static void print(object message) { Debug.Log(message); }
 
 		public Coroutine StartCoroutine(IEnumerator routine) { return Loop.StartCoroutine(this, routine); }
-		public Coroutine StartCoroutine(string method_name, object value = null)
-		{
-			var m = Messages.Find(GetType(), method_name);
-			return StartCoroutine((IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value }));
-		}
 		public void StopCoroutine(Coroutine routine) { if (routine != null) routine.stopped = true; }
 		public void StopCoroutine(IEnumerator routine) { Loop.StopCoroutines(this, routine); }
 		public void StopAllCoroutines() { Loop.StopCoroutines(this, null); }
-
-		public void Invoke(string method_name, float time) { Loop.Invoke(this, method_name, time, -1f); }
-		public void InvokeRepeating(string method_name, float time, float repeat_rate) { Loop.Invoke(this, method_name, time, repeat_rate); }
-		public void CancelInvoke() { Loop.CancelInvoke(this, null); }
-		public void CancelInvoke(string method_name) { Loop.CancelInvoke(this, method_name); }
-		public bool IsInvoking(string method_name) { return Loop.IsInvoking(this, method_name); }
 	}
 
 	public class ScriptableObject : Object
@@ -152,8 +123,6 @@ namespace UnityEngine
 	{
 		public Type m_Type0, m_Type1, m_Type2;
 		public RequireComponent(Type t) { m_Type0 = t; }
-		public RequireComponent(Type t0, Type t1) { m_Type0 = t0; m_Type1 = t1; }
-		public RequireComponent(Type t0, Type t1, Type t2) { m_Type0 = t0; m_Type1 = t1; m_Type2 = t2; }
 	}
 	[AttributeUsage(AttributeTargets.Class)]
 	public class DefaultExecutionOrder : Attribute { public int order; public DefaultExecutionOrder(int order) { this.order = order; } }
@@ -161,10 +130,6 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
 	[AttributeUsage(AttributeTargets.Field)] public class HideInInspector : Attribute { }
 	[AttributeUsage(AttributeTargets.Field)] public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-	[AttributeUsage(AttributeTargets.Field)] public class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
-	[AttributeUsage(AttributeTargets.Field)] public class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-	[AttributeUsage(AttributeTargets.Field)] public class TextAreaAttribute : Attribute { public TextAreaAttribute() { } public TextAreaAttribute(int min, int max) { } }
-	[AttributeUsage(AttributeTargets.Field)] public class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float h) { } }
 }
 
 namespace UnityEngine.Scripting
