@@ -15,30 +15,23 @@ namespace UnityEngine
 		public TextAsset(string text) { data = Encoding.UTF8.GetBytes(text ?? ""); }
 		internal TextAsset(byte[] bytes) { data = bytes; }
 		public string text { get { return Encoding.UTF8.GetString(data); } }
-		public byte[] bytes { get { return data; } }
 		public override string ToString() { return text; }
 	}
 
-	public enum FilterMode { Point, Bilinear, Trilinear }
 	public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
-	public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, DXT1 = 10, DXT5 = 12 }
 	public enum SpriteMeshType { FullRect, Tight }
 
 	public class Texture : Object
 	{
 		public virtual int width { get; set; }
 		public virtual int height { get; set; }
-		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
 		public TextureWrapMode wrapMode { get; set; }
-		public int anisoLevel { get; set; }
 	}
 
 	public class Texture2D : Texture
 	{
 		internal byte[] encoded;
-		public TextureFormat format { get; private set; } = TextureFormat.RGBA32;
 		public Texture2D(int width, int height) { this.width = width; this.height = height; }
-		public Texture2D(int width, int height, TextureFormat format, bool mip_chain) : this(width, height) { this.format = format; }
 
 		/// <summary>Reads the image's size from its PNG or JPEG header; the pixels stay a placeholder.</summary>
 		public bool LoadImage(byte[] data, bool mark_non_readable = false)
@@ -48,10 +41,6 @@ namespace UnityEngine
 			return true;
 		}
 		public byte[] EncodeToPNG() { return encoded != null && ImageSize(encoded, out _, out _) && encoded[0] == 0x89 ? encoded : BlankPng(width, height); }
-		public void Apply(bool update_mipmaps = true, bool make_no_longer_readable = false) { }
-		public Color GetPixel(int x, int y) { return Color.clear; }
-		public Color[] GetPixels() { return new Color[width * height]; }
-		public bool Resize(int w, int h) { width = w; height = h; return true; }
 
 		internal static bool ImageSize(byte[] d, out int w, out int h)
 		{
@@ -116,7 +105,6 @@ namespace UnityEngine
 	{
 		public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
 		public bool Create() { return true; }
-		public void Release() { }
 	}
 
 	public class Sprite : Object
@@ -134,7 +122,6 @@ namespace UnityEngine
 	}
 
 	public enum AudioType { UNKNOWN = 0, ACC = 1, AIFF = 2, MOD = 12, MPEG = 13, OGGVORBIS = 14, S3M = 17, WAV = 20, XM = 21 }
-	public enum AudioDataLoadState { Unloaded, Loading, Loaded, Failed }
 
 	public class AudioClip : Object
 	{
@@ -142,12 +129,6 @@ namespace UnityEngine
 		public int samples { get; private set; }
 		public int frequency { get; private set; } = 44100;
 		public int channels { get; private set; } = 1;
-		public AudioDataLoadState loadState { get { return AudioDataLoadState.Loaded; } }
-		public bool LoadAudioData() { return true; }
-		public static AudioClip Create(string name, int length_samples, int channels, int frequency, bool stream)
-		{
-			return new AudioClip { name = name, samples = length_samples, channels = channels, frequency = frequency };
-		}
 
 		/// <summary>A placeholder clip with the length that the Ogg Vorbis or WAV data says.</summary>
 		internal static AudioClip FromData(string name, byte[] d)
@@ -183,22 +164,12 @@ namespace UnityEngine
 		}
 	}
 
-	public class AudioListener : Behaviour
-	{
-		public static float volume = 1f;
-		public static bool pause;
-	}
-
 	public class AudioSource : Behaviour
 	{
 		public AudioClip clip;
 		public float volume = 1f;
-		public float pitch = 1f;
 		public bool loop;
-		public bool mute;
 		public bool playOnAwake = true;
-		public float spatialBlend;
-		public int priority = 128;
 		public bool bypassEffects, bypassListenerEffects, bypassReverbZones;
 		bool playing;
 		float started_at;
@@ -211,11 +182,7 @@ namespace UnityEngine
 		}
 		public int timeSamples { get { return clip == null ? 0 : (int)(time * clip.frequency); } }
 		public void Play() { playing = true; started_at = Time.time; }
-		public void PlayDelayed(float delay) { playing = true; started_at = Time.time + delay; }
-		public void PlayOneShot(AudioClip c, float volume_scale = 1f) { if (!isPlaying) { clip = c; Play(); } }
 		public void Stop() { playing = false; }
-		public void Pause() { playing = false; }
-		public void UnPause() { playing = true; }
 	}
 
 	public static class Resources
@@ -267,15 +234,6 @@ namespace UnityEngine
 			if (result != null) cache[key] = result;
 			return result;
 		}
-		/// <summary>Everything of the type in the folder at path (or the one asset at path).</summary>
-		public static Object[] LoadAll(string path, Type type)
-		{
-			string dir = Path.Combine(Settings.resources_path, path);
-			if (!Directory.Exists(dir)) { var one = Load(path, type); return one == null ? new Object[0] : new[] { one }; }
-			return Directory.GetFiles(dir).Where(f => !f.EndsWith(".meta") && !f.EndsWith(".cs")).Select(f => Load(Path.Combine(path, Path.GetFileNameWithoutExtension(f)), type)).Where(o => o != null).ToArray();
-		}
-		public static T[] LoadAll<T>(string path) where T : Object { return LoadAll(path, typeof(T)).Cast<T>().ToArray(); }
-		public static void UnloadUnusedAssets() { }
 	}
 
 }

@@ -12,41 +12,21 @@ namespace UnityEngine
 	public class Material : Object
 	{
 		readonly Dictionary<string, object> properties = new Dictionary<string, object>();
-		public Shader shader;
 		public Color color = Color.white;
 		public Texture mainTexture;
-		public Vector2 mainTextureOffset;
-		public Vector2 mainTextureScale = Vector2.one;
 		public int renderQueue = 2000;
-		public Material(Shader shader) { this.shader = shader; }
-		public Material(Material source)
-		{
-			shader = source.shader; color = source.color; mainTexture = source.mainTexture; name = source.name;
-			mainTextureOffset = source.mainTextureOffset; mainTextureScale = source.mainTextureScale; renderQueue = source.renderQueue;
-			foreach (var p in source.properties) properties[p.Key] = p.Value;
-		}
+		public Material(Shader shader) { }
 		public void SetFloat(string n, float v) { properties[n] = v; }
-		public float GetFloat(string n) { return properties.TryGetValue(n, out var v) && v is float f ? f : 0f; }
-		public void SetColor(string n, Color v) { if (n == "_Color") color = v; properties[n] = v; }
-		public Color GetColor(string n) { return n == "_Color" ? color : properties.TryGetValue(n, out var v) && v is Color c ? c : Color.clear; }
-		public void SetTexture(string n, Texture t) { if (n == "_MainTex") mainTexture = t; properties[n] = t; }
-		public Texture GetTexture(string n) { return n == "_MainTex" ? mainTexture : properties.TryGetValue(n, out var v) ? v as Texture : null; }
 		public void SetVector(string n, Vector4 v) { properties[n] = v; }
-		public bool HasProperty(string n) { return properties.ContainsKey(n); }
 	}
 
 	/// <summary>Per-renderer material overrides.</summary>
 	public class MaterialPropertyBlock
 	{
 		internal readonly Dictionary<string, object> values = new Dictionary<string, object>();
-		public bool isEmpty { get { return values.Count == 0; } }
-		public void Clear() { values.Clear(); }
 		public void SetTexture(string n, Texture t) { values[n] = t; }
-		public Texture GetTexture(string n) { return values.TryGetValue(n, out var v) ? v as Texture : null; }
 		public void SetColor(string n, Color c) { values[n] = c; }
 		public Color GetColor(string n) { return values.TryGetValue(n, out var v) && v is Color c ? c : Color.clear; }
-		public void SetFloat(string n, float f) { values[n] = f; }
-		public float GetFloat(string n) { return values.TryGetValue(n, out var v) && v is float f ? f : 0f; }
 	}
 
 	public class Renderer : Component
@@ -68,24 +48,14 @@ namespace UnityEngine
 			if (block != null) foreach (var p in block.values) property_block.values[p.Key] = p.Value;
 		}
 		public int sortingOrder;
-		public string sortingLayerName = "Default";
-		public int sortingLayerID;
-		public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
 		public Material material { get { return shared.Length > 0 ? shared[0] : null; } set { shared = new[] { value }; } }
-		public Material sharedMaterial { get { return material; } set { material = value; } }
-		public Material[] materials { get { return shared; } set { shared = value; } }
-		public Material[] sharedMaterials { get { return shared; } set { shared = value; } }
 		public virtual Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
 	}
 
-	public enum SpriteDrawMode { Simple, Sliced, Tiled }
 	public class SpriteRenderer : Renderer
 	{
 		public Sprite sprite;
 		public Color color = Color.white;
-		public bool flipX, flipY;
-		public SpriteDrawMode drawMode;
-		public Vector2 size = Vector2.one;
 		public override Bounds bounds
 		{
 			get
@@ -138,7 +108,6 @@ namespace UnityEngine
 			mesh.RecalculateBounds();
 			return mesh;
 		}
-		public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; uv = new Vector2[0]; normals = new Vector3[0]; }
 	}
 	public class MeshFilter : Component
 	{
@@ -193,8 +162,7 @@ namespace UnityEngine
 	public class LineRenderer : Renderer
 	{
 		Vector3[] positions = new Vector3[2];
-		public bool useWorldSpace = true, loop;
-		public float startWidth = 1f, endWidth = 1f, widthMultiplier = 1f;
+		public float startWidth = 1f, endWidth = 1f;
 		public Color startColor = Color.white, endColor = Color.white;
 		public int positionCount { get { return positions.Length; } set { System.Array.Resize(ref positions, value); } }
 		public void SetPosition(int i, Vector3 p) { positions[i] = p; }
@@ -203,10 +171,6 @@ namespace UnityEngine
 	}
 	public class TrailRenderer : Renderer
 	{
-		public float time = 5f, startWidth = 1f, endWidth = 1f;
-		public Color startColor = Color.white, endColor = Color.white;
-		public bool emitting = true;
-		public void Clear() { }
 	}
 
 	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
@@ -225,21 +189,17 @@ namespace UnityEngine
 	}
 	public class Font : Object
 	{
-		public Font() { }
 		public Font(string name) { this.name = name; }
-		public static Font CreateDynamicFontFromOSFont(string name, int size) { return new Font(name); }
 		/// <summary>Metrics of a plain monospace font: each glyph advances half the font size.</summary>
 		public int lineHeight { get { return 16; } }
 		public void RequestCharactersInTexture(string characters, int size = 0, FontStyle style = FontStyle.Normal) { }
 		public bool GetCharacterInfo(char ch, out CharacterInfo info, int size = 0, FontStyle style = FontStyle.Normal)
 		{
-			info = new CharacterInfo { index = ch, advance = Mathf.Max(1, (size == 0 ? 14 : size) / 2) };
+			info = new CharacterInfo { advance = Mathf.Max(1, (size == 0 ? 14 : size) / 2) };
 			return true;
 		}
 	}
-	public struct CharacterInfo { public int index; public int advance; }
-
-	public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+	public struct CharacterInfo { public int advance; }
 
 	public class Camera : Behaviour
 	{
@@ -247,11 +207,6 @@ namespace UnityEngine
 		public float orthographicSize = 5f;
 		public float fieldOfView = 60f;
 		public float nearClipPlane = 0.3f, farClipPlane = 1000f;
-		public Color backgroundColor = Color.black;
-		public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
-		public int cullingMask = -1;
-		public float depth;
-		public RenderTexture targetTexture;
 		public Rect rect = new Rect(0, 0, 1, 1);
 
 		public static Camera main
@@ -263,7 +218,6 @@ namespace UnityEngine
 				return null;
 			}
 		}
-		public static Camera[] allCameras { get { return FindObjectsOfType<Camera>(); } }
 		public int pixelWidth { get { return (int)(Screen.width * rect.width); } }
 		public int pixelHeight { get { return (int)(Screen.height * rect.height); } }
 		public float aspect { get { return (float)pixelWidth / pixelHeight; } }
@@ -303,7 +257,6 @@ namespace UnityEngine
 			return worldToCameraMatrix.inverse.MultiplyPoint(cam);
 		}
 		public Vector3 ScreenToWorldPoint(Vector3 p) { return ViewportToWorldPoint(new Vector3(p.x / pixelWidth, p.y / pixelHeight, p.z)); }
-		public Vector3 ScreenToViewportPoint(Vector3 p) { return new Vector3(p.x / pixelWidth, p.y / pixelHeight, p.z); }
 		public Ray ViewportPointToRay(Vector3 v)
 		{
 			Vector3 near = ViewportToWorldPoint(new Vector3(v.x, v.y, nearClipPlane));
@@ -311,6 +264,5 @@ namespace UnityEngine
 			return new Ray(near, far - near);
 		}
 		public Ray ScreenPointToRay(Vector3 p) { return ViewportPointToRay(new Vector3(p.x / pixelWidth, p.y / pixelHeight, 0f)); }
-		public void Render() { }
 	}
 }

@@ -42,7 +42,6 @@ namespace UnityEngine
 	public static class Time
 	{
 		public const float frame_seconds = 1f / 60f;
-		static readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
 		public static float timeScale = 1f;
 		public static float time { get; private set; }
 		public static float unscaledTime { get; private set; }
