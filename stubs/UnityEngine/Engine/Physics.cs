@@ -6,7 +6,6 @@ using UnityEngine.StandIn;
 namespace UnityEngine
 {
 	public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
-	public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
 	public enum RigidbodyConstraints { None = 0, FreezePositionY = 4, FreezeRotation = 112, FreezeAll = 126 }
 
 	public class Collider : Component
@@ -51,26 +50,16 @@ namespace UnityEngine
 			}
 		}
 	}
-	public class CapsuleCollider : SphereCollider { public float height = 2f; }
-	public class MeshCollider : BoxCollider { }
+	public class CapsuleCollider : SphereCollider { }
 
 	public class Rigidbody : Component
 	{
 		public Vector3 velocity;
 		public Vector3 angularVelocity;
-		public bool isKinematic, useGravity = true, detectCollisions = true;
-		public float mass = 1f, drag, angularDrag = 0.05f;
+		public bool isKinematic, useGravity = true;
+		public float drag, angularDrag = 0.05f;
 		public RigidbodyConstraints constraints;
 		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
-		public void AddForce(Vector3 f, ForceMode mode = ForceMode.Force)
-		{
-			if (mode == ForceMode.Impulse) velocity += f / mass;
-			else if (mode == ForceMode.VelocityChange) velocity += f;
-			else if (mode == ForceMode.Acceleration) velocity += f * Time.fixedDeltaTime;
-			else velocity += f / mass * Time.fixedDeltaTime;
-		}
-		public void MovePosition(Vector3 p) { transform.position = p; }
-		public void Sleep() { velocity = Vector3.zero; }
 	}
 
 	public struct RaycastHit
@@ -79,8 +68,6 @@ namespace UnityEngine
 		public Vector3 point { get; internal set; }
 		public Vector3 normal { get; internal set; }
 		public float distance { get; internal set; }
-		public Transform transform { get { return collider == null ? null : collider.transform; } }
-		public Rigidbody rigidbody { get { return collider == null ? null : collider.attachedRigidbody; } }
 	}
 
 	public static class Physics
@@ -123,11 +110,6 @@ namespace UnityEngine
 		{
 			return Raycast(new Ray(origin, direction), out hit, max_distance, layer_mask, q);
 		}
-		public static bool Raycast(Vector3 origin, Vector3 direction, float max_distance = Mathf.Infinity, int layer_mask = DefaultRaycastLayers)
-		{
-			return Raycast(new Ray(origin, direction), out _, max_distance, layer_mask);
-		}
-		public static bool Raycast(Ray ray, float max_distance = Mathf.Infinity, int layer_mask = DefaultRaycastLayers) { return Raycast(ray, out _, max_distance, layer_mask); }
 		/// <summary>The nearest hits that fit, the nearest last: Unity gives no order, and the game's loops let the last hit win.</summary>
 		public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float max_distance = Mathf.Infinity, int layer_mask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
 		{
@@ -139,10 +121,6 @@ namespace UnityEngine
 		public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float max_distance = Mathf.Infinity, int layer_mask = DefaultRaycastLayers)
 		{
 			return RaycastNonAlloc(new Ray(origin, direction), results, max_distance, layer_mask);
-		}
-		public static Collider[] OverlapSphere(Vector3 p, float r, int layer_mask = -1)
-		{
-			return All().Where(c => (layer_mask & (1 << c.gameObject.layer)) != 0 && (c.bounds.ClosestPoint(p) - p).sqrMagnitude <= r * r).ToArray();
 		}
 
 		/// <summary>Moves bodies by their velocity and sends trigger messages for pairs that start, stay and stop overlapping.</summary>
