@@ -12,10 +12,8 @@ namespace UnityEngine.Networking
 	public class DownloadHandler : IDisposable
 	{
 		internal byte[] bytes;
-		internal bool complete;
 		public byte[] data { get { return bytes; } }
 		public string text { get { return bytes == null ? null : Encoding.UTF8.GetString(bytes); } }
-		public bool isDone { get { return complete; } }
 		public void Dispose() { }
 	}
 	public class DownloadHandlerBuffer : DownloadHandler { }
@@ -37,7 +35,6 @@ namespace UnityEngine.Networking
 	{
 		readonly string url;
 		public DownloadHandlerAudioClip(string url, AudioType type) { this.url = url; }
-		public DownloadHandlerAudioClip(Uri uri, AudioType type) { url = uri.ToString(); }
 		public AudioClip audioClip { get { return bytes == null ? null : AudioClip.FromData(System.IO.Path.GetFileNameWithoutExtension(new Uri(url).AbsolutePath), bytes); } }
 		public bool streamAudio { get; set; }
 		public bool compressed { get; set; }
@@ -48,7 +45,6 @@ namespace UnityEngine.Networking
 	{
 		internal byte[] payload;
 		public string contentType { get; set; }
-		public byte[] data { get { return payload; } }
 		public void Dispose() { }
 	}
 	public class UploadHandlerRaw : UploadHandler { public UploadHandlerRaw(byte[] data) { payload = data; } }
@@ -68,9 +64,7 @@ namespace UnityEngine.Networking
 		public int timeout;
 		public DownloadHandler downloadHandler;
 		public UploadHandler uploadHandler;
-		public bool chunkedTransfer, useHttpContinue = true, disposeDownloadHandlerOnDispose = true;
 		readonly Dictionary<string, string> headers = new Dictionary<string, string>();
-		Dictionary<string, string> response_headers = new Dictionary<string, string>();
 		volatile bool done;
 		public long responseCode { get; private set; }
 		public string error { get; private set; }
@@ -79,17 +73,11 @@ namespace UnityEngine.Networking
 		public bool isNetworkError { get { return result == Result.ConnectionError; } }
 		public bool isHttpError { get { return result == Result.ProtocolError; } }
 		public float downloadProgress { get { return done ? 1f : 0f; } }
-		public float uploadProgress { get { return done ? 1f : 0f; } }
-		public ulong downloadedBytes { get { return (ulong)(downloadHandler?.bytes?.Length ?? 0); } }
 
-		public UnityWebRequest() { }
 		public UnityWebRequest(string url, string method = "GET") { this.url = url; this.method = method; }
 		public UnityWebRequest(string url, string method, DownloadHandler download, UploadHandler upload) : this(url, method) { downloadHandler = download; uploadHandler = upload; }
 
 		public static UnityWebRequest Get(string url) { return new UnityWebRequest(url, "GET", new DownloadHandlerBuffer(), null); }
-		public static UnityWebRequest Delete(string url) { return new UnityWebRequest(url, "DELETE"); }
-		public static UnityWebRequest Put(string url, string data) { return Put(url, Encoding.UTF8.GetBytes(data)); }
-		public static UnityWebRequest Put(string url, byte[] data) { return new UnityWebRequest(url, "PUT", new DownloadHandlerBuffer(), new UploadHandlerRaw(data)); }
 		public static UnityWebRequest Post(string url, string data)
 		{
 			return new UnityWebRequest(url, "POST", new DownloadHandlerBuffer(), new UploadHandlerRaw(Encoding.UTF8.GetBytes(Uri.EscapeDataString(data ?? ""))) { contentType = "application/x-www-form-urlencoded" });
@@ -99,16 +87,8 @@ namespace UnityEngine.Networking
 			var r = new UnityWebRequest(url, "POST", new DownloadHandlerBuffer(), new UploadHandlerRaw(form.data) { contentType = "application/x-www-form-urlencoded" });
 			return r;
 		}
-		public static UnityWebRequest Post(string url, Dictionary<string, string> form_fields)
-		{
-			var form = new WWWForm();
-			foreach (var p in form_fields) form.AddField(p.Key, p.Value);
-			return Post(url, form);
-		}
 
 		public void SetRequestHeader(string name, string value) { headers[name] = value; }
-		public string GetResponseHeader(string name) { return response_headers.TryGetValue(name.ToLowerInvariant(), out var v) ? v : null; }
-		public Dictionary<string, string> GetResponseHeaders() { return response_headers; }
 
 		public UnityWebRequestAsyncOperation SendWebRequest()
 		{
@@ -129,7 +109,6 @@ namespace UnityEngine.Networking
 						string path = "/" + url.Substring(5).TrimStart('/');
 						if (System.IO.File.Exists(path)) { downloadHandler.bytes = System.IO.File.ReadAllBytes(path); responseCode = 200; result = Result.Success; }
 						else { result = Result.ConnectionError; error = "Cannot connect to destination host"; }
-						downloadHandler.complete = true;
 						return;
 					}
 					var msg = new HttpRequestMessage(new HttpMethod(method), Settings.MapUrl(url));
@@ -145,7 +124,6 @@ namespace UnityEngine.Networking
 					using (var resp = await client.SendAsync(msg, cts.Token))
 					{
 						responseCode = (long)resp.StatusCode;
-						foreach (var hh in resp.Headers) response_headers[hh.Key.ToLowerInvariant()] = string.Join(",", hh.Value);
 						downloadHandler.bytes = await resp.Content.ReadAsByteArrayAsync(cts.Token);
 						if (responseCode >= 400) { result = Result.ProtocolError; error = "HTTP/1.1 " + responseCode + " " + resp.ReasonPhrase; }
 						else result = Result.Success;
@@ -154,21 +132,15 @@ namespace UnityEngine.Networking
 				catch (OperationCanceledException) { result = Result.ConnectionError; error = "Request timeout"; responseCode = 0; }
 				catch (HttpRequestException) { result = Result.ConnectionError; error = "Cannot connect to destination host"; responseCode = 0; }
 				catch (Exception ex) { result = Result.ConnectionError; error = ex.Message; responseCode = 0; }
-				downloadHandler.complete = true;
 			}
 		}
 
-		public void Abort() { }
 		public void Dispose() { }
 	}
 
 	public static class UnityWebRequestMultimedia
 	{
 		public static UnityWebRequest GetAudioClip(string uri, AudioType type) { return new UnityWebRequest(uri, "GET", new DownloadHandlerAudioClip(uri, type), null); }
-	}
-	public static class UnityWebRequestTexture
-	{
-		public static UnityWebRequest GetTexture(string uri) { return new UnityWebRequest(uri, "GET", new DownloadHandlerTexture(), null); }
 	}
 }
 
@@ -179,32 +151,14 @@ namespace UnityEngine
 	public class WWWForm
 	{
 		readonly List<string> fields = new List<string>();
-		public Dictionary<string, string> headers { get { return new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } }; } }
-		public void AddField(string name, string value) { fields.Add(Uri.EscapeDataString(name) + "=" + Uri.EscapeDataString(value ?? "")); }
-		public void AddField(string name, int value) { AddField(name, value.ToString()); }
 		public byte[] data { get { return Encoding.UTF8.GetBytes(string.Join("&", fields)); } }
 	}
 
 	public class WWW : CustomYieldInstruction, IDisposable
 	{
 		readonly UnityWebRequest request;
-		public WWW(string url) { request = UnityWebRequest.Get(url); request.SendWebRequest(); }
-		public WWW(string url, WWWForm form) { request = UnityWebRequest.Post(url, form); request.SendWebRequest(); }
-		public WWW(string url, byte[] post_data, Dictionary<string, string> headers)
-		{
-			request = new UnityWebRequest(url, post_data == null ? "GET" : "POST", new DownloadHandlerBuffer(), post_data == null ? null : new UploadHandlerRaw(post_data));
-			foreach (var h in headers ?? new Dictionary<string, string>()) request.SetRequestHeader(h.Key, h.Value);
-			request.SendWebRequest();
-		}
 		public override bool keepWaiting { get { return !request.isDone; } }
-		public bool isDone { get { return request.isDone; } }
-		public string error { get { return request.isDone ? request.error : null; } }
 		public string text { get { return request.downloadHandler.text; } }
-		public byte[] bytes { get { return request.downloadHandler.data; } }
-		public string url { get { return request.url; } }
-		public Texture2D texture { get { var t = new Texture2D(2, 2); t.LoadImage(bytes); return t; } }
-		public void LoadImageIntoTexture(Texture2D tex) { tex.LoadImage(bytes); }
-		public AudioClip GetAudioClip(bool three_d = false, bool stream = false) { return AudioClip.FromData(System.IO.Path.GetFileNameWithoutExtension(url), bytes); }
 		public void Dispose() { }
 	}
 }
