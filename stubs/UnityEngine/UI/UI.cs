@@ -6,7 +6,6 @@ namespace UnityEngine.Events
 {
 	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
-	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
 	public abstract class UnityEventBase { }
 	[Serializable]
@@ -23,8 +22,6 @@ namespace UnityEngine.Events
 	{
 		readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
 		public void AddListener(UnityAction<T0> a) { listeners.Add(a); }
-		public void RemoveListener(UnityAction<T0> a) { listeners.Remove(a); }
-		public void RemoveAllListeners() { listeners.Clear(); }
 		public void Invoke(T0 v) { foreach (var l in listeners.ToArray()) l(v); }
 	}
 }
@@ -40,12 +37,8 @@ namespace UnityEngine.UI
 		public Color color = Color.white;
 		public Material material;
 		public bool raycastTarget = true;
-		public RectTransform rectTransform { get { return transform as RectTransform; } }
-		public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
-		public void SetAllDirty() { }
-		public void CrossFadeAlpha(float alpha, float duration, bool ignore_time_scale) { color = new Color(color.r, color.g, color.b, alpha); }
 	}
-	public class MaskableGraphic : Graphic { public bool maskable = true; }
+	public class MaskableGraphic : Graphic { }
 
 	public class Text : MaskableGraphic
 	{
@@ -54,13 +47,11 @@ namespace UnityEngine.UI
 		public int fontSize = 14;
 		public FontStyle fontStyle;
 		public TextAnchor alignment;
-		public bool resizeTextForBestFit, supportRichText = true;
+		public bool resizeTextForBestFit;
 		public int resizeTextMinSize = 10, resizeTextMaxSize = 40;
 		public float lineSpacing = 1f;
 		public HorizontalWrapMode horizontalOverflow;
 		public VerticalWrapMode verticalOverflow;
-		public float preferredWidth { get { return text.Length * fontSize * 0.5f; } }
-		public float preferredHeight { get { return (text.Split('\n').Length) * fontSize * 1.2f * lineSpacing; } }
 	}
 	public enum HorizontalWrapMode { Wrap, Overflow }
 	public enum VerticalWrapMode { Truncate, Overflow }
@@ -70,28 +61,25 @@ namespace UnityEngine.UI
 		public enum Type { Simple, Sliced, Tiled, Filled }
 		public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
 		public Sprite sprite;
-		public Sprite overrideSprite;
 		public Type type;
 		public FillMethod fillMethod;
 		public float fillAmount = 1f;
 		public bool preserveAspect, fillClockwise = true, fillCenter = true;
 		public int fillOrigin;
 		public float pixelsPerUnitMultiplier = 1f;
-		public void SetNativeSize() { if (sprite != null && rectTransform != null) rectTransform.sizeDelta = new Vector2(sprite.rect.width, sprite.rect.height); }
 	}
 
 	public class RawImage : MaskableGraphic
 	{
 		public Texture texture;
-		public Rect uvRect = new Rect(0f, 0f, 1f, 1f);
 	}
 
 	public struct ColorBlock
 	{
-		public Color normalColor, highlightedColor, pressedColor, disabledColor;
+		public Color highlightedColor, pressedColor;
 		public static ColorBlock defaultColorBlock
 		{
-			get { return new ColorBlock { normalColor = Color.white, highlightedColor = new Color(0.96f, 0.96f, 0.96f), pressedColor = new Color(0.78f, 0.78f, 0.78f), disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f) }; }
+			get { return new ColorBlock { highlightedColor = new Color(0.96f, 0.96f, 0.96f), pressedColor = new Color(0.78f, 0.78f, 0.78f) }; }
 		}
 	}
 
@@ -144,8 +132,6 @@ namespace UnityEngine.UI
 				onValueChanged.Invoke(v);
 			}
 		}
-		public float normalizedValue { get { return Mathf.InverseLerp(minValue, maxValue, value); } set { this.value = Mathf.Lerp(minValue, maxValue, value); } }
-		public void SetValueWithoutNotify(float v) { current = Mathf.Clamp(v, minValue, maxValue); }
 	}
 
 	/// <summary>A one-line text entry: setting text shows it in textComponent, hides the placeholder while there is text, and raises onValueChanged.</summary>
@@ -217,12 +203,9 @@ namespace UnityEngine
 		public RenderMode renderMode;
 		public Camera worldCamera;
 		public int sortingOrder;
-		public string sortingLayerName = "Default";
-		public bool overrideSorting;
 		public float planeDistance = 100f;
 		public float scaleFactor = 1f;
 		public bool isRootCanvas { get { return transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null; } }
-		public Canvas rootCanvas { get { Canvas top = this; for (Transform t = transform.parent; t != null; t = t.parent) { var c = t.GetComponent<Canvas>(); if (c != null) top = c; } return top; } }
 
 		void OnEnable() { Place(); }
 		void LateUpdate() { Place(); }
