@@ -17,20 +17,11 @@ namespace UnityEngine.EventSystems
 	{
 		public BaseEventData(EventSystem event_system) { eventSystem = event_system; }
 		public EventSystem eventSystem { get; private set; }
-		public BaseInputModule currentInputModule { get { return eventSystem == null ? null : eventSystem.currentInputModule; } }
-		public GameObject selectedObject { get { return eventSystem == null ? null : eventSystem.currentSelectedGameObject; } }
-		public bool used { get; private set; }
-		public void Use() { used = true; }
 	}
 
 	public class PointerEventData : BaseEventData
 	{
-		public enum InputButton { Left, Right, Middle }
 		public PointerEventData(EventSystem event_system) : base(event_system) { }
-		public Vector2 position;
-		public InputButton button;
-		public int clickCount;
-		public GameObject pointerEnter, pointerPress, rawPointerPress;
 	}
 
 	public static class ExecuteEvents
@@ -87,7 +78,6 @@ namespace UnityEngine.EventSystems
 	public abstract class BaseInputModule : MonoBehaviour
 	{
 		public BaseInput inputOverride;
-		BaseInput default_input;
 		Vector2 last_pointer;
 		/// <summary>UI here has no geometry: a pointer that an override moves (a replay) leaves the UI object it was over, as the host's mouse lines do.</summary>
 		void Update()
@@ -96,15 +86,6 @@ namespace UnityEngine.EventSystems
 			Vector2 pointer = inputOverride.mousePosition;
 			if (pointer != last_pointer) EventSystem.StandInExit();
 			last_pointer = pointer;
-		}
-		public BaseInput input
-		{
-			get
-			{
-				if (inputOverride != null) return inputOverride;
-				if (default_input == null) default_input = GetComponent<BaseInput>() ?? gameObject.AddComponent<BaseInput>();
-				return default_input;
-			}
 		}
 	}
 	public class StandaloneInputModule : BaseInputModule { }
@@ -119,8 +100,6 @@ namespace UnityEngine.EventSystems
 		}
 
 		public GameObject firstSelectedGameObject;
-		public bool sendNavigationEvents = true;
-		public int pixelDragThreshold = 10;
 		GameObject selected;
 		public GameObject currentSelectedGameObject { get { return selected; } }
 		public BaseInputModule currentInputModule { get { return GetComponent<BaseInputModule>(); } }
@@ -133,7 +112,7 @@ namespace UnityEngine.EventSystems
 		static GameObject hovered, pressed;
 		static PointerEventData Data(GameObject enter)
 		{
-			return new PointerEventData(current) { position = Input.mousePosition, pointerEnter = enter, pointerPress = pressed, clickCount = 1 };
+			return new PointerEventData(current);
 		}
 		/// <summary>False when the object is inactive or a CanvasGroup above it stops raycasts, so the pointer can't reach it.</summary>
 		static bool Reachable(GameObject go)
@@ -157,7 +136,6 @@ namespace UnityEngine.EventSystems
 
 		/// <summary>True while the pointer is over a UI object (one the host hovered or clicked and has not left).</summary>
 		public bool IsPointerOverGameObject() { return hovered != null && hovered.activeInHierarchy && hovered.transform is RectTransform; }
-		public bool IsPointerOverGameObject(int pointer_id) { return IsPointerOverGameObject(); }
 
 		/// <summary>Stand-in only: the pointer moves onto target: exit to the objects it leaves, enter to the ones it reaches (target and its parents).</summary>
 		public static void StandInHover(GameObject target)

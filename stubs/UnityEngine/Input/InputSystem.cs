@@ -65,9 +65,6 @@ namespace UnityEngine.InputSystem
 	{
 		public static Mouse current { get; } = new Mouse();
 		Mouse() { name = "Mouse"; }
-		public ButtonControl leftButton { get; } = new ButtonControl(KeyCode.Mouse0);
-		public ButtonControl rightButton { get; } = new ButtonControl(KeyCode.Mouse1);
-		public ButtonControl middleButton { get; } = new ButtonControl(KeyCode.Mouse2);
 		public Vector2Control scroll { get; } = new Vector2Control(() => InputState.scroll);
 	}
 
