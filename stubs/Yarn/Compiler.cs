@@ -11,7 +11,6 @@ namespace Yarn.Compiler
 	{
 		public string text, nodeName, fileName;
 		public int lineNumber;
-		public bool isImplicitTag;
 	}
 
 	public class ParseException : Exception
@@ -288,11 +287,10 @@ namespace Yarn.Compiler
 		string AddString(string text, string id, int number, out int substitutions)
 		{
 			text = Substitute(text, number, out substitutions);
-			bool implicit_id = id == null;
 			id = id ?? "line:" + file + "-" + node_name + "-" + line_counter++;
 			if (strings.ContainsKey(id))
 				throw Error("duplicate line id '" + id + "'", number);
-			strings.Add(id, new StringInfo { text = text, nodeName = node_name, lineNumber = number, fileName = file, isImplicitTag = implicit_id });
+			strings.Add(id, new StringInfo { text = text, nodeName = node_name, lineNumber = number, fileName = file });
 			return id;
 		}
 

@@ -42,7 +42,6 @@ namespace Yarn
 		public Dialogue(VariableStorage variableStorage) => VariableStorage = variableStorage ?? new MemoryVariableStore();
 
 		public bool IsActive => state != State.Stopped;
-		public string CurrentNode => current?.Name;
 		public IEnumerable<string> NodeNames => nodes.Keys;
 
 		public void AddProgram(Program program)
@@ -201,7 +200,7 @@ namespace Yarn
 					Deliver(() => CommandHandler?.Invoke(command));
 					break;
 				case Op.AddOption:
-					options.Add((new OptionSet.Option(new Line(ins.S, PopStrings(ins.I)), options.Count, ins.S2), ins.J));
+					options.Add((new OptionSet.Option(new Line(ins.S, PopStrings(ins.I)), ins.S2), ins.J));
 					break;
 				case Op.ShowOptions:
 					if (options.Count == 0)

@@ -74,10 +74,9 @@ namespace Yarn
 		public struct Option
 		{
 			public Line Line { get; }
-			public int ID { get; }
 			// The node this option runs, or null for a shortcut option (which continues in the same node).
 			public string DestinationNode { get; }
-			public Option(Line line, int id, string destinationNode) => (Line, ID, DestinationNode) = (line, id, destinationNode);
+			public Option(Line line, string destinationNode) => (Line, DestinationNode) = (line, destinationNode);
 		}
 	}
 

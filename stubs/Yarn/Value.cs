@@ -88,11 +88,7 @@ namespace Yarn
 	public interface VariableStorage
 	{
 		void SetValue(string variableName, Value value);
-		void SetValue(string variableName, string stringValue);
-		void SetValue(string variableName, float floatValue);
-		void SetValue(string variableName, bool boolValue);
 		Value GetValue(string variableName);
-		void Clear();
 	}
 
 	public class MemoryVariableStore : VariableStorage
@@ -100,11 +96,7 @@ namespace Yarn
 		readonly Dictionary<string, Value> variables = new Dictionary<string, Value>();
 
 		public void SetValue(string variableName, Value value) => variables[variableName] = value ?? Value.NULL;
-		public void SetValue(string variableName, string stringValue) => SetValue(variableName, new Value(stringValue));
-		public void SetValue(string variableName, float floatValue) => SetValue(variableName, new Value(floatValue));
-		public void SetValue(string variableName, bool boolValue) => SetValue(variableName, new Value(boolValue));
 		public Value GetValue(string variableName) => variables.TryGetValue(variableName, out Value v) ? v : Value.NULL;
-		public void Clear() => variables.Clear();
 	}
 
 	public class Library
@@ -116,9 +108,6 @@ namespace Yarn
 		{
 			functions[name] = (parameterCount, implementation);
 		}
-
-		public void DeregisterFunction(string name) => functions.Remove(name);
-		public bool FunctionExists(string name) => functions.ContainsKey(name);
 
 		internal Value Call(string name, Value[] parameters)
 		{
