@@ -59,6 +59,7 @@ namespace Host
 				character.GetComponent<RectTransform>().anchoredPosition = new Vector2(side == "left_char" ? -700f : 700f, 0f);
 				GameObject mugshot = UIChild(character, "mugshot", typeof(Image), typeof(Button), typeof(AffExamine));
 				if (side == "left_char") mugshot.AddComponent<AffStats>();
+				if (side == "left_char") mugshot.AddComponent<AffRequestCharacterSelect>();
 				if (side == "left_char") UIText(character, "left_username");
 			}
 			GameObject hp_view = UIChild(hud.transform.Find("contents/right_char").gameObject, "hp_view", typeof(CanvasGroup), typeof(Selectable));
