@@ -148,6 +148,26 @@ namespace Tests
 			Assert.Contains(Object.FindObjectsOfType<IsItem>(), i => i.GetComponent<HasData>().GetDatumInt("id") == ItemType.DOLLAR && i.GetQuantity() == 3);
 		}
 
+		// J61, J69, J70: what a wave's knocked-out enemies drop slows to a stop and still lies on the stage (8 by 6 cells) long after the wave.
+		[Fact]
+		public void WaveDropsStayOnTheStage()
+		{
+			GameplayTests.Play(game, "s2");
+			int kos = 0;
+			var sub = ArborEventBus.Subscribe<EventKO>(e => kos += e.team_name == "enemy" ? 1 : 0);
+			game.Input("click wave_begin_button");
+			for (int i = 0; i < 40 && (kos < 3 || Team("enemy").Count > 0); i++)
+			{
+				foreach (HasTeam enemy in Team("enemy")) enemy.GetComponent<HasData>().SetDatum("hp", 0f);
+				game.Input("wait 30");
+			}
+			ArborEventBus.Unsubscribe(sub);
+			string screen = game.Input("hold LeftShift", "wait 80", "release LeftShift", "screen");
+			IsItem[] drops = Object.FindObjectsOfType<IsItem>();
+			Assert.True(kos >= 3 && drops.Length > 0, screen);
+			Assert.All(drops, d => Assert.True(d.transform.position.x > -0.5f && d.transform.position.x < 7.5f && d.transform.position.z < 0.5f && d.transform.position.z > -5.5f, screen));
+		}
+
 		// J66, J67, J68 and the cost rules: the pane lists the owned towers with their cost; building pays cst + n^2.5; an occupied tile or too little currency is refused; selling refunds the cost.
 		[Fact]
 		public void TowersAreBoughtFromThePaneAndSold()

@@ -152,6 +152,7 @@ namespace UnityEngine
 			{
 				if (rb.isKinematic) continue;
 				if (rb.useGravity) rb.velocity += gravity * step;
+				rb.velocity *= Mathf.Max(0f, 1f - rb.drag * step);
 				if (rb.velocity != Vector3.zero) rb.transform.position += rb.velocity * step;
 			}
 			// bounds and bodies read once per step: the pair loop below is quadratic
