@@ -30,10 +30,10 @@ namespace Tests
 				"click title_button", "wait 30", "screen", "click Visit Discord", "until [scene] mode_select", "wait 60", "screen", "click Story", "wait 240");
 		}
 
-		/// <summary>A returning player's start, on to mode select (no warning: the player visited the Discord server).</summary>
+		/// <summary>A returning player's start, on to mode select (past the warning each run shows once).</summary>
 		public static string[] ToModeSelect(params string[] then)
 		{
-			return new[] { Game.ToTitle, "wait 60", "click title_button", "until [scene] mode_select", "wait 60" }.Concat(then).ToArray();
+			return new[] { Game.ToTitle, "wait 60", "click title_button", "wait 30", "click Gotcha", "until [scene] mode_select", "wait 60" }.Concat(then).ToArray();
 		}
 
 		public static string UserId(string output)

@@ -14,8 +14,6 @@ public class TitleManager : MonoBehaviour
     public static bool game_started_already;
     
     private Subscription<EventTitleProceedIntention> sub_EventTitleProceedIntention;
-    private Subscription<EventMouseDown> sub_EventMouseDown;
-    private bool leaving;
 
     // Start is called before the first frame update
     void Start()
@@ -32,8 +30,6 @@ public class TitleManager : MonoBehaviour
         StartCoroutine(DoDelayedTitleCall());
 
         sub_EventTitleProceedIntention = ArborEventBus.Subscribe<EventTitleProceedIntention>(_OnEventTitleProceedIntention);
-        // A tap anywhere (no menu open) proceeds, once: the first shows the warning, the next leaves for mode select.
-        sub_EventMouseDown = ArborEventBus.Subscribe<EventMouseDown>(e => { if (!leaving && !ArborUIManager.ExistsAnyView()) { leaving = in_development_warning_shown; WarningPrompt(); } });
     }
 
     void _OnEventTitleProceedIntention(EventTitleProceedIntention e) {
@@ -41,7 +37,7 @@ public class TitleManager : MonoBehaviour
     }
 
     public static void WarningPrompt() {
-        if (in_development_warning_shown==false && !ArborPlayerPrefs.GetBool("visited_discord", false)) {
+        if (in_development_warning_shown==false) {
             // Do warning
             in_development_warning_shown = true;
             
@@ -83,6 +79,5 @@ public class TitleManager : MonoBehaviour
 
     private void OnDestroy() {
         ArborEventBus.Unsubscribe(sub_EventTitleProceedIntention);
-        ArborEventBus.Unsubscribe(sub_EventMouseDown);
     }
 }

@@ -162,7 +162,7 @@ public class TitleTestingNode : AIBotTestingNode
     public override void OnUpdate()
     {
         if (ArborTimeManager.GetTime()-began_dt>=waiting_delay) {
-            ArborEventBus.Publish(new EventMouseDown(Vector2.zero, null));
+            ArborEventBus.Publish(new EventTitleProceedIntention());
         }
         if (ArborUIManager.ExistsAnyView()) {
             ArborUIManager.CloseAllMenuStacks();
