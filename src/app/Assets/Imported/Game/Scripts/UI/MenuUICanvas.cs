@@ -62,18 +62,6 @@ public class MenuUICanvas : MonoBehaviour {
 
         ColorUtility.TryParseHtmlString(str_mode_select_numeric_normal_color_hex, out temp_c);
 
-        // The number badges of the top bar icons: quantity in the normal colour, notifications in the notice colour, numbers in the font colour.
-        Color notice_c, font_c;
-        bool has_normal = ColorUtility.TryParseHtmlString(str_mode_select_numeric_normal_color_hex, out temp_c);
-        bool has_notice = ColorUtility.TryParseHtmlString(str_mode_select_numeric_notice_color_hex, out notice_c);
-        bool has_font = ColorUtility.TryParseHtmlString(str_mode_select_numeric_font_color_hex, out font_c);
-        foreach (ModeSelectBarIcon icon in GetComponentsInChildren<ModeSelectBarIcon>(true))
-        {
-            if (has_normal) icon.transform.FindDescendentWithName("quantity_icon").GetComponent<Image>().color = temp_c;
-            if (has_notice) icon.transform.FindDescendentWithName("notification_icon").GetComponent<Image>().color = notice_c;
-            if (has_font) icon.transform.FindDescendentWithName("quantity_text").GetComponent<Text>().color = font_c;
-            if (has_font) icon.transform.FindDescendentWithName("notification_text").GetComponent<Text>().color = font_c;
-        }
     }
 
     void Update () {
