@@ -88,6 +88,17 @@ namespace Tests
 			Assert.Contains(player.GetComponent<HasTeam>(), enemy.GetComponent<HasTeam>().GetVisibleOpponents());
 		}
 
+		// J80: Yarn's SetDesiredPosition sets where a unit wants to go, and it stays so.
+		[Fact]
+		public void YarnSetsWhereAUnitWantsToGo()
+		{
+			GameplayTests.Play(game, "s2");
+			GameObject enemy = UnitLuaProxy._Create(2, 6, 3, false, "enemy");
+			Object.FindObjectOfType<YarnCommands>().SetDesiredPosition(enemy.name, "4", "-2");
+			game.Input("wait 10");
+			Assert.Equal(new Vector3(4f, 0.4f, -2f), enemy.GetComponent<HasDesiredPosition>().GetDesiredPosition());
+		}
+
 		// J55 and J57: a click on the far side of the wall walks the player through the gap, never onto a solid.
 		[Fact]
 		public void ClickedDestinationIsReachedAroundSolids()

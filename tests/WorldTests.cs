@@ -109,7 +109,7 @@ namespace Tests
 			try
 			{
 				Assert.Equal(new Vector3(3f, 0.4f, -2f), unit.transform.position);
-				foreach (Type t in new[] { typeof(HasData), typeof(HasTeam), typeof(HasBrain), typeof(HasVision), typeof(UnitNavigation), typeof(CanTakeDamage), typeof(IgnoreCursorWhenOpponentNear), typeof(DesiredPositionIsPlayerAvatar) })
+				foreach (Type t in new[] { typeof(HasData), typeof(HasTeam), typeof(HasBrain), typeof(HasVision), typeof(UnitNavigation), typeof(CanTakeDamage), typeof(IgnoreCursorWhenOpponentNear), typeof(HasDesiredPosition) })
 					Assert.True(unit.GetComponent(t) != null, t.Name);
 				Assert.NotNull(unit.transform.Find("visuals/char_anchor/character").GetComponent<UnitCharacterVisuals>());
 				Assert.NotNull(unit.transform.Find("shadow"));

@@ -205,7 +205,7 @@ public static class Unit {
 		unit.AddComponent<UnitNavigation>();
 		unit.AddComponent<CanTakeDamage>();
 		unit.AddComponent<CanPunch>();
-		unit.AddComponent<DesiredPositionIsPlayerAvatar>();
+		unit.AddComponent<HasDesiredPosition>();
 		unit.AddComponent<IgnoreCursorWhenOpponentNear>();
 		unit.AddComponent<Selectable>().SetTooltip(entity.GetDatumString("display_name"), 0.5f).SetAnchoredToWorld(true);
 
