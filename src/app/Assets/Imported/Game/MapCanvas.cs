@@ -22,8 +22,8 @@ public class MapCanvas : MonoBehaviour {
         lab_button = transform.FindDescendentWithName("lab_button").GetComponent<Button>();
 
         lab_button.onClick.AddListener(_OnLabClicked);
-        home_button = transform.FindDescendentWithName("home_button")?.GetComponent<Button>();
-        if (home_button != null) home_button.onClick.AddListener(_OnHomeClicked);
+        home_button = transform.FindDescendentWithName("home_button").GetComponent<Button>();
+        home_button.onClick.AddListener(_OnHomeClicked);
 
 
 
