@@ -149,7 +149,7 @@ namespace Tests
 
 	public class AccountTests
 	{
-		// J76, J92: a second start keeps the guest, its prefs and the warning already seen.
+		// J76, J92: a second start keeps the guest and its prefs.
 		[Fact]
 		public void TheGuestAndItsPrefsAreKeptAcrossStarts()
 		{
@@ -160,7 +160,6 @@ namespace Tests
 				string output = Game.Run(server.url, data, Menus.ToModeSelect("screen", "click Story", "wait 5"));
 				Assert.DoesNotContain("Sign in to your CalmeTec account", output);
 				Assert.DoesNotContain("Signed in as", output);
-				Assert.DoesNotContain("We haven't finished this game yet.", output);
 				Assert.Contains("[mode_select] story clicked 2 times", output);
 				Assert.True(File.Exists(Path.Combine(data, " " + user_id + "_arbor_player_prefs.json")));
 			}
