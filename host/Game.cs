@@ -12,6 +12,7 @@ namespace Host
 		public static void Start()
 		{
 			if (Settings.resources_path == "") Settings.resources_path = FindResources();
+			Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_S3", Settings.server);
 			SceneManager.activeSceneChanged += (old_scene, new_scene) => Settings.console.WriteLine("[scene] " + new_scene.name);
 			SceneManager.RegisterSceneBuilder("loading", BuildLoading);
 			SceneManager.RegisterSceneBuilder("character_select", BuildCharacterSelect);

@@ -7,8 +7,6 @@ public class ArborAWS
 {
     static Amazon.S3.IAmazonS3 s3_client;
 
-    // The client talks to the stand-in server's S3 (path style). The source holds no credentials: they come from
-    // AWS_ACCESS_KEY_ID / AWS_SECRET_ACCESS_KEY when set, else requests go unsigned.
     static void InitializeIfNecessary()
     {
         if (s3_client != null)
@@ -16,6 +14,7 @@ public class ArborAWS
             return;
         }
 
+        // No credentials in the source: from AWS_ACCESS_KEY_ID / AWS_SECRET_ACCESS_KEY when set, else unsigned requests.
         string key_id = System.Environment.GetEnvironmentVariable("AWS_ACCESS_KEY_ID");
         string secret = System.Environment.GetEnvironmentVariable("AWS_SECRET_ACCESS_KEY");
         Amazon.Runtime.AWSCredentials credentials = string.IsNullOrEmpty(key_id) || string.IsNullOrEmpty(secret)
@@ -24,7 +23,6 @@ public class ArborAWS
 
         AmazonS3Config config = new AmazonS3Config
         {
-            ServiceURL = UnityEngine.StandIn.Settings.server,
             ForcePathStyle = true,
             AuthenticationRegion = "us-east-1",
         };
