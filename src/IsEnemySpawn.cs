@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-// Stage marker where waves enter. All live spawn points are kept in a registry keyed by their location "x_z".
 public class IsEnemySpawn : MonoBehaviour
 {
     static Dictionary<string, IsEnemySpawn> _points = new Dictionary<string, IsEnemySpawn>();

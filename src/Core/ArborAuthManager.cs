@@ -2,9 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Newtonsoft.Json;
 
-// Sign-in: the account popup, guest sign-in, and the CalmeTec token (JWT) of the signed-in player, kept between runs.
-// A guest is an account the game creates with generated credentials that it keeps on this device; the player can
-// later give it a real email and password (CalmeTecChangeUserCredentialsRequest) and keep their progress.
 public static class ArborAuthManager
 {
 	const string jwt_pref_key = "_arbor_auth_jwt_";

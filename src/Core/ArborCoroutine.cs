@@ -2,9 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-// Coroutines that any code can start. The plain, Alt and Lightweight starters run on a hidden persistent
-// host, in Unity's frame loop; the "2" starters (ArborCoroutine_Sim.cs) belong to a MonoBehaviour and
-// advance once per simulation tick.
 public static partial class ArborCoroutine
 {
 	class ArborCoroutineHost : MonoBehaviour { }

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-// The "2" starters: routines owned by a MonoBehaviour that advance once per simulation tick
-// (ArborTimeManager.AdvanceTime calls AdvanceAllCoroutines), plus waits and tweens measured in Arbor time.
 public static partial class ArborCoroutine
 {
 	// A running sim routine. Yield it (in a Unity coroutine or a sim routine) to wait until it ends.

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// The shared callback shapes, named by what they take and return.
 public delegate void DelegateVoidNoParam();
 public delegate bool DelegateBoolNoParam();
 public delegate bool DelegateBoolStringParam(string s);

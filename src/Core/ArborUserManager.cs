@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Newtonsoft.Json;
 
-// The signed-in player's identity as the CalmeTec server reported it, kept between runs, and the last inventory it sent.
 public static class ArborUserManager
 {
 	const string user_id_pref_key = "_arbor_user_id_";

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// Crafting parts that defeated units may drop: the items whose "tags" include "crafting".
 public static class CraftingItem
 {
 	// Drops one random crafting part at (x, world z); null when the items sheet has none.

@@ -1,4 +1,3 @@
-// A character's level worked out from its total exp (Character.GetLevelForExp).
 public class LevelStatus {
 	public int lvl;
 	public int remaining_exp;

@@ -3,9 +3,6 @@ using UnityEngine.EventSystems;
 
 public delegate void DelegateVoidArborButtonParam(ArborButton button);
 
-/// <summary>
-/// A press area that tells its listeners when the pointer goes down and comes up on it (e.g. the draggable title bar of a menu).
-/// </summary>
 public class ArborButton : MonoBehaviour, IPointerDownHandler, IPointerUpHandler {
 	public DelegateVoidArborButtonParam on_pointer_down;
 	public DelegateVoidArborButtonParam on_pointer_up;

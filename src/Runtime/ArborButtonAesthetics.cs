@@ -2,10 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 
-/// <summary>
-/// Swaps a button's image to hovered_image while the pointer is over it, and back to default_image when it leaves.
-/// The image is the Button's target graphic, else the Image on this object.
-/// </summary>
 public class ArborButtonAesthetics : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler {
 	public Sprite default_image;
 	public Sprite hovered_image;

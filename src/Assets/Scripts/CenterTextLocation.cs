@@ -1,4 +1,3 @@
-/// <summary>Where center text shows: the middle of the screen, or low in the centre.</summary>
 public enum CenterTextLocation
 {
 	CENTER,

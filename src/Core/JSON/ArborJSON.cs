@@ -6,7 +6,6 @@ using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-// A small JSON tree in the shape of SimpleJSON; parsing is handed on to Newtonsoft.Json.
 namespace ArborJSON
 {
 	public static class JSON

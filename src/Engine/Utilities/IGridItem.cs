@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-// Something that fills cells of an ArborGrid.
 public interface IGridItem
 {
 	bool IsGridCellFilled(int x, int y);

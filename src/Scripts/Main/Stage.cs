@@ -4,10 +4,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using UnityEngine;
 
-// The stage loader. A stage's layout is the sheet "stage_<id>": from row 5 down, each row is a row of cells
-// (row 0 at world z 0, row n at z -n) and each column a grid x (column A is x 0). A cell is a datum, a list of
-// ','-separated pieces, each a shortcode with an optional ':' argument, e.g. "t:1,s,p" (see AddMarker).
-// Stage metadata (stage_name, currency_on_launch, the cutscenes, ...) is the stage's row in the "stages" sheet.
 public static class Stage
 {
 	const int FIRST_ROW = 5;

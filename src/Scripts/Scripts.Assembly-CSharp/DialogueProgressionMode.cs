@@ -1,4 +1,3 @@
-// How a dialogue line moves on in CharacterStatusCanvas: on a click, or by itself.
 public enum DialogueProgressionMode {
 	CLICK,
 	AUTOMATIC

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// Meshes made from sprites.
 public static class YMeshUtilities
 {
 	// A quad the sprite's size in world units (times scale), pivoted like the sprite, showing the sprite's part of its texture.

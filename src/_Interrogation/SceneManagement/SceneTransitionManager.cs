@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-// Fades the screen out, loads the scene, fades back in and announces it.
 public static class SceneTransitionManager
 {
 	const float fade_duration_sec = 0.25f;

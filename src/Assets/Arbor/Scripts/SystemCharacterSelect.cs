@@ -1,6 +1,5 @@
 using System.Collections;
 
-// Opens the character select scene and finishes once a character has been picked.
 public class SystemCharacterSelect
 {
     private static bool operation_in_progress = false;

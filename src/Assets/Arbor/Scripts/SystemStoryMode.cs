@@ -1,6 +1,5 @@
 using System.Collections;
 
-// The story run: the episode map (scene "lab_stageselect", driven by StageSelectController2) until the player leaves it or the run ends in a game over.
 public class SystemStoryMode
 {
     private static bool operation_in_progress = false;

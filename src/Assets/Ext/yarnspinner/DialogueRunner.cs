@@ -8,11 +8,6 @@ using UnityEngine;
 using Yarn;
 using Yarn.Unity;
 
-/// <summary>
-/// The project's Yarn runner: loads the programs compiled from the config's .yarn assets on every config refresh,
-/// hands lines and options to whoever registered (CharacterStatusCanvas) and runs <<commands>> on YarnCommands.
-/// Lives on the "dialogue_runner" child of the CharacterStatusCanvas.
-/// </summary>
 public class DialogueRunner : MonoBehaviour
 {
 	static DialogueRunner instance;

@@ -1,7 +1,5 @@
 using UnityEngine;
 
-// What an attack or a move aims at: a Transform (followed while it lives) or a fixed point.
-// Two targets on the same Transform, or on the same point, are equal (usable as a dictionary key).
 public class ArborTarget
 {
     private readonly Transform target_transform;

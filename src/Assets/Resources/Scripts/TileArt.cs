@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// Tile art: the sprite for a tile art id, from the config sheet db_tile_art (key = id, value = sprite).
 public static class TileArt
 {
 	const string sheet_name = "db_tile_art";

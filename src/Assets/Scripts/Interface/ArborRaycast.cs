@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// Raycast helpers for the selection and cursor code.
 public static class ArborRaycast
 {
     // The mask of the named layers (unknown names add nothing).

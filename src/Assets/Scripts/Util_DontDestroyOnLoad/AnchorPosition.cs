@@ -1,4 +1,3 @@
-/// <summary>The corner of the frame an AnchorToFrame object keeps its offset from.</summary>
 public enum AnchorPosition
 {
     TopLeft

@@ -1,9 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// A small speech bubble that floats at an offset (world units) from the transform it belongs to.
-/// It fades in along the curve it is given; once that transform is gone it fades out along the same curve, reversed, and destroys itself.
-/// </summary>
 public class ArborMiniSpeechBubble : MonoBehaviour
 {
     private Transform target;

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// Line-of-sight tests over the stage's solid cells (IsSolid), on the x/z plane.
 public static class ArborAI
 {
     // True when a disc of `radius` can travel straight from `from` to `to` without touching a solid cell.

@@ -1,4 +1,3 @@
-// The way a unit's sprite was last bumped to face (UnitCharacterVisuals).
 public enum Direction {
 	NEITHER,
 	LEFT,

@@ -1,8 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// One line of a phone call: the text to show and the clip to play with it (may be null).
-/// </summary>
 public class DialoguePair
 {
 	public string text;

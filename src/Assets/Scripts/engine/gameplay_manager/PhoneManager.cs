@@ -3,10 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-/// <summary>
-/// Phone calls during waves. Requests queue up; each call opens a small window (portrait and text) that does not
-/// block the game, shows the lines one after another while each line's clip plays, then closes.
-/// </summary>
 public static class PhoneManager
 {
 	const string stack_name = "phone";

@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>
-/// A phone call for PhoneManager: the caller's portrait and the lines, in order.
-/// </summary>
 public class PhoneRequest
 {
 	public Sprite portrait;

@@ -1,4 +1,3 @@
-// Where WaveManager is in a stage's wave sets.
 public enum WAVE_MANAGER_STATE {
 	PREMATCH,
 	DURING_MATCH,

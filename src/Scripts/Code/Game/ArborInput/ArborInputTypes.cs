@@ -1,4 +1,3 @@
-// Input device kinds, player slots and a recorded session, as ArborInput uses them.
 public enum AYDeviceType {
     KEYBOARD,
     GAMEPAD

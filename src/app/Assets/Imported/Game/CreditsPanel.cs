@@ -1,7 +1,3 @@
-/// <summary>
-/// The credits opened from the settings menu: a closable notification on its own menu stack
-/// holding the text of db_strings:credits_text.
-/// </summary>
 public static class CreditsPanel
 {
 	const string stack_name = "credits";

@@ -1,8 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// The settings menu's "Privacy Policy": fetches the privacy policy address and opens it.
-/// </summary>
 public static class PrivacyPolicyButton
 {
 	public static void VisitPrivacyPolicy()

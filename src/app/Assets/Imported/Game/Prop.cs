@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// Static scenery from the "props" sheet (id, display_name, image_url): a billboarded sprite with data and a tooltip.
 public static class Prop
 {
 	static int prop_no = 0;

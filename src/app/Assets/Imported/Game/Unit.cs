@@ -1,4 +1,3 @@
-// Spawns units from the "units" sheet (looks from "unit_gameplay_aesthetics"), keeps track of them and of the player's entity.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

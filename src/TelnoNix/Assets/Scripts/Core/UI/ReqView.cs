@@ -3,10 +3,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
-/// <summary>
-/// A code-built view listing the required materials: one row per card type and grade with the count needed,
-/// or "None" when nothing is required.
-/// </summary>
 public static class ReqView
 {
 	const float width = 400f;
