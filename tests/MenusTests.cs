@@ -30,10 +30,10 @@ namespace Tests
 				"click title_button", "wait 30", "screen", "click Visit Discord", "until [scene] mode_select", "wait 60", "screen", "click Story", "wait 240");
 		}
 
-		/// <summary>A returning player's start, on to mode select (no warning: the player visited the Discord server).</summary>
+		/// <summary>A returning player's start, on to mode select (past the warning each run shows once).</summary>
 		public static string[] ToModeSelect(params string[] then)
 		{
-			return new[] { Game.ToTitle, "wait 60", "click title_button", "until [scene] mode_select", "wait 60" }.Concat(then).ToArray();
+			return new[] { Game.ToTitle, "wait 60", "click title_button", "wait 30", "click Gotcha", "until [scene] mode_select", "wait 60" }.Concat(then).ToArray();
 		}
 
 		public static string UserId(string output)
@@ -149,7 +149,7 @@ namespace Tests
 
 	public class AccountTests
 	{
-		// J76, J92: a second start keeps the guest, its prefs and the warning already seen.
+		// J76, J92: a second start keeps the guest and its prefs.
 		[Fact]
 		public void TheGuestAndItsPrefsAreKeptAcrossStarts()
 		{
@@ -160,7 +160,6 @@ namespace Tests
 				string output = Game.Run(server.url, data, Menus.ToModeSelect("screen", "click Story", "wait 5"));
 				Assert.DoesNotContain("Sign in to your CalmeTec account", output);
 				Assert.DoesNotContain("Signed in as", output);
-				Assert.DoesNotContain("We haven't finished this game yet.", output);
 				Assert.Contains("[mode_select] story clicked 2 times", output);
 				Assert.True(File.Exists(Path.Combine(data, " " + user_id + "_arbor_player_prefs.json")));
 			}

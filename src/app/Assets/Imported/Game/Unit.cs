@@ -1,4 +1,3 @@
-// Spawns units from the "units" sheet (looks from "unit_gameplay_aesthetics"), keeps track of them and of the player's entity.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -205,7 +204,7 @@ public static class Unit {
 		unit.AddComponent<UnitNavigation>();
 		unit.AddComponent<CanTakeDamage>();
 		unit.AddComponent<CanPunch>();
-		unit.AddComponent<DesiredPositionIsPlayerAvatar>();
+		unit.AddComponent<HasDesiredPosition>();
 		unit.AddComponent<IgnoreCursorWhenOpponentNear>();
 		unit.AddComponent<Selectable>().SetTooltip(entity.GetDatumString("display_name"), 0.5f).SetAnchoredToWorld(true);
 
