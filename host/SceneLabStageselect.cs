@@ -19,9 +19,12 @@ namespace Host
 
 		static void BuildLabStageselect()
 		{
-			// Map nodes lie on the x/y plane; the camera keeps its own z (10 back), so its lerp is 3D.
-			GameObject camera = ModesCamera(typeof(HasDesiredPosition), typeof(HasDesiredZoom), typeof(LerpToDesiredZoom), typeof(LerpToDesiredPosition), typeof(HasVelocity), typeof(DesiredPositionIsNearestMapMarkerIfNotMoving));
+			// Map nodes lie on the x/y plane; the camera keeps its own z (10 back), so its lerp is 3D; arrow keys and the screen edge pan it over that plane.
+			GameObject camera = ModesCamera(typeof(HasDesiredPosition), typeof(HasDesiredZoom), typeof(LerpToDesiredZoom), typeof(LerpToDesiredPosition), typeof(HasVelocity), typeof(DesiredPositionIsNearestMapMarkerIfNotMoving),
+				typeof(ChangeDesiredPositionWithArrowKeys), typeof(ChangeDesiredPositionWithCursorAtEdgeOfScreen));
 			camera.GetComponent<LerpToDesiredPosition>().mode_2d = false;
+			camera.GetComponent<ChangeDesiredPositionWithArrowKeys>().up_arrow_keys_is_z_axis = false;
+			camera.GetComponent<ChangeDesiredPositionWithArrowKeys>().velocity = 0.25f;
 			camera.SetActive(true);
 
 			GameObject map_unit = MapIcon("map_unit");

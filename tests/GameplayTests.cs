@@ -293,6 +293,21 @@ namespace Tests
 			game.Input("scroll 240", "wait 60");
 		}
 
+		// J47: Up and Down pan the view over the stage's rows; the ground under the screen's centre stays within the stage.
+		[Fact]
+		public void CameraPansVerticallyWithinTheStage()
+		{
+			Play(game, "s2");
+			game.Input("mouse 960 540", "hold UpArrow", "wait 150", "release UpArrow", "wait 40");
+			float top = Centre().z;
+			game.Input("hold DownArrow", "wait 150", "release DownArrow", "wait 40");
+			float bottom = Centre().z;
+			Assert.True(top > bottom + 2f, top + " " + bottom);
+			Assert.InRange(top, -Stage.GetCurrentStageDimensions().y, 0f);
+			Assert.InRange(bottom, -Stage.GetCurrentStageDimensions().y, 0f);
+			Vector3 Centre() { Ray ray = Camera.main.ViewportPointToRay(new Vector3(0.5f, 0.5f, 0f)); return ray.GetPoint(-ray.origin.y / ray.direction.y); }
+		}
+
 		// J48: stage cells become markers: spawns (player, enemy), the door and its entry, the item, the prop and the tagged camera node.
 		[Fact]
 		public void StageCellsBecomeMarkersAndSpawns()

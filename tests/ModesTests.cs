@@ -174,6 +174,20 @@ namespace Tests
 			typeof(GameplayManager).GetField("_current_state", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, GameplayState.OUTRO);
 		}
 
+		// J30, J96: on the map the arrow keys and the cursor at the screen's edge pan the camera over the map's plane, keeping it 10 back.
+		[Fact]
+		public void MapCameraPansWithArrowKeysAndTheScreenEdge()
+		{
+			Character.SetSelectedCharacterID(1);
+			game.InScene("lab_stageselect");
+			game.Input("mouse 960 540", "wait 400");
+			UnityEngine.Vector3 start = UnityEngine.Camera.main.transform.position;
+			game.Input("hold RightArrow", "wait 30", "release RightArrow", "mouse 960 1079", "wait 30", "mouse 960 540", "wait 10");
+			UnityEngine.Vector3 moved = UnityEngine.Camera.main.transform.position;
+			Assert.True(moved.x > start.x + 3f && moved.y > start.y + 3f, start + " " + moved);
+			Assert.Equal(-10f, moved.z, 2);
+		}
+
 		// J29, J30: the saved map (nodes, cleared flags, the icon's node) is the map the next visit builds.
 		[Fact]
 		public void TheSavedMapComesBack()

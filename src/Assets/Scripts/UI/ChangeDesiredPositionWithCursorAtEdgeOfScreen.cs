@@ -40,20 +40,20 @@ public class ChangeDesiredPositionWithCursorAtEdgeOfScreen : MonoBehaviour
         }
 
 
-        Vector2 position = desired_position.GetDesiredPosition();
+        Vector3 position = desired_position.GetDesiredPosition();
 
 
         if(d_y != 0f && d_x != 0f)
         {
-            desired_position.SetDesiredPosition(position + new Vector2(d_x, d_y).normalized * velocity * Time.deltaTime * 60f);
+            desired_position.SetDesiredPosition(position + new Vector3(d_x, d_y).normalized * velocity * Time.deltaTime * 60f);
         }
         else if (d_y != 0f)
         {
-            desired_position.SetDesiredPosition(position + new Vector2(0f, d_y).normalized * velocity * Time.deltaTime * 60f);
+            desired_position.SetDesiredPosition(position + new Vector3(0f, d_y).normalized * velocity * Time.deltaTime * 60f);
         }
         else if(d_x != 0)
         {
-            desired_position.SetDesiredPosition(position + new Vector2(d_x, 0f).normalized * velocity * Time.deltaTime * 60f);
+            desired_position.SetDesiredPosition(position + new Vector3(d_x, 0f).normalized * velocity * Time.deltaTime * 60f);
         }
 
 

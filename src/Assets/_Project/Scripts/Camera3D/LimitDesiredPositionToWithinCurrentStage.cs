@@ -38,8 +38,8 @@ public class LimitDesiredPositionToWithinCurrentStage : MonoBehaviour {
 
 		float x_max = stage_size.x - desired_width / 2f + fuzzy_border_size;
 		float x_min = desired_width / 2f - fuzzy_border_size;
-		float z_max = -stage_size.z + desired_height / 2f - top_ui_size - bottom_ui_size;
-		float z_min = -desired_height / 2f + top_ui_size - bottom_ui_size;
+		float z_min = -stage_size.z + desired_height / 2f - top_ui_size - bottom_ui_size;
+		float z_max = -desired_height / 2f + top_ui_size - bottom_ui_size;
 
 		if (pos.x > x_max) {
 			pos = new Vector3(x_max, pos.y, pos.z);
