@@ -26,6 +26,7 @@ namespace Host
 			SceneManager.RegisterSceneBuilder("lab_3d_environment", BuildLab3DEnvironment);
 			SceneManager.RegisterSceneBuilder("lab_beatemup", BuildLabBeatemup);
 			SceneManager.RegisterSceneBuilder("lab_wave_generator", BuildLabWaveGenerator);
+			SceneManager.RegisterSceneBuilder("lab_background_battle", BuildLabBackgroundBattle);
 			SceneManager.LoadNow("loading");
 			if (start_scene != null) LoadStartSceneAfterFirstFrame();
 		}

@@ -1,5 +1,6 @@
 // The `gameplay` scene: the camera rig (Main Camera under a parent holding the desired position/zoom and their
 // input, smoothing and stage limits), the gameplay object container, the door fade panel and the StageManager.
+// The `lab_background_battle` lab scene is the same with TestLabBackgroundBattleController (the viewer battle).
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -34,6 +35,12 @@ namespace Host
 			panel.GetComponent<CanvasGroup>().blocksRaycasts = false;
 
 			Manager<StageManager>("StageManager");
+		}
+
+		static void BuildLabBackgroundBattle()
+		{
+			BuildGameplay();
+			new GameObject("TestLabBackgroundBattleController", typeof(TestLabBackgroundBattleController));
 		}
 	}
 }

@@ -252,7 +252,7 @@ public class GameplayManager : MonoBehaviour
         }
 
         EntityInfo player_entity = Unit.GetEntityForPlayer();
-        if(player_entity.GetDatumFloat("hp") <= 0)
+        if(player_entity != null && player_entity.GetDatumFloat("hp") <= 0)
         {
             player_entity.SetDatum("hp", player_entity.GetDatumFloat("max_hp"));
         }

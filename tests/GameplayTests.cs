@@ -77,27 +77,29 @@ namespace Tests
 			Assert.All(drops, d => Assert.InRange(Vector3.Distance(d.transform.position, Player().transform.position), 2f, 6f));
 		}
 
-		// J38: the viewer battle loads s1 without a player and keeps two unit lists fighting.
+		// J38: the lab scene lab_background_battle loads s1 without a player (none chosen) and, once s1's intro dialogue is through, two unit lists fight.
 		[Fact]
 		public void ViewerBattleFightsTwoUnitListsWithoutAPlayer()
 		{
-			Play(game, "s2");
-			var viewer = new GameObject("viewer").AddComponent<TestLabBackgroundBattleController>();
+			LeavePreviousStage(game);
+			Character.SetSelectedCharacterID(-1);
 			bool loaded = false;
 			System.Action<StageDatum> on_loaded = d => loaded = true;
 			Stage.RegisterStageLoadedCallback(on_loaded);
 			try
 			{
+				game.InScene("lab_background_battle");
 				Assert.True(game.RunUntil(() => loaded && Team("True").Count >= 5 && Team("False").Count >= 5, 1200));
 				Assert.Equal("s1", Stage.GetCurrentStageID());
 				Assert.Equal(GAMEPLAY_SESSION_TYPE.VIEWER, GameplayManager.GetCurrentGameplayConfig().gameplay_type);
 				Assert.Null(TDUtilities.GetGameplayContainerTransform().Find("player"));
+				FinishDialogue(game);
+				Assert.True(game.RunUntil(() => Team("True").Concat(Team("False")).Any(t => t.GetComponent<HasData>().GetDatumFloat("hp") < t.GetComponent<HasData>().GetDatumFloat("max_hp")), 1200));
 			}
 			finally
 			{
 				Stage.UnregisterStageLoadedCallback(on_loaded);
-				ArborConfig.UnRegisterOnRefreshedCallback(viewer.InitBackgroundBattle);
-				Object.Destroy(viewer.gameObject);
+				ArborConfig.UnRegisterOnRefreshedCallback(Object.FindObjectOfType<TestLabBackgroundBattleController>().InitBackgroundBattle);
 				ArborCoroutine.ArborStopCoroutines2(Object.FindObjectOfType<GameplayManager>());
 			}
 		}
