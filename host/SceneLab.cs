@@ -38,21 +38,9 @@ namespace Host
 			rig.SetActive(true);
 		}
 
-		/// <summary>The tile selection the editor paints with (a scene copy; it gives way to a persistent one).</summary>
-		static void LabSelection()
-		{
-			var selection = new GameObject("TDSelectionManager");
-			selection.SetActive(false);
-			selection.AddComponent<TDSelectionManager>().cursor_crosshair_sprite = Blank("cursor_crosshair");
-			GameObject canvas = Child(selection, "Canvas", typeof(RectTransform), typeof(Canvas));
-			Child(canvas, "debug_text", typeof(RectTransform), typeof(Text));
-			selection.SetActive(true);
-		}
-
 		static void BuildLab3DEnvironment()
 		{
 			LabCameras();
-			LabSelection();
 			new GameObject("LabGameplayController", typeof(LabGameplayController), typeof(LabCardManager));
 			// Debug widgets of the lab: a navigator counter and the coroutine test hook (E).
 			UIText(UICanvas("DebugCanvas"), "unit_count_text", "", typeof(DEBUG_UnitCountText));
@@ -62,7 +50,6 @@ namespace Host
 		static void BuildLabBeatemup()
 		{
 			LabCameras();
-			LabSelection();
 			new GameObject("LabBeatemupController", typeof(LabBeatemupController));
 		}
 

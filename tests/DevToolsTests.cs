@@ -25,6 +25,7 @@ namespace Tests
 				string data = Paths.Temp("data");
 				string output = Game.RunWith(lab, server.url, data, open_editor.Concat(new[] { "wait 120", "clickat 11 -3", "click Save", "click GenCards", "until Uploaded [fenneto-calmetec2/esc/card_type_data.json]" }).ToArray());
 				Assert.Contains("[scene] lab_3d_environment", output);
+				Assert.DoesNotContain("[exception]", output);
 				JObject saved = Saved(data);
 				Assert.True(HasTile(saved, "0", "0") && HasTile(saved, "9", "-9"), output);
 				Assert.True(HasTile(saved, "11", "-3"), output);
@@ -42,6 +43,18 @@ namespace Tests
 				string output = Game.RunWith(lab, server.url, Paths.Temp("data"), "until Initialization Complete", "wait 5", "screen", "key E", "wait 30");
 				Assert.Contains("[screen]   unit_count_text: units0", output);
 				Assert.Contains("cotest STARTING TESTS", output);
+			}
+		}
+
+		// J97: the beat-em-up lab puts the gamepad-driven unit 10 in a default area.
+		[Fact]
+		public void BeatemupLabSpawnsItsUnit()
+		{
+			using (var server = new StandInServer())
+			{
+				string output = Game.RunWith("--scene lab_beatemup", server.url, Paths.Temp("data"), "until Initialization Complete", "wait 60", "screen");
+				Assert.Contains("[world] player: Brawler", output);
+				Assert.DoesNotContain("[exception]", output);
 			}
 		}
 

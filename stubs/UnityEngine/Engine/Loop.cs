@@ -45,6 +45,8 @@ namespace UnityEngine.StandIn
 			foreach (GameObject root in roots.ToList()) Collect(root, all);
 			return all;
 		}
+		/// <summary>The root objects in creation order (the list itself: not to be changed while read).</summary>
+		internal static List<GameObject> RootObjects() { return roots; }
 		static IEnumerable<GameObject> Walk(GameObject go)
 		{
 			var all = new List<GameObject>();

@@ -17,7 +17,6 @@ namespace UnityEngine
 		public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 		public Vector3 ClosestPoint(Vector3 p) { return bounds.ClosestPoint(p); }
 		public Vector3 ClosestPointOnBounds(Vector3 p) { return bounds.ClosestPoint(p); }
-		internal bool Live { get { return enabled && !destroyed && gameObject.activeInHierarchy; } }
 	}
 	public class BoxCollider : Collider
 	{
@@ -92,7 +91,20 @@ namespace UnityEngine
 		public static Vector3 gravity = new Vector3(0, -9.81f, 0);
 		static readonly HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
 
-		static IEnumerable<Collider> All() { return Loop.LiveGameObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<Collider>()).Where(c => c.Live); }
+		/// <summary>The live colliders in hierarchy order: roots in creation order, each followed by its subtree (inactive and destroyed ones skipped whole).</summary>
+		static List<Collider> All()
+		{
+			var all = new List<Collider>();
+			foreach (GameObject root in Loop.RootObjects()) Collect(root, all);
+			return all;
+		}
+		static void Collect(GameObject g, List<Collider> into)
+		{
+			if (g.destroyed || !g.activeSelf) return;
+			foreach (Component c in g.components)
+				if (c is Collider collider && collider.enabled && !collider.destroyed) into.Add(collider);
+			foreach (Transform t in g.transform.children) Collect(t.gameObject, into);
+		}
 
 		public static RaycastHit[] RaycastAll(Ray ray, float max_distance = Mathf.Infinity, int layer_mask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
 		{
@@ -154,18 +166,24 @@ namespace UnityEngine
 				if (rb.useGravity) rb.velocity += gravity * step;
 				if (rb.velocity != Vector3.zero) rb.transform.position += rb.velocity * step;
 			}
-			// bounds and bodies read once per step: the pair loop below is quadratic
+			// bounds and bodies read once per step; a pair holds a trigger and a body, so only the colliders on a body are
+			// tested against the rest, and the pairs are kept in the order an all-pairs loop finds them
 			var cols = All().Select(c => (collider: c, bounds: c.bounds, body: c.attachedRigidbody != null)).ToList();
-			var now = new HashSet<(Collider, Collider)>();
-			for (int i = 0; i < cols.Count; i++)
-				for (int j = i + 1; j < cols.Count; j++)
+			var found = new SortedSet<(int, int)>();
+			for (int k = 0; k < cols.Count; k++)
+			{
+				if (!cols[k].body) continue;
+				for (int o = 0; o < cols.Count; o++)
 				{
+					int i = System.Math.Min(k, o), j = System.Math.Max(k, o);
 					Collider a = cols[i].collider, b = cols[j].collider;
 					if (!a.isTrigger && !b.isTrigger) continue;
-					if (!cols[i].body && !cols[j].body) continue;
 					if (a.gameObject == b.gameObject || !cols[i].bounds.Intersects(cols[j].bounds)) continue;
-					now.Add((a, b));
+					found.Add((i, j));
 				}
+			}
+			var now = new HashSet<(Collider, Collider)>();
+			foreach (var (i, j) in found) now.Add((cols[i].collider, cols[j].collider));
 			foreach (var pair in now) Notify(pair, touching.Contains(pair) ? "OnTriggerStay" : "OnTriggerEnter");
 			foreach (var pair in touching.Where(p => !now.Contains(p)).ToList())
 				if (pair.Item1 != null && pair.Item2 != null) Notify(pair, "OnTriggerExit");
