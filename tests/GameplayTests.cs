@@ -77,27 +77,29 @@ namespace Tests
 			Assert.All(drops, d => Assert.InRange(Vector3.Distance(d.transform.position, Player().transform.position), 2f, 6f));
 		}
 
-		// J38: the viewer battle loads s1 without a player and keeps two unit lists fighting.
+		// J38: the lab scene lab_background_battle loads s1 without a player (none chosen) and, once s1's intro dialogue is through, two unit lists fight.
 		[Fact]
 		public void ViewerBattleFightsTwoUnitListsWithoutAPlayer()
 		{
-			Play(game, "s2");
-			var viewer = new GameObject("viewer").AddComponent<TestLabBackgroundBattleController>();
+			LeavePreviousStage(game);
+			Character.SetSelectedCharacterID(-1);
 			bool loaded = false;
 			System.Action<StageDatum> on_loaded = d => loaded = true;
 			Stage.RegisterStageLoadedCallback(on_loaded);
 			try
 			{
+				game.InScene("lab_background_battle");
 				Assert.True(game.RunUntil(() => loaded && Team("True").Count >= 5 && Team("False").Count >= 5, 1200));
 				Assert.Equal("s1", Stage.GetCurrentStageID());
 				Assert.Equal(GAMEPLAY_SESSION_TYPE.VIEWER, GameplayManager.GetCurrentGameplayConfig().gameplay_type);
 				Assert.Null(TDUtilities.GetGameplayContainerTransform().Find("player"));
+				FinishDialogue(game);
+				Assert.True(game.RunUntil(() => Team("True").Concat(Team("False")).Any(t => t.GetComponent<HasData>().GetDatumFloat("hp") < t.GetComponent<HasData>().GetDatumFloat("max_hp")), 1200));
 			}
 			finally
 			{
 				Stage.UnregisterStageLoadedCallback(on_loaded);
-				ArborConfig.UnRegisterOnRefreshedCallback(viewer.InitBackgroundBattle);
-				Object.Destroy(viewer.gameObject);
+				ArborConfig.UnRegisterOnRefreshedCallback(Object.FindObjectOfType<TestLabBackgroundBattleController>().InitBackgroundBattle);
 				ArborCoroutine.ArborStopCoroutines2(Object.FindObjectOfType<GameplayManager>());
 			}
 		}
@@ -291,6 +293,21 @@ namespace Tests
 			game.Input("scroll -240", "wait 60");
 			Assert.True(Camera.main.orthographicSize < zoom - 0.5f);
 			game.Input("scroll 240", "wait 60");
+		}
+
+		// J47: Up and Down pan the view over the stage's rows; the ground under the screen's centre stays within the stage.
+		[Fact]
+		public void CameraPansVerticallyWithinTheStage()
+		{
+			Play(game, "s2");
+			game.Input("mouse 960 540", "hold UpArrow", "wait 150", "release UpArrow", "wait 40");
+			float top = Centre().z;
+			game.Input("hold DownArrow", "wait 150", "release DownArrow", "wait 40");
+			float bottom = Centre().z;
+			Assert.True(top > bottom + 2f, top + " " + bottom);
+			Assert.InRange(top, -Stage.GetCurrentStageDimensions().y, 0f);
+			Assert.InRange(bottom, -Stage.GetCurrentStageDimensions().y, 0f);
+			Vector3 Centre() { Ray ray = Camera.main.ViewportPointToRay(new Vector3(0.5f, 0.5f, 0f)); return ray.GetPoint(-ray.origin.y / ray.direction.y); }
 		}
 
 		// J48: stage cells become markers: spawns (player, enemy), the door and its entry, the item, the prop and the tagged camera node.
