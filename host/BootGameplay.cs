@@ -16,6 +16,14 @@ namespace Host
 			return go;
 		}
 
+		/// <summary>Anchors a HUD part to a point of its parent (x, y from 0 to 1), as the prefab does: the game slides it off screen from there.</summary>
+		static GameObject Anchor(GameObject go, float x, float y)
+		{
+			var rt = go.GetComponent<RectTransform>();
+			rt.anchorMin = rt.anchorMax = new Vector2(x, y);
+			return go;
+		}
+
 		/// <summary>The ring gauge OrbStatView looks up: outer circles, icon, text and the side label.</summary>
 		static void OrbChildren(GameObject orb)
 		{
@@ -51,37 +59,43 @@ namespace Host
 			// The HUD.
 			GameObject hud = UICanvas("_CharacterStatusCanvas");
 			hud.SetActive(false);
-			GameObject contents = UIChild(hud, "contents");
+			// The left panel (the player's portrait and notepad) slides off to the left, the right portrait off to the right.
+			GameObject contents = Anchor(UIChild(hud, "contents"), 0f, 0.5f);
 			ScrollContent(UIChild(contents, "notepad_content", typeof(Image)));
 			foreach (string side in new[] { "left_char", "right_char" })
 			{
-				GameObject character = UIChild(contents, side);
+				GameObject character = side == "left_char" ? UIChild(contents, side) : Anchor(UIChild(hud, side), 1f, 0.5f);
 				character.GetComponent<RectTransform>().anchoredPosition = new Vector2(side == "left_char" ? -700f : 700f, 0f);
 				GameObject mugshot = UIChild(character, "mugshot", typeof(Image), typeof(Button), typeof(AffExamine));
 				if (side == "left_char") mugshot.AddComponent<AffStats>();
 				if (side == "left_char") UIText(character, "left_username");
 			}
-			GameObject hp_view = UIChild(hud.transform.Find("contents/right_char").gameObject, "hp_view", typeof(CanvasGroup), typeof(Selectable));
+			GameObject hp_view = UIChild(hud.transform.Find("right_char").gameObject, "hp_view", typeof(CanvasGroup), typeof(Selectable));
 			OrbChildren(hp_view);
 			var hp_orb = hp_view.AddComponent<OrbStatView>();
 			hp_orb.associated_datum_name = "hp";
 
-			GameObject wave_ui = UIChild(hud, "wave_ui", typeof(Image));
+			// The wave UI, Begin Wave, the autoplay panel and the back button hang from the top edge, the tower pane and dialogue from the bottom, the abilities from the right.
+			GameObject wave_ui = Anchor(UIChild(hud, "wave_ui", typeof(Image)), 0.5f, 1f);
 			wave_ui.GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, 400f);
 			UIChild(wave_ui, "progress_underline", typeof(Image));
 			GameObject timeline = UIChild(wave_ui, "WaveUIDrawer");
 			UIChild(timeline, "LeftNode").GetComponent<RectTransform>().anchoredPosition = new Vector2(-600f, 0f);
 			UIChild(timeline, "RightNode").GetComponent<RectTransform>().anchoredPosition = new Vector2(600f, 0f);
 			timeline.AddComponent<WaveUIDrawer>();
-			GameObject wave_button = UIChild(hud, "wave_begin_button", typeof(Image), typeof(Button));
+			GameObject wave_button = Anchor(UIChild(hud, "wave_begin_button", typeof(Image), typeof(Button)), 0.5f, 1f);
+			wave_button.GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, 80f);
 			UIChild(wave_button, "resting_time_bar", typeof(Image));
 			UIText(wave_button, "Text", "Begin Wave");
 
-			GameObject tower_pane = UIChild(hud, "tower_pane", typeof(Image));
-			ScrollContent(tower_pane);
+			GameObject tower_pane = Anchor(UIChild(hud, "tower_pane", typeof(Image)), 0.5f, 0f);
+			tower_pane.GetComponent<RectTransform>().pivot = new Vector2(0.5f, 0f);
+			tower_pane.GetComponent<RectTransform>().sizeDelta = new Vector2(1000f, 250f);
+			ScrollContent(tower_pane).transform.parent.parent.GetComponent<RectTransform>().anchoredPosition = Vector2.zero; // the cards' view in the middle of the pane
 			tower_pane.AddComponent<TowerSelectionGameplayPane>().tower_pane_icon_prefab = CardViewPrefab();
 
-			GameObject dialogue = UIChild(hud, "dialogue", typeof(Image));
+			GameObject dialogue = Anchor(UIChild(hud, "dialogue", typeof(Image)), 0.5f, 0f);
+			dialogue.GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, -200f);
 			UIChild(dialogue, "prompt_icon", typeof(Image));
 			UIText(dialogue, "dialogue_text");
 			GameObject runner = Child(hud, "dialogue_runner", typeof(DialogueRunner));
@@ -95,11 +109,11 @@ namespace Host
 				option_panes.Add(pane.GetComponent<RectTransform>());
 			}
 
-			GameObject autoplay = UIChild(hud, "auto_play_panel");
+			GameObject autoplay = Anchor(UIChild(hud, "auto_play_panel"), 1f, 1f);
 			UIText(autoplay, "auto_play_speed_text");
 			UIChild(autoplay, "auto_play_button", typeof(Image), typeof(Button));
 
-			GameObject abilities = UIChild(hud, "abilities_panel");
+			GameObject abilities = Anchor(UIChild(hud, "abilities_panel"), 1f, 0.5f);
 			GameObject ability_content = UIChild(abilities, "Content");
 			for (int i = 1; i <= 4; i++)
 			{
@@ -107,7 +121,7 @@ namespace Host
 				UIChild(button, "inner_image", typeof(Image), typeof(HookesScale), typeof(ArborUIIconShadowBackground));
 			}
 			abilities.AddComponent<AbilitiesManager>();
-			UIChild(hud, "back_button", typeof(Image), typeof(Button));
+			Anchor(UIChild(hud, "back_button", typeof(Image), typeof(Button)), 0f, 1f);
 			hud.AddComponent<CharacterStatusCanvas>().dialogue_option_panes = option_panes;
 			hud.SetActive(true);
 
@@ -137,7 +151,7 @@ namespace Host
 		/// <summary>The card of the tower pane (inspector `tower_pane_icon_prefab`): CardButton with its icons and cost.</summary>
 		static GameObject CardViewPrefab()
 		{
-			GameObject card = NewPrefab("card_view", typeof(RectTransform), typeof(Image), typeof(Button));
+			GameObject card = Anchor(NewPrefab("card_view", typeof(RectTransform), typeof(Image), typeof(Button)), 0.5f, 1f); // CardButton places it from the pane's top
 			UIChild(card, "background_icon", typeof(Image));
 			UIChild(card, "icon", typeof(Image));
 			UIChild(card, "cost_icon", typeof(Image));

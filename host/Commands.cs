@@ -73,7 +73,7 @@ namespace Host
 				output.WriteLine("[screen] camera: at (" + cam.transform.position.x.ToString("0.0", System.Globalization.CultureInfo.InvariantCulture) + ", " + cam.transform.position.z.ToString("0.0", System.Globalization.CultureInfo.InvariantCulture) + ") size " + cam.orthographicSize.ToString("0.0", System.Globalization.CultureInfo.InvariantCulture));
 			foreach (GameObject go in Loop.LiveGameObjects().Where(g => g.activeInHierarchy))
 			{
-				if (!Visible(go)) continue;
+				if (!Visible(go) || !InputLines.OnScreen(go)) continue;
 				string text = null;
 				var ui_text = go.GetComponent<UnityEngine.UI.Text>();
 				if (ui_text != null && ui_text.enabled && ui_text.color.a > 0f) text = ui_text.text;

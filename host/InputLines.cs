@@ -52,10 +52,38 @@ namespace Host
 			int hash = name.LastIndexOf('#');
 			if (hash > 0 && int.TryParse(name.Substring(hash + 1), out int n) && n >= 1)
 				return Loop.LiveGameObjects().Where(g => g.activeInHierarchy && g.name == name.Substring(0, hash)).Skip(n - 1).FirstOrDefault();
-			// of several with that name, one the player can see (not under a hidden canvas group) first
-			return Loop.LiveGameObjects().Where(g => g.activeInHierarchy && g.name == name).OrderBy(g => Hidden(g) ? 1 : 0).FirstOrDefault() ?? GameObject.Find(name)
-				?? Loop.LiveGameObjects().FirstOrDefault(g => g.activeInHierarchy && (g.GetComponent<UnityEngine.UI.Button>() != null || g.GetComponent<UnityEngine.UI.InputField>() != null)
-					&& g.GetComponentsInChildren<UnityEngine.UI.Text>().Any(t => System.Text.RegularExpressions.Regex.Replace(t.text ?? "", "<[^>]*>", "").Trim() == name)); // a button or input field by its label
+			// of several with that name, one the player can see (not under a hidden canvas group, on screen) first
+			return Loop.LiveGameObjects().Where(g => g.activeInHierarchy && g.name == name).OrderBy(g => Hidden(g) || !OnScreen(g) ? 1 : 0).FirstOrDefault() ?? GameObject.Find(name)
+				?? Loop.LiveGameObjects().Where(g => g.activeInHierarchy && (g.GetComponent<UnityEngine.UI.Button>() != null || g.GetComponent<UnityEngine.UI.InputField>() != null)
+					&& g.GetComponentsInChildren<UnityEngine.UI.Text>().Any(t => System.Text.RegularExpressions.Regex.Replace(t.text ?? "", "<[^>]*>", "").Trim() == name)).OrderBy(g => OnScreen(g) ? 0 : 1).FirstOrDefault(); // a button or input field by its label
+		}
+
+		/// <summary>True unless a UI object's rect lies wholly off the 1920x1080 screen: a screen-space canvas's rect is the screen,
+		/// a world-space canvas is seen through its camera.</summary>
+		public static bool OnScreen(GameObject go)
+		{
+			var rt = go.transform as RectTransform;
+			if (rt == null) return true;
+			var canvas = go.GetComponentInParent<Canvas>();
+			canvas = canvas != null ? canvas.rootCanvas : null;
+			var corners = new Vector3[4];
+			rt.GetWorldCorners(corners);
+			Vector3[] p;
+			if (canvas != null && canvas.renderMode == RenderMode.WorldSpace)
+			{
+				Camera cam = canvas.worldCamera != null ? canvas.worldCamera : Camera.main;
+				if (cam == null) return false;
+				p = corners.Select(c => cam.WorldToScreenPoint(c)).ToArray();
+				if (p.All(c => c.z < 0f)) return false;
+			}
+			else
+			{
+				var canvas_rt = canvas != null ? canvas.transform as RectTransform : null;
+				Rect r = canvas_rt != null ? canvas_rt.rect : new Rect(0f, 0f, Screen.width, Screen.height);
+				p = corners.Select(c => canvas_rt != null ? canvas_rt.InverseTransformPoint(c) : c)
+					.Select(l => new Vector3((l.x - r.xMin) / r.width * Screen.width, (l.y - r.yMin) / r.height * Screen.height, 0f)).ToArray();
+			}
+			return p.Max(c => c.x) > 0f && p.Min(c => c.x) < Screen.width && p.Max(c => c.y) > 0f && p.Min(c => c.y) < Screen.height;
 		}
 
 		static bool Hidden(GameObject go)
@@ -87,6 +115,7 @@ namespace Host
 		{
 			GameObject go = FindActive(name) ?? FindButtonLabelled(name);
 			if (go == null) { output.WriteLine("[host] no active object named: " + name); return 0; }
+			if (!OnScreen(go)) { output.WriteLine("[host] not on screen: " + name); return 0; }
 			if (go.transform is RectTransform)
 			{
 				if (!EventSystem.StandInClick(go)) output.WriteLine("[host] " + name + " took no click");

@@ -154,7 +154,7 @@ namespace Tests
 		{
 			SignIn(game);
 			GameplayTests.Play(game, "s2");
-			string pane = game.Input("screen");
+			string pane = game.Input("clickat 4 -1", "wait 20", "screen");
 			Assert.Contains("cost_text: 10", pane);
 			Assert.Contains("cost_text: 15", pane);
 			Item.ChangeItemInInventory(Player(), ItemType.DOLLAR, 100 - Dollars());
@@ -181,6 +181,21 @@ namespace Tests
 			Assert.Equal(15, Dollars());
 			Assert.True(IsPlaceable.IsLocationUnfilled(new Vector2Int(4, -1)));
 			Assert.Single(Object.FindObjectsOfType<IsTower>());
+		}
+
+		// The hidden-UI rule: what the game slides off the screen is neither listed nor pressed: no Begin Wave on the title, no tower card while no placeable tile is chosen.
+		[Fact]
+		public void HudSlidOffScreenIsNeitherListedNorClicked()
+		{
+			SignIn(game);
+			game.InScene("title");
+			Assert.DoesNotContain("wave_begin_button", game.Input("wait 60", "screen"));
+			GameplayTests.Play(game, "s2");
+			int dollars = Dollars();
+			string clicked = game.Input("clickat 3 -2", "wait 30", "click card_view(Clone)", "wait 10");
+			Assert.Contains("[host] not on screen: card_view(Clone)", clicked);
+			Assert.Empty(Object.FindObjectsOfType<IsTower>());
+			Assert.Equal(dollars, Dollars());
 		}
 
 		// J62: a harvester takes one currency a second-pair from each enemy in range into the player's purse.

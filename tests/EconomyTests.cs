@@ -210,7 +210,7 @@ namespace Tests
 				Assert.Equal(3, entity.GetDatumInt("rank"));
 				Assert.Equal(0, Item.GetItemCount(player, 14));
 				Assert.Equal((84f, 8f, 5f), (entity.GetDatumFloat("max_hp"), entity.GetDatumFloat("atk"), entity.GetDatumFloat("def")));
-				Assert.Contains("Don't lose your progress!", game.Input("wait 5", "screen")); // above rank 2 a guest is offered an account
+				Assert.Contains("Don't lose your progress!", game.Input("wait 30", "screen")); // above rank 2 a guest is offered an account (the popup slides in)
 			}
 			finally
 			{
@@ -226,7 +226,7 @@ namespace Tests
 		public void PlayerStatsOpenFromThePortrait()
 		{
 			GameplayTests.Play(game, "s2");
-			string offered = game.Input("click left_char/mugshot", "key Mouse0", "wait 30", "screen");
+			string offered = game.Input("click left_char/mugshot", "key Mouse0", "wait 90", "screen"); // the menu flies in from the portrait
 			Assert.Contains("inner_text: Stats", offered);
 			string shown = game.Input("click Stats", "wait 60", "screen");
 			ArborUIManager.CloseAllMenuStacks();

@@ -29,6 +29,7 @@ namespace Tests
 		internal static void LeavePreviousStage(BootedGame game)
 		{
 			game.RunUntil(() => Object.FindObjectOfType<LoadingManager>() == null, 6000);
+			game.Input("wait 1"); // a dialogue the previous stage asked for starts (it hides the wave button)
 			Character.SetSelectedCharacterID(1);
 			if (CharacterStatusCanvas.IsRunningDialogue()) FinishDialogue(game);
 			ArborCoroutine.ArborStopCoroutines2(Object.FindObjectOfType<GameplayManager>());
@@ -223,9 +224,11 @@ namespace Tests
 			Image portrait = GameObject.Find("left_char").transform.Find("mugshot").GetComponent<Image>();
 			Assert.True(portrait.enabled);
 			Assert.NotNull(portrait.sprite);
+			// the back button slides in where there is a way back (the shop, the map, the base)
+			game.InScene("shop");
 			bool back = false;
 			var sub = ArborEventBus.Subscribe<EventBackButtonIntent>(e => back = true);
-			string clicked = game.Input("click back_button");
+			string clicked = game.Input("wait 60", "click _CharacterStatusCanvas/back_button");
 			ArborEventBus.Unsubscribe(sub);
 			Assert.True(back, clicked);
 		}

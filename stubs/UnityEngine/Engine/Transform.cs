@@ -126,8 +126,16 @@ namespace UnityEngine
 		public Vector2 pivot = new Vector2(0.5f, 0.5f);
 		public Vector2 sizeDelta = new Vector2(100f, 100f);
 
-		public Vector2 anchoredPosition { get { return new Vector2(localPosition.x, localPosition.y); } set { localPosition = new Vector3(value.x, value.y, localPosition.z); } }
-		public Vector3 anchoredPosition3D { get { return localPosition; } set { localPosition = value; } }
+		// anchoredPosition is the pivot's offset from the anchors' reference point in the parent's rect (its pivot is the local origin).
+		Vector3 AnchorReference()
+		{
+			var p = parent as RectTransform;
+			if (p == null) return Vector3.zero;
+			Rect r = p.rect;
+			return new Vector3(r.xMin + Mathf.Lerp(anchorMin.x, anchorMax.x, pivot.x) * r.width, r.yMin + Mathf.Lerp(anchorMin.y, anchorMax.y, pivot.y) * r.height, 0f);
+		}
+		public Vector2 anchoredPosition { get { return anchoredPosition3D; } set { anchoredPosition3D = new Vector3(value.x, value.y, anchoredPosition3D.z); } }
+		public Vector3 anchoredPosition3D { get { return localPosition - AnchorReference(); } set { localPosition = value + AnchorReference(); } }
 		public Rect rect { get { return new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y); } }
 		public Vector2 offsetMin
 		{

@@ -1,4 +1,4 @@
-// Stand-in for Unity: UnityEvent, the uGUI components (mostly data holders; Button clicks, InputField text, root canvases cover the screen) and RectTransformUtility.
+// Stand-in for Unity: UnityEvent, the uGUI components (mostly data holders; Button clicks, InputField text, root canvases cover the screen, a vertical layout group stacks its children) and RectTransformUtility.
 using System;
 using System.Collections.Generic;
 
@@ -175,8 +175,36 @@ namespace UnityEngine.UI
 
 	[RequireComponent(typeof(RectTransform))]
 	public class LayoutElement : Behaviour { public float preferredHeight = -1f; }
+	/// <summary>When its active children change (as Unity rebuilds a layout), stacks them down from its top edge, each taking its
+	/// LayoutElement's preferred height or else its own; a ContentSizeFitter fitting its height makes it as tall as they are.</summary>
 	[RequireComponent(typeof(RectTransform))]
-	public class VerticalLayoutGroup : Behaviour { }
+	public class VerticalLayoutGroup : Behaviour
+	{
+		readonly List<(Transform child, float height)> laid_out = new List<(Transform, float)>();
+		static float Height(RectTransform rt)
+		{
+			var element = rt.GetComponent<LayoutElement>();
+			return element != null && element.preferredHeight >= 0f ? element.preferredHeight : rt.rect.height;
+		}
+		void LateUpdate()
+		{
+			var rt = (RectTransform)transform;
+			var children = new List<(Transform child, float height)>();
+			foreach (Transform child in rt) if (child.gameObject.activeSelf && child is RectTransform child_rt) children.Add((child, Height(child_rt)));
+			if (children.Count == laid_out.Count && System.Linq.Enumerable.SequenceEqual(children, laid_out)) return;
+			laid_out.Clear();
+			laid_out.AddRange(children);
+			var fitter = GetComponent<ContentSizeFitter>();
+			if (fitter != null && fitter.verticalFit == ContentSizeFitter.FitMode.PreferredSize) rt.sizeDelta = new Vector2(rt.sizeDelta.x, System.Linq.Enumerable.Sum(children, c => c.height));
+			float top = rt.rect.yMax;
+			foreach (var (child, height) in children)
+			{
+				var child_rt = (RectTransform)child;
+				child_rt.localPosition = new Vector3(child_rt.localPosition.x, top - (1f - child_rt.pivot.y) * child_rt.rect.height, child_rt.localPosition.z);
+				top -= height;
+			}
+		}
+	}
 	[RequireComponent(typeof(RectTransform))]
 	public class ContentSizeFitter : Behaviour
 	{
