@@ -52,9 +52,15 @@ namespace Host
 					Application.Quit();
 					break;
 				case "lua":
-					// The operator's Lua console: runs a line as config Lua runs (e.g. a mode tile's on_clicked_lua).
-					var result = ArborLuaManager.ExecuteLuaScript(rest);
-					if (result != null && !result.IsNil()) output.WriteLine("[lua] " + result.ToPrintString());
+					// The operator's Lua console: runs a line as config Lua runs (e.g. a mode tile's on_clicked_lua); what the C# it calls
+					// throws is reported as the engine reports a script's exception, and the game goes on.
+					try
+					{
+						var result = ArborLuaManager.ExecuteLuaScript(rest);
+						if (result != null && !result.IsNil()) output.WriteLine("[lua] " + result.ToPrintString());
+					}
+					catch (System.Reflection.TargetInvocationException ex) { Loop.Report(ex.InnerException); }
+					catch (Exception ex) { Loop.Report(ex); }
 					break;
 				case "click": case "clickat": case "key": case "hold": case "release": case "mouse": case "scroll": case "type": case "slide":
 					frames_to_wait = InputLines.Run(words[0], words.Skip(1).ToArray(), output);

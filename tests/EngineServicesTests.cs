@@ -13,6 +13,15 @@ namespace Tests
 		readonly BootedGame game;
 		public EngineServicesTests(BootedGame game) { this.game = game; }
 
+		// The operator's Lua console: an exception in the C# a line calls is printed as the engine prints one, and the console goes on.
+		[Fact]
+		public void LuaConsoleReportsACSharpExceptionAndGoesOn()
+		{
+			string output = game.Input("lua ArborConfig.DBFloat(\"x\", \"no_such_sheet\")", "lua return 1 + 1");
+			Assert.Contains("[exception] NullReferenceException", output);
+			Assert.Contains("[lua] 2", output);
+		}
+
 		// J51: an entity is announced when made; a datum is clamped by its max_, change callbacks see old and new values,
 		// a Lua setter interrupt and a C# getter interrupt shape values, a persisted datum comes back with the entity,
 		// and a destroyed entity is gone.
