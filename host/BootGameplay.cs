@@ -188,7 +188,7 @@ namespace Host
 			door.GetComponent<BoxCollider>().size = new Vector3(0.5f, 2f, 0.5f);
 			bank_prefabs.Add(("door", door));
 
-			// PB:item: a pickup with `visuals/object`, `shadow`, `quantity_circle` and `quantity_text`.
+			// PB:item: a pickup with `visuals/object`, `shadow`, `quantity_circle` and `quantity_text` (its 3D text casts a shadow copy).
 			GameObject item = NewPrefab("item", typeof(HasData), typeof(Rigidbody), typeof(BoxCollider));
 			item.GetComponent<Rigidbody>().useGravity = false;
 			item.GetComponent<BoxCollider>().isTrigger = true;
@@ -196,7 +196,7 @@ namespace Host
 			Child(Child(item, "visuals"), "object", typeof(SpriteRenderer));
 			Child(item, "shadow", typeof(SpriteRenderer));
 			Child(item, "quantity_circle", typeof(SpriteRenderer));
-			Child(item, "quantity_text", typeof(TextMesh), typeof(MeshRenderer), typeof(SetSortingOrder));
+			Child(item, "quantity_text", typeof(TextMesh), typeof(MeshRenderer), typeof(SetSortingOrder)).AddComponent<ArborUI3DIconShadowBackground>();
 			item.AddComponent<IsItem>();
 			bank_prefabs.Add(("item", item));
 		}

@@ -1,5 +1,6 @@
 // The `gameplay` scene: the camera rig (Main Camera under a parent holding the desired position/zoom and their
-// input, smoothing and stage limits), the gameplay object container, the door fade panel and the StageManager.
+// input, smoothing and stage limits; the camera's colour inversion), the gameplay object container, the door fade panel,
+// the StageManager, the cursor's drag-pan and clicked destination, and the universal backdrop behind the stage.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -22,6 +23,8 @@ namespace Host
 				rig.AddComponent(t);
 			rig.GetComponent<LerpToDesiredPosition>().mode_2d = false;
 			rig.GetComponent<ChangeDesiredPositionWithArrowKeys>().velocity = 0.15f;
+			// CameraEffect: GameplayManager inverts the camera's colours through this material on a defeat.
+			camera.AddComponent<CameraEffect>().invert_mat = new Material(Shader.Find("invert_colors")) { name = "invert_colors" };
 			rig.SetActive(true);
 
 			new GameObject("gameplay_gameobjects");
@@ -34,6 +37,14 @@ namespace Host
 			panel.GetComponent<CanvasGroup>().blocksRaycasts = false;
 
 			Manager<StageManager>("StageManager");
+			Manager<CursorManager>("CursorManager");
+
+			// UniversalBackground: a quad (no collider) that shows db_img `universal_background_png` 50 ahead of the camera rig.
+			GameObject backdrop = GameObject.CreatePrimitive(PrimitiveType.Quad);
+			Object.DestroyImmediate(backdrop.GetComponent<Collider>());
+			backdrop.name = "UniversalBackground";
+			backdrop.GetComponent<Renderer>().material = new Material(Shader.Find("Unlit/Texture")) { name = "universal_background" };
+			backdrop.AddComponent<UniversalBackground>();
 		}
 	}
 }

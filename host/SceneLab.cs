@@ -57,6 +57,14 @@ namespace Host
 			// Debug widgets of the lab: a navigator counter and the coroutine test hook (E).
 			UIText(UICanvas("DebugCanvas"), "unit_count_text", "", typeof(DEBUG_UnitCountText));
 			new GameObject("TEMP_lab_coroutines", typeof(TEMP_lab_coroutines));
+			// The test and throw-away widgets: Space opens the player unit's rank-up menu; a touch logger that moves `tap_sphere`; a physics logger;
+			// the audio-path holder; a camera test that circles a target (Space moves it a quarter round).
+			new GameObject("DISPOSE_upgrade_tester", typeof(DISPOSE_upgrade_tester));
+			new GameObject("tap_sphere");
+			new GameObject("DISPOSE_touchmanager", typeof(DISPOSE_touchmanager));
+			new GameObject("TEMP_physics_testing_manager", typeof(TEMP_physics_testing_manager));
+			new GameObject("TEMP_try_load_audio", typeof(TEMP_try_load_audio));
+			Inactive<Test3DCamera>("Test3DCamera", t => t.target = GameObject.Find("LabGameplayController").transform).SetActive(true);
 		}
 
 		static void BuildLabBeatemup()
