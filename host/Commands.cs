@@ -52,9 +52,15 @@ namespace Host
 					Application.Quit();
 					break;
 				case "lua":
-					// The operator's Lua console: runs a line as config Lua runs (e.g. a mode tile's on_clicked_lua).
-					var result = ArborLuaManager.ExecuteLuaScript(rest);
-					if (result != null && !result.IsNil()) output.WriteLine("[lua] " + result.ToPrintString());
+					// The operator's Lua console: runs a line as config Lua runs (e.g. a mode tile's on_clicked_lua); what the C# it calls
+					// throws is reported as the engine reports a script's exception, and the game goes on.
+					try
+					{
+						var result = ArborLuaManager.ExecuteLuaScript(rest);
+						if (result != null && !result.IsNil()) output.WriteLine("[lua] " + result.ToPrintString());
+					}
+					catch (System.Reflection.TargetInvocationException ex) { Loop.Report(ex.InnerException); }
+					catch (Exception ex) { Loop.Report(ex); }
 					break;
 				case "click": case "clickat": case "key": case "hold": case "release": case "mouse": case "scroll": case "type": case "slide":
 					frames_to_wait = InputLines.Run(words[0], words.Skip(1).ToArray(), output);
@@ -73,7 +79,7 @@ namespace Host
 				output.WriteLine("[screen] camera: at (" + cam.transform.position.x.ToString("0.0", System.Globalization.CultureInfo.InvariantCulture) + ", " + cam.transform.position.z.ToString("0.0", System.Globalization.CultureInfo.InvariantCulture) + ") size " + cam.orthographicSize.ToString("0.0", System.Globalization.CultureInfo.InvariantCulture));
 			foreach (GameObject go in Loop.LiveGameObjects().Where(g => g.activeInHierarchy))
 			{
-				if (!Visible(go)) continue;
+				if (!Visible(go) || !InputLines.OnScreen(go)) continue;
 				string text = null;
 				var ui_text = go.GetComponent<UnityEngine.UI.Text>();
 				if (ui_text != null && ui_text.enabled && ui_text.color.a > 0f) text = ui_text.text;
