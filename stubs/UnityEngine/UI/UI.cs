@@ -234,6 +234,7 @@ namespace UnityEngine
 		public float planeDistance = 100f;
 		public float scaleFactor = 1f;
 		public bool isRootCanvas { get { return transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null; } }
+		public Canvas rootCanvas { get { Canvas top = this; for (Transform t = transform.parent; t != null; t = t.parent) { var c = t.GetComponent<Canvas>(); if (c != null) top = c; } return top; } }
 
 		void OnEnable() { Place(); }
 		void LateUpdate() { Place(); }
