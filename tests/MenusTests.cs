@@ -207,7 +207,7 @@ namespace Tests
 			using (var server = new StandInServer())
 			{
 				// The account popup, from the settings tile's "Switch Account".
-				string[] popup = { Game.ToTitle, "wait 60", "click title_button", "wait 30", "click Gotcha", "until [scene] mode_select", "wait 60", "click Settings", "wait 30", "click Switch Account", "wait 60" };
+				string[] popup = { Game.ToTitle, "wait 60", "click title_button", "wait 30", "click Gotcha", "until [scene] mode_select", "wait 60", "click Settings", "until [scene] mode_select", "wait 30", "click Switch Account", "wait 60" };
 				string[] credentials = popup.Concat(new[] { "type Email ada@example.com", "type Password first-password" }).ToArray();
 				string created = Game.Run(server.url, Paths.Temp("data"), credentials.Concat(new[] { "click Create Account", "until 600 Signed in as" }).ToArray());
 				Assert.NotEqual("", Menus.AccountId(created));

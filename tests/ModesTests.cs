@@ -64,15 +64,17 @@ namespace Tests
 			AssertStageLoadRequested(output);
 		}
 
-		// J35: the settings tile's menu lists its entries; Privacy Policy opens its page, Credits shows the credits.
+		// J35, J23: the settings tile's menu lists its entries; Privacy Policy opens its page, Credits shows the credits; once closed, the tiles take clicks again.
 		[Fact]
 		public void SettingsMenuOpensCreditsAndPrivacyPolicy()
 		{
-			string output = Run(to_mode_select, new[] { "click Settings", "wait 30", "screen", "click Privacy Policy", "wait 30", "click Credits", "wait 30", "screen" });
+			string output = Run(to_mode_select, new[] { "click Settings", "until [scene] mode_select", "wait 30", "screen", "click Privacy Policy", "wait 30", "click Credits", "wait 30", "screen",
+				"click Gotcha", "wait 30", "click Survival", "until [scene] character_select" });
 			foreach (string entry in new[] { "Switch Account", "Audio Settings", "Credits", "Privacy Policy", "Privacy Options" })
 				Assert.Contains("inner_text: " + entry, output);
 			Assert.Contains("Made with the Arbor framework", output);
 			Assert.Contains("[OpenURL] ", output);
+			Assert.Contains("[scene] character_select", output);
 		}
 
 		// J90: the top bar's mail icon opens the letters whose Lua lets them appear; a letter types out; "Mark As Read" lowers the unread count and stays after a restart.
