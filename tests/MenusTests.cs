@@ -200,21 +200,38 @@ namespace Tests
 			}
 		}
 
-		// J92: an account made in the popup signs in on another device with its email and password; a wrong password asks again.
+		// J1: on the loading screen, an account whose sign-in the server refuses asks for its password; a wrong one leads back to the popup.
+		[Fact]
+		public void TheLoadingScreenAsksAgainAfterAWrongPassword()
+		{
+			using (var server = new StandInServer())
+			{
+				string data = Paths.Temp("data");
+				File.WriteAllText(Path.Combine(data, "PlayerPrefs.json"), "{\"_arbor_user_id_\":\"u_0123456789ab\",\"_arbor_auth_jwt_\":\"expired\"}");
+				string output = Game.Run(server.url, data, "until INIT METADATA END", "wait 120", "type Email ada@example.com", "type Password nope", "click Sign In", "until Sign-in failed", "wait 90",
+					"click Continue", "wait 60", "type Email ada@example.com", "type Password nope", "click Create Account", "until 600 Signed in as", "until [cutscene] pretitle");
+				Assert.NotEqual("", Menus.AccountId(output));
+				Assert.Contains("[cutscene] pretitle", output);
+			}
+		}
+
+		// J92, J14: an account made in the popup signs in on another device with its email and password; after a wrong password
+		// the notice leads back to the popup, and after a refusal left unanswered Switch Account opens it again.
 		[Fact]
 		public void AnAccountCreatedInThePopupSignsInElsewhere()
 		{
 			using (var server = new StandInServer())
 			{
 				// The account popup, from the settings tile's "Switch Account".
-				string[] popup = { Game.ToTitle, "wait 60", "click title_button", "wait 30", "click Gotcha", "until [scene] mode_select", "wait 60", "click Settings", "until [scene] mode_select", "wait 30", "click Switch Account", "wait 60" };
-				string[] credentials = popup.Concat(new[] { "type Email ada@example.com", "type Password first-password" }).ToArray();
-				string created = Game.Run(server.url, Paths.Temp("data"), credentials.Concat(new[] { "click Create Account", "until 600 Signed in as" }).ToArray());
+				string[] switch_account = { "click Settings", "until [scene] mode_select", "wait 30", "click Switch Account", "wait 60" };
+				string[] popup = new[] { Game.ToTitle, "wait 60", "click title_button", "wait 30", "click Gotcha", "until [scene] mode_select", "wait 60" }.Concat(switch_account).ToArray();
+				string[] credentials = { "type Email ada@example.com", "type Password first-password" };
+				string created = Game.Run(server.url, Paths.Temp("data"), popup.Concat(credentials).Concat(new[] { "click Create Account", "until 600 Signed in as" }).ToArray());
 				Assert.NotEqual("", Menus.AccountId(created));
-				string wrong = Game.Run(server.url, Paths.Temp("data"), popup.Concat(new[] { "type Email ada@example.com", "type Password nope", "click Sign In", "until Sign-in failed", "wait 90", "screen" }).ToArray());
-				Assert.Contains("Sign-in failed [403]", wrong);
-				Assert.Contains("Sign-in failed (403). Please try again.", wrong);
-				string signed_in = Game.Run(server.url, Paths.Temp("data"), credentials.Concat(new[] { "click Sign In", "until 600 Signed in as" }).ToArray());
+				string[] wrong = { "type Email ada@example.com", "type Password nope", "click Sign In", "until Sign-in failed", "wait 90", "click Continue", "wait 60" };
+				string signed_in = Game.Run(server.url, Paths.Temp("data"), popup.Concat(wrong).Concat(new[] { "click Skip", "wait 60" }).Concat(switch_account).Concat(wrong)
+					.Concat(credentials).Concat(new[] { "click Sign In", "until 600 Signed in as" }).ToArray());
+				Assert.Contains("Sign-in failed [403]", signed_in);
 				Assert.Equal(Menus.AccountId(created), Menus.AccountId(signed_in));
 			}
 		}

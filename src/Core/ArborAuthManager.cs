@@ -102,8 +102,9 @@ public static class ArborAuthManager
 			return;
 		if (!HasGuestCredentials() && ArborUserManager.DoesAccountExist())
 		{
-			// A registered account whose sign-in expired: the player has to sign in again.
-			RequestAuth();
+			// A registered account whose sign-in expired: the player has to sign in again (asked once no popup is on screen, else it is dropped as a repeat).
+			if (!ArborNotificationPopup.IsPopupPresent())
+				RequestAuth();
 			return;
 		}
 		_SignInAsGuest(false);
@@ -160,9 +161,12 @@ public static class ArborAuthManager
 				}
 				if (from_popup)
 				{
+					// The popup comes back once the notice is closed (asked for while the old popup still closes, it would be dropped as a repeat).
 					sign_in_ui_visible = false;
-					ArborPopupManager.Create("Sign-in failed (" + code + "). Please try again.");
-					RequestAuth();
+					ArborPopupManager.Create(new ArborPopupConfig {
+						prompt = "Sign-in failed (" + code + "). Please try again.",
+						buttons = { new StringFunctionPair("Continue", RequestAuth) }
+					});
 				}
 			});
 	}
