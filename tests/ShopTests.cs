@@ -68,6 +68,20 @@ namespace Tests
 			ArborEventBus.Publish(new EventBackButtonIntent());
 		}
 
+		// J87, J88, J89: the gacha's Back ends the visit; at mode select the gem icon opens the deals, and the Shop tile opens the shop again.
+		[Fact]
+		public void TheShopOpensAgainAfterBackAndTheGemIconShowsTheDeals()
+		{
+			EnterShop();
+			string output = game.Input("click Gotcha", "wait 30", "click ArborGachaManager/Canvas/back_button", "until [scene] mode_select", "wait 120", "click bar_icon(Clone)", "wait 150",
+				"screen", "click data_entry_panel/back_button", "wait 60", "click Shop", "until [scene] shop", "wait 120", "screen",
+				"click ArborGachaManager/Canvas/back_button", "wait 120");
+			Assert.Contains("product_label: 600 Gems", output);
+			string again = output.Substring(output.LastIndexOf("[scene] shop"));
+			Assert.Contains("Purchase premium currency to support the dev!", again);
+			Assert.DoesNotContain("product_label", again);
+		}
+
 		// J88: three deals from the server's listing; confirm opens the payment page, which answers unpaid; the currency stays 0.
 		[Fact]
 		public void PurchaseOpensThePaymentPageAndStaysUnpaid()

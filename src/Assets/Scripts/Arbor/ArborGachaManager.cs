@@ -93,6 +93,7 @@ public class ArborGachaManager : MonoBehaviour
     {
         if (operation_in_progress)
             return;
+        ArborEventBus.Publish(new EventBackButtonIntent());
         ArborSceneManagerLuaProxy.RequestFade("mode_select");
     }
 
