@@ -200,6 +200,27 @@ namespace Tests
 			Assert.InRange(enemy.GetComponent<HasData>().GetDatumFloat("cur"), 0f, 2f);
 		}
 
+		// J62 and the knock-out rule: an opponent knocked out just before the harvester's turn has left its team by then, so the harvester goes on collecting.
+		[Fact]
+		public void HarvesterGoesOnAfterAnOpponentIsKnockedOut()
+		{
+			SignIn(game);
+			GameplayTests.Play(game, "s2");
+			Item.ChangeItemInInventory(Player(), ItemType.DOLLAR, 100 - Dollars());
+			BuildTower(4, -4, 3);
+			var enemies = Enumerable.Range(0, 3).Select(i => UnitLuaProxy._Create(2, 5, 4, false, "enemy").GetComponent<HasData>()).ToList();
+			foreach (HasData enemy in enemies) { enemy.SetDatum("spd", 0f); enemy.SetDatum("atk", 0f); enemy.SetDatum("cur", 100f); }
+			int start = Dollars();
+			Assert.True(game.RunUntil(() => Dollars() > start, 300));   // the harvester's turn; the next comes 120 frames on (or 121)
+			game.RunUntil(() => false, 119);
+			enemies[0].SetDatum("hp", 0f);
+			game.RunUntil(() => false, 1);
+			enemies[1].SetDatum("hp", 0f);
+			int later = Dollars();
+			game.Input("wait 130");
+			Assert.True(Dollars() > later);
+		}
+
 		// J63 and the stacking rule: a Lua buff runs Start/Update/Exit on its target; a stackable one stacks, a non-stackable one doesn't; both end after duration_sec.
 		[Fact]
 		public void BuffsStackOrNotAndExpire()
@@ -222,11 +243,12 @@ namespace Tests
 			Assert.Equal(spd, data.GetDatumFloat("spd"));
 		}
 
-		// J64: key 1 asks for a target and fires a shot there; key 4 doubles the player's speed for a while.
+		// J64: key 1 asks for a target and fires a shot there (the player's own attack unchanged); key 4 doubles the player's speed for a while.
 		[Fact]
 		public void AbilitiesFireAndBoost()
 		{
 			GameplayTests.Play(game, "s2");
+			float atk = Player().GetDatumFloat("atk");
 			game.Input("mouse 960 540", "key Alpha1", "wait 2");
 			bool fired = false;
 			void Watch() { fired |= Object.FindObjectOfType<IsProjectile>() != null; }
@@ -234,6 +256,7 @@ namespace Tests
 			game.Input("clickat 6 -3", "wait 10");
 			ArborTimeManager.UnregisterOnGameplayUpdate(Watch);
 			Assert.True(fired);
+			Assert.Equal(atk, Player().GetDatumFloat("atk"));
 			float spd = Player().GetDatumFloat("spd");
 			game.Input("key Alpha4", "wait 10");
 			Assert.Equal(spd * 2f, Player().GetDatumFloat("spd"));

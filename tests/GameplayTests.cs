@@ -145,6 +145,31 @@ namespace Tests
 			Assert.All(first_seen.Values, v => Assert.Contains(v.cell, spawn_cells));
 		}
 
+		// J40: each wave runs its own rows' lua_on_start (the sample's s1 logs which wave begins).
+		[Fact]
+		public void EachWaveRunsItsOwnLua()
+		{
+			Play(game, "s2");
+			int mark = game.Log.Length;
+			game.Input("click wave_begin_button");
+			Assert.True(game.RunUntil(() => WaveManager.instance.wave_list_index == 1 && WaveManager.IsResting(), 900));
+			game.Input("click wave_begin_button", "wait 300");   // wave 2's units are all out (a second apart from 2 s)
+			Assert.Contains("[waves] wave 1 begins", game.Log.Substring(mark));
+			Assert.Contains("[waves] wave 2 begins", game.Log.Substring(mark));
+		}
+
+		// J41: "Jump Ahead" clicked once the wave's last row has spawned, before its rest, leaves the wave to end.
+		[Fact]
+		public void JumpAheadAfterTheLastRowLeavesTheWaveToEnd()
+		{
+			Play(game, "s2");
+			game.Input("click wave_begin_button");
+			Assert.True(game.RunUntil(() => WaveManager.instance.wave_index == 2, 900));   // wave 1's two rows are out; its rest begins next frame
+			string output = game.Input("click wave_begin_button", "wait 1");
+			Assert.DoesNotContain("xception", output);
+			Assert.True(WaveManager.IsResting());
+		}
+
 		// The wave sets of wave_data_0: rows after wave_set_start belong to that set, wave_start opens a new wave.
 		[Fact]
 		public void WaveSetsAreReadFromTheSheet()

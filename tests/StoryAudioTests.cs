@@ -81,7 +81,7 @@ namespace Tests
 			}
 		}
 
-		// J83 J81: the audio settings panel changes a volume and keeps it for the next start; the mute button mutes.
+		// J83 J81: the audio settings panel shows the volumes applied, changes one and keeps it for the next start; the mute button mutes.
 		[Fact]
 		public void AudioSettingsKeepAVolumeAndTheMuteButtonMutes()
 		{
@@ -92,6 +92,7 @@ namespace Tests
 				string set = Game.Run(server.url, data, skip_pretitle.Concat(new[] {
 					"lua ArborSettings.Launch()", "wait 30", "click Audio Settings", "wait 30", "slide bgm_slider 0.25", "wait 90", "screen" }).ToArray());
 				Assert.Contains("bgm_text: Background Music (25%)", set);
+				Assert.Contains("sfx_text: Sound Effects (90%)", set);   // never saved: the effects volume the game applies
 				// The mute button lives on the loading screen: pressed while the pretitle cutscene plays.
 				string again = Game.Run(server.url, data, "until pretitle lua_on_start", "click audio_button", "wait 60", "click skip_button",
 					"until pretitle lua_on_complete", "lua ArborAudioSettings.Launch()", "wait 30", "screen");

@@ -48,8 +48,8 @@ public class AudioSettingsPanel : MonoBehaviour {
 		vocals_text = transform.FindDescendentWithName("vocals_text").GetComponent<Text>();
 
 		master_slider.value = ArborPlayerPrefs.GetFloat(mastervolume_playerprefs_key, 1.0f);
-		bgm_slider.value = ArborPlayerPrefs.GetFloat(bgmvolume_playerprefs_key, 1.0f);
-		sfx_slider.value = ArborPlayerPrefs.GetFloat(sfxvolume_playerprefs_key, 1.0f);
+		bgm_slider.value = GetBGMVolumeFactor();
+		sfx_slider.value = GetSFXVolumeFactor();
 		vocals_slider.value = ArborPlayerPrefs.GetFloat(vocalsvolume_playerprefs_key, 1.0f);
 
 		master_slider.onValueChanged.AddListener(_OnMasterChanged);

@@ -150,6 +150,7 @@ namespace UnityEngine.StandIn
 			RunStarts();
 			RunMessage("FixedUpdate");
 			Physics.Step();
+			ProcessDestroys(); // as Unity's delayed calls after the fixed step: what a trigger destroyed is gone before Update and coroutines
 			RunMessage("Update");
 			RunInvokes();
 			ResumeCoroutines(end_of_frame: false);

@@ -164,6 +164,11 @@ public class WaveManager : MonoBehaviour {
 			waiting_for_enemies_to_be_kod = false;
 			return;
 		}
+		WaveSetData wave_set = this.wave_set_dict[GetCurrentWaveSetKey()];
+		if(this.wave_list_index >= wave_set.wave_list.Count || this.wave_index >= wave_set.wave_list[this.wave_list_index].Count)
+		{
+			return;
+		}
 		ArborAudioManager2.RequestVocal("vocal_jumpaheadwave"); 
 		float wave_time = float.Parse( this.wave_set_dict[GetCurrentWaveSetKey()].wave_list[this.wave_list_index][this.wave_index].data["spawn_time"], CultureInfo.InvariantCulture);
 		this.ui_timer += (wave_time - this.wave_timer);
@@ -449,11 +454,11 @@ public class WaveManager : MonoBehaviour {
 		waves_being_spawned += 1;
 		if(wave_list.Count > 0)
 		{
-			ArborLuaManager.ExecuteLuaScript(wave_list[wave_index].data["lua_on_start"], "wave_lua_on_start_"+wave_index);
+			ArborLuaManager.ExecuteLuaScript(wave_list[wave_index].data["lua_on_start"], "wave_lua_on_start_"+wave_list[wave_index].data["lua_on_start"]);
 		}
 		if(wave_list.Count > 0)
 		{
-			ArborLuaManager.ExecuteLuaScript(wave_list[wave_index].data["lua_on_completed"], "wave_lua_on_complete_"+wave_index);
+			ArborLuaManager.ExecuteLuaScript(wave_list[wave_index].data["lua_on_completed"], "wave_lua_on_complete_"+wave_list[wave_index].data["lua_on_completed"]);
 		}
 		string phone_dialogue_id = wave_list[wave_index].data["phone_dialogue_id"];
 		phone_dialogue_id = phone_dialogue_id.Trim();

@@ -26,7 +26,7 @@ public class AbilityShoot : Ability
 
 	void OnPositionDecided(Vector2Int pos)
 	{
-		System.Collections.Generic.Dictionary<string, string> metadata = Unit.GetEntityForPlayer().GetData();
+		System.Collections.Generic.Dictionary<string, string> metadata = new System.Collections.Generic.Dictionary<string, string>(Unit.GetEntityForPlayer().GetData());
 		Vector3 player_pos = Unit.GetPlayerUnitPosition();
 		metadata["psd"] = projectile_speed.ToString();
 		metadata["atk"] = dmg.ToString();
