@@ -243,7 +243,7 @@ namespace Tests
 			Assert.Equal(spd, data.GetDatumFloat("spd"));
 		}
 
-		// J64: key 1 asks for a target and fires a shot there (the player's own attack unchanged); key 4 doubles the player's speed for a while.
+		// J64, J60, J63: key 1 asks for a target and fires a shot there (its look from the sheet, the player's own attack unchanged); key 4 doubles the player's speed for a while.
 		[Fact]
 		public void AbilitiesFireAndBoost()
 		{
@@ -253,13 +253,14 @@ namespace Tests
 			bool fired = false;
 			void Watch() { fired |= Object.FindObjectOfType<IsProjectile>() != null; }
 			ArborTimeManager.RegisterOnGameplayUpdate(Watch);
-			game.Input("clickat 6 -3", "wait 10");
+			Assert.DoesNotContain("db_projectile_aesthetics", game.Input("clickat 6 -3", "wait 10"));   // the shot's look is in the sheet
 			ArborTimeManager.UnregisterOnGameplayUpdate(Watch);
 			Assert.True(fired);
 			Assert.Equal(atk, Player().GetDatumFloat("atk"));
 			float spd = Player().GetDatumFloat("spd");
 			game.Input("key Alpha4", "wait 10");
 			Assert.Equal(spd * 2f, Player().GetDatumFloat("spd"));
+			Buff.Create(Player(), "hobbled");   // a hit during the boost: once both end, the speed is the player's own again
 			game.Input("wait 260");
 			Assert.Equal(spd, Player().GetDatumFloat("spd"));
 		}

@@ -36,6 +36,17 @@ namespace Tests
 			Object.Destroy(manager);
 		}
 
+		// J101: a stage's bg: cell lays its `gameplay_backgrounds` layer (sample stage s2), a sliding textured quad that follows the camera by its factor.
+		[Fact]
+		public void AStageCellLaysItsBackground()
+		{
+			GameplayTests.Play(game, "s2");
+			GameObject layer = GameObject.Find("gameplay_background_layer");
+			Assert.NotNull(layer);
+			Assert.Equal(0.5f, layer.GetComponent<ParallaxGameobject>().factor);
+			Assert.Equal(0.02f, layer.GetComponent<SlideTextureMaterialConstantVelocity>().movement_x);
+		}
+
 		// J107: a spring scale settles on its desired scale, a fade-out fades and stops blocking, a billboard faces the camera.
 		[Fact]
 		public void SpringFadeAndBillboardEffects()
