@@ -151,6 +151,7 @@ namespace UnityEngine.StandIn
 			RunStarts();
 			RunMessage("FixedUpdate");
 			Physics.Step();
+			ProcessDestroys(); // as Unity's delayed calls after the fixed step: what a trigger destroyed is gone before Update and coroutines
 			RunMessage("Update");
 			ResumeCoroutines(end_of_frame: false);
 			RunStarts();
