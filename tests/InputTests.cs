@@ -63,7 +63,7 @@ namespace Tests
 			return seen;
 		}
 
-		// J99: the bot's choices: Story mode, an unlocked character (hovered, then clicked), an unlocked stage (selected, then confirmed), a tap on the title.
+		// J99: the bot's choices: Story mode, an unlocked character (hovered, then clicked), an unlocked stage (selected, then confirmed), the title's proceed.
 		[Fact]
 		public void BotChoosesStoryAnUnlockedCharacterAndStage()
 		{
@@ -73,7 +73,7 @@ namespace Tests
 			Character.SetSelectedCharacterID(hovered);
 			string stage = Publishes<EventStageWasConfirmed>(new StageSelectTestingNode()).selected_stage_id;
 			Assert.Contains(stage, StageCanvas.GetUnlockedStages(hovered, false));
-			Assert.NotNull(Publishes<EventMouseDown>(new TitleTestingNode()));
+			Assert.NotNull(Publishes<EventTitleProceedIntention>(new TitleTestingNode()));
 		}
 
 		// J99 (GAPS 4): while the sign-in popup shows, the playing bot gets past it as a guest after its delay.

@@ -53,7 +53,7 @@ namespace Tests
 		{
 			// icon#5: the second portrait's picture (after the HUD's hp orb icon and the first portrait's frame and picture)
 			string output = Run(to_mode_select, new[] { "click Story" }, pick_first_character, new[] { "until [scene] lab_stageselect", "wait 400", "click Leave Map", "until [scene] mode_select", "wait 60",
-				"lua PlayerPrefs.SetInt(\"__buddy_unlocked__\", 1)", "click left_char/mugshot", "key Mouse0", "wait 30", "screen", "click Change Character", "until [scene] character_select", "wait 60",
+				"lua PlayerPrefs.SetInt(\"__buddy_unlocked__\", 1)", "click left_char/mugshot", "key Mouse0", "wait 90", "screen", "click Change Character", "until [scene] character_select", "wait 60",
 				"click icon#5", "wait 10", "click icon#5", "until [scene] mode_select", "wait 30", "lua return Character.GetSelectedPlayerID()" });
 			Assert.Contains("inner_text: Change Character", output);
 			int again = output.IndexOf("[scene] character_select", output.IndexOf("inner_text: Change Character"));
