@@ -156,7 +156,7 @@ namespace Tests
 			int mark = game.Log.Length;
 			game.Input("click wave_begin_button");
 			Assert.True(game.RunUntil(() => WaveManager.instance.wave_list_index == 1 && WaveManager.IsResting(), 900));
-			game.Input("click wave_begin_button", "wait 300");   // wave 2's units are all out (a second apart from 2 s)
+			game.Input("wait 30", "click wave_begin_button", "wait 300");   // the button slides in for the rest; wave 2's units are all out (a second apart from 2 s)
 			Assert.Contains("[waves] wave 1 begins", game.Log.Substring(mark));
 			Assert.Contains("[waves] wave 2 begins", game.Log.Substring(mark));
 		}
@@ -166,10 +166,11 @@ namespace Tests
 		public void JumpAheadAfterTheLastRowLeavesTheWaveToEnd()
 		{
 			Play(game, "s2");
-			game.Input("click wave_begin_button");
+			game.Input("mouse 960 1000", "wait 30", "click wave_begin_button");   // with the mouse near it the button shows during a wave
 			Assert.True(game.RunUntil(() => WaveManager.instance.wave_index == 2, 900));   // wave 1's two rows are out; its rest begins next frame
 			string output = game.Input("click wave_begin_button", "wait 1");
 			Assert.DoesNotContain("xception", output);
+			Assert.DoesNotContain("[host]", output);
 			Assert.True(WaveManager.IsResting());
 		}
 
