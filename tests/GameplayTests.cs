@@ -89,6 +89,7 @@ namespace Tests
 			Stage.RegisterStageLoadedCallback(on_loaded);
 			try
 			{
+				int mark = game.Log.Length;
 				game.InScene("lab_background_battle");
 				Assert.True(game.RunUntil(() => loaded && Team("True").Count >= 5 && Team("False").Count >= 5, 1200));
 				Assert.Equal("s1", Stage.GetCurrentStageID());
@@ -96,6 +97,7 @@ namespace Tests
 				Assert.Null(TDUtilities.GetGameplayContainerTransform().Find("player"));
 				FinishDialogue(game);
 				Assert.True(game.RunUntil(() => Team("True").Concat(Team("False")).Any(t => t.GetComponent<HasData>().GetDatumFloat("hp") < t.GetComponent<HasData>().GetDatumFloat("max_hp")), 1200));
+				Assert.DoesNotContain("[exception]", game.Log.Substring(mark));
 			}
 			finally
 			{

@@ -421,6 +421,7 @@ public class CharacterStatusCanvas : MonoBehaviour
         if (!character_is_visible && left_char_rt.anchoredPosition.x < -600f && right_char_rt.anchoredPosition.x > 600f)
             return;
 
+        if (Character.GetSelectedCharacterID() <= -1) return; // no character chosen yet (loading, tutorial): no portrait to draw
         var char_data = Character.GetCharacterData(Character.GetSelectedCharacterID());
 
         if(damage_timer > 0.0f)
