@@ -38,7 +38,7 @@ namespace UnityEngine
 		{
 			get
 			{
-				for (Transform t = transform_component; t != null; t = t.parent)
+				for (Transform t = transform_component; t is not null; t = t.parent_transform)
 					if (!t.gameObject.active_self) return false;
 				return true;
 			}
@@ -49,6 +49,7 @@ namespace UnityEngine
 			if (active_self == value) return;
 			bool was = activeInHierarchy;
 			active_self = value;
+			Loop.active_version++;
 			bool now = activeInHierarchy;
 			if (was != now) Loop.HierarchyActivationChanged(this, now);
 		}

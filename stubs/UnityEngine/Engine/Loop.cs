@@ -34,8 +34,12 @@ namespace UnityEngine.StandIn
 		public static Action frame_start;
 		public static Action<Exception> exception_hook;
 
-		internal static void Register(GameObject go) { if (!roots.Contains(go)) roots.Add(go); }
-		internal static void Unregister(GameObject go) { roots.Remove(go); }
+		/// <summary>Counts changes to the tree: objects made, parented or destroyed, components added or destroyed.</summary>
+		internal static int world_version;
+		/// <summary>Counts objects (de)activated and colliders enabled or disabled.</summary>
+		internal static int active_version;
+		internal static void Register(GameObject go) { world_version++; if (!roots.Contains(go)) roots.Add(go); }
+		internal static void Unregister(GameObject go) { world_version++; roots.Remove(go); }
 
 		/// <summary>Every live object, roots in creation order, each followed by its subtree (a snapshot: safe to change the world while iterating).</summary>
 		public static IEnumerable<GameObject> LiveGameObjects()
@@ -92,6 +96,7 @@ namespace UnityEngine.StandIn
 
 		internal static void ComponentAdded(Component c)
 		{
+			world_version++;
 			if (c is Behaviour b)
 			{
 				behaviours.Add(b);
@@ -117,11 +122,18 @@ namespace UnityEngine.StandIn
 				order_cache[t] = o = t.GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0;
 			return o;
 		}
+		static List<Behaviour> ordered = new List<Behaviour>();
+		static int ordered_version = -1;
+		/// <summary>The behaviours that run, in execution order; they are sorted again only after the tree changed.</summary>
 		static List<Behaviour> Running()
 		{
-			behaviours.RemoveAll(b => b.destroyed);
-			return behaviours.Where(b => b.awoken && b.enabled && b.gameObject.activeInHierarchy)
-				.OrderBy(b => Order(b.GetType())).ToList();
+			if (ordered_version != world_version)
+			{
+				behaviours.RemoveAll(b => b.destroyed);
+				ordered = behaviours.OrderBy(b => Order(b.GetType())).ToList();
+				ordered_version = world_version;
+			}
+			return ordered.Where(b => !b.destroyed && b.awoken && b.enabled && b.gameObject.activeInHierarchy).ToList();
 		}
 
 		static void RunStarts()
@@ -247,6 +259,7 @@ namespace UnityEngine.StandIn
 
 		internal static void DestroyNow(Object obj)
 		{
+			world_version++;
 			if (obj is GameObject go)
 			{
 				var all = Walk(go).ToList();

@@ -10,7 +10,8 @@ namespace UnityEngine
 
 	public class Collider : Component
 	{
-		public bool enabled = true;
+		bool enabled_self = true;
+		public bool enabled { get { return enabled_self; } set { enabled_self = value; Loop.active_version++; } }
 		public bool isTrigger;
 		public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
 		public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
@@ -78,19 +79,38 @@ namespace UnityEngine
 		public static Vector3 gravity = new Vector3(0, -9.81f, 0);
 		static readonly HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
 
-		/// <summary>The live colliders in hierarchy order: roots in creation order, each followed by its subtree (inactive and destroyed ones skipped whole).</summary>
+		static List<Collider> colliders = new List<Collider>(), live = new List<Collider>();
+		static List<Rigidbody> bodies = new List<Rigidbody>();
+		static int colliders_version = -1;
+		static (int, int) live_version = (-1, -1);
+		/// <summary>Walks the tree for its colliders and bodies again only after an object, a component or a parent changed.</summary>
+		static void Refresh()
+		{
+			if (colliders_version == Loop.world_version) return;
+			colliders = new List<Collider>();
+			bodies = new List<Rigidbody>();
+			foreach (GameObject root in Loop.RootObjects()) Collect(root);
+			colliders_version = Loop.world_version;
+		}
+		/// <summary>The live colliders in hierarchy order: roots in creation order, each followed by its subtree; filtered
+		/// again after something was made, destroyed, (de)activated or enabled.</summary>
 		static List<Collider> All()
 		{
-			var all = new List<Collider>();
-			foreach (GameObject root in Loop.RootObjects()) Collect(root, all);
-			return all;
+			Refresh();
+			if (live_version != (Loop.world_version, Loop.active_version))
+			{
+				live = colliders.Where(c => c.enabled && !c.destroyed && c.gameObject.activeInHierarchy).ToList();
+				live_version = (Loop.world_version, Loop.active_version);
+			}
+			return live;
 		}
-		static void Collect(GameObject g, List<Collider> into)
+		static void Collect(GameObject g)
 		{
-			if (g.destroyed || !g.activeSelf) return;
+			if (g.destroyed) return;
 			foreach (Component c in g.components)
-				if (c is Collider collider && collider.enabled && !collider.destroyed) into.Add(collider);
-			foreach (Transform t in g.transform.children) Collect(t.gameObject, into);
+				if (c is Collider collider) colliders.Add(collider);
+				else if (c is Rigidbody body) bodies.Add(body);
+			foreach (Transform t in g.transform.children) Collect(t.gameObject);
 		}
 
 		public static RaycastHit[] RaycastAll(Ray ray, float max_distance = Mathf.Infinity, int layer_mask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
@@ -138,7 +158,8 @@ namespace UnityEngine
 		/// <summary>Moves bodies by their velocity and sends trigger messages for pairs that start, stay and stop overlapping.</summary>
 		public static void Simulate(float step)
 		{
-			foreach (var rb in Loop.LiveGameObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<Rigidbody>()).ToList())
+			Refresh();
+			foreach (var rb in bodies.Where(b => !b.destroyed && b.gameObject.activeInHierarchy).ToList())
 			{
 				if (rb.isKinematic) continue;
 				if (rb.useGravity) rb.velocity += gravity * step;

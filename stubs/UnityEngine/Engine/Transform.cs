@@ -68,6 +68,7 @@ namespace UnityEngine
 			var list = parent_transform.children;
 			list.Remove(this);
 			list.Insert(Mathf.Clamp(i, 0, list.Count), this);
+			Loop.world_version++;
 		}
 		public void SetAsFirstSibling() { SetSiblingIndex(0); }
 		public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
@@ -81,6 +82,7 @@ namespace UnityEngine
 			if (parent_transform != null) parent_transform.children.Remove(this);
 			else if (p != null) Loop.Unregister(gameObject);
 			parent_transform = p;
+			Loop.world_version++;
 			if (p != null) p.children.Add(this);
 			else { gameObject.scene_handle = SceneManagement.SceneManager.active_scene_handle; Loop.Register(gameObject); }
 			if (world_position_stays)
