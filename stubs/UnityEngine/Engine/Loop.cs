@@ -39,7 +39,7 @@ namespace UnityEngine.StandIn
 		/// <summary>Counts objects (de)activated and colliders enabled or disabled.</summary>
 		internal static int active_version;
 		internal static void Register(GameObject go) { world_version++; if (!roots.Contains(go)) roots.Add(go); }
-		internal static void Unregister(GameObject go) { world_version++; roots.Remove(go); }
+		internal static void Unregister(GameObject go) { roots.Remove(go); }
 
 		/// <summary>Every live object, roots in creation order, each followed by its subtree (a snapshot: safe to change the world while iterating).</summary>
 		public static IEnumerable<GameObject> LiveGameObjects()
