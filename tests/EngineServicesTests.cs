@@ -22,6 +22,17 @@ namespace Tests
 			Assert.Contains("[lua] 2", output);
 		}
 
+		// Config Lua gets from a found object (or its transform) to a component by the component's type name.
+		[Fact]
+		public void ConfigLuaReachesAComponentByName()
+		{
+			GameplayTests.Play(game, "s1");
+			float spd = TDUtilities.GetGameplayContainerTransform().Find("player").GetComponent<HasData>().GetDatumFloat("spd");
+			string output = game.Input("lua return GameObject.Find(\"player\").g.GetComponent(\"HasData\").GetDatumFloat(\"spd\")",
+				"lua return GameObject.Find(\"player\").g.transform.GetComponent(\"HasData\").GetDatumFloat(\"spd\")");
+			Assert.Equal(2, output.Split("[lua] " + spd + "\n").Length - 1);
+		}
+
 		// J51: an entity is announced when made; a datum is clamped by its max_, change callbacks see old and new values,
 		// a Lua setter interrupt and a C# getter interrupt shape values, a persisted datum comes back with the entity,
 		// and a destroyed entity is gone.

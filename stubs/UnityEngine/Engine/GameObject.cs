@@ -79,6 +79,7 @@ namespace UnityEngine
 		static bool Usable(Component c) { return !c.destroyed; }
 		public T GetComponent<T>() { foreach (var c in components) if (c is T t && Usable(c)) return t; return default(T); }
 		public Component GetComponent(Type type) { foreach (var c in components) if (type.IsInstanceOfType(c) && Usable(c)) return c; return null; }
+		public Component GetComponent(string type) { foreach (var c in components) if (c.GetType().Name == type && Usable(c)) return c; return null; }
 		public T[] GetComponents<T>() { return components.Where(c => c is T && Usable(c)).Cast<T>().ToArray(); }
 
 		IEnumerable<GameObject> SelfAndDescendants(bool include_inactive)

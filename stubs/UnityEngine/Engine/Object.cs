@@ -75,6 +75,7 @@ namespace UnityEngine
 		public Transform transform { get { return game_object == null ? null : game_object.transform; } }
 		public override string name { get { return game_object == null ? base.name : game_object.name; } set { if (game_object != null) game_object.name = value; } }
 		public T GetComponent<T>() { return game_object.GetComponent<T>(); }
+		public Component GetComponent(string t) { return game_object.GetComponent(t); }
 		public T[] GetComponents<T>() { return game_object.GetComponents<T>(); }
 		public T[] GetComponentsInChildren<T>(bool include_inactive = false) { return game_object.GetComponentsInChildren<T>(include_inactive); }
 		public T GetComponentInParent<T>() { return game_object.GetComponentInParent<T>(); }
