@@ -82,6 +82,7 @@ public class ArborCutsceneManager : ClickableBehavior {
   private float hookes_timer = 0.2f;
 
   private bool is_transitioning = false;
+  private bool is_closing = false;
   private bool image_flip = false;
 
   private ScriptFunctionDelegate _current_finished_callback;
@@ -171,6 +172,7 @@ public class ArborCutsceneManager : ClickableBehavior {
     canvas_cg.interactable = true;
     canvas_cg.alpha = 0f;
     is_playing = false;
+    is_closing = false;
     ArborLuaManager.ExecuteLuaScript(current_cutscene.data["lua_on_complete"], "on_complete_cutscene_lua_" + current_cutscene.data["cutscene_id"]);
     if (_current_finished_callback != null) {
       _current_finished_callback.Invoke();
@@ -309,6 +311,10 @@ public class ArborCutsceneManager : ClickableBehavior {
   }
 
   private void _CloseCutscene() {
+    if (is_closing) {
+      return;
+    }
+    is_closing = true;
     StartCoroutine(Outro());
   }
 
