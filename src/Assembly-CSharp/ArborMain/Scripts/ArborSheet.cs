@@ -130,7 +130,7 @@ public class ArborSheet {
 
   void InitDBCache()
   {
-    if(sheet_name.Substring(0, 3) != "db_" && sheet_name.Substring(0, 3) != "kv_")
+    if(!sheet_name.StartsWith("db_", StringComparison.Ordinal) && !sheet_name.StartsWith("kv_", StringComparison.Ordinal))
     {
       return;
     }
@@ -269,7 +269,7 @@ public class ArborSheet {
 
   public int GetKeyValueValidRowCount()
   {
-    if(sheet_name.Substring(0, 3) != "db_" && sheet_name.Substring(0, 3) != "kv_")
+    if(!sheet_name.StartsWith("db_", StringComparison.Ordinal) && !sheet_name.StartsWith("kv_", StringComparison.Ordinal))
     {
       return 0;
     }
