@@ -54,20 +54,17 @@ public class ArborSpreadsheet {
   public string GetLocalDigestJsonRepresentation()
   {
     string json = "{";
-    int removed_from_json = 0;
     foreach(string key in _local_asset_digests.Keys)
     {
       if(_local_asset_digests[key] == "\"null\"")
       {
-        removed_from_json += 1;
         continue;
       }
-      json += "\"" + key + "\":\"" + _local_asset_digests[key] + "\"";
-      if(removed_from_json < _local_asset_digests.Count - 1)
+      if(json.Length > 1)
       {
         json += ",";
       }
-      removed_from_json += 1;
+      json += "\"" + key + "\":\"" + _local_asset_digests[key] + "\"";
     }
     json += "}";
     return json;
@@ -163,7 +160,7 @@ public class ArborSpreadsheet {
     {
       using(var gzipStream = new GZipStream(memoryStream, CompressionMode.Compress, true))
       {
-        byte[] bytes = System.Text.Encoding.ASCII.GetBytes(j);
+        byte[] bytes = System.Text.Encoding.UTF8.GetBytes(j);
         gzipStream.Write(bytes, 0, bytes.Length);
       }
       return memoryStream.ToArray();
@@ -187,7 +184,7 @@ public class ArborSpreadsheet {
             memoryStream.Write(buffer, 0, count);
           }
         }while(count > 0);
-        return System.Text.Encoding.ASCII.GetString(memoryStream.ToArray());
+        return System.Text.Encoding.UTF8.GetString(memoryStream.ToArray());
       }
     }
   }
