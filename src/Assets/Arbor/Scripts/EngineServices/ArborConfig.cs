@@ -201,6 +201,7 @@ public class NumericQuery {
 
 		if (parts.Length != 2){
 			error = "Spreadsheet query improper format [" + text_query + "]";
+			return;
 		}
 			
 		column_a = GetColumnFromString(parts[0]);
