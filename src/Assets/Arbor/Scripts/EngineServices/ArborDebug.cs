@@ -47,6 +47,7 @@ public class ArborDebug : MonoBehaviour {
 
 	void OnDestroy() 
 	{
+		if (instance != this) return;
 		Application.logMessageReceivedThreaded -= HandleLog;
 	}
 }
