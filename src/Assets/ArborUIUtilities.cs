@@ -39,7 +39,7 @@ public static class ArborUIUtilities
 		{
 			return false;
 		}
-	    return CountCornersVisibleFrom(rectTransform, camera) >= 4; // True if all 4 corners are visible
+	    return CountCornersVisibleFrom(rectTransform, camera) >= 5; // True if all 4 corners and the centre are visible
 	}
 
 	public static bool IsVisible(RectTransform rectTransform, Canvas canvas)
