@@ -156,6 +156,7 @@ public class ArborPlaybackBot : MonoBehaviour {
 	/// </summary>
 	private void DoPlayback() {
 		// first, for the current frame, find out what has occurred
+		previous_state = playback_state;
 		for (int i = 0; i < recorded_data.deltas.Count; i++) {
 			var truncated_frame = recorded_data.deltas[i].frame;
 			if (truncated_frame == Time.frameCount) {
