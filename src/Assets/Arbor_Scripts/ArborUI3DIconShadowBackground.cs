@@ -146,6 +146,7 @@ public class ArborUI3DIconShadowBackground : MonoBehaviour {
 			shadow_sprite_renderer = shadow.AddComponent<SpriteRenderer>();
 			shadow_sprite_renderer.sprite = sprite_renderer.sprite;
 			shadow_sprite_renderer.color = color;
+			special_mat = sprite_renderer.sharedMaterial;
 			shadow_sprite_renderer.material = special_mat;
 			_SyncImage();
 		} else if (text_mesh != null) {

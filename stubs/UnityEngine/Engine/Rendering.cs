@@ -49,6 +49,7 @@ namespace UnityEngine
 		}
 		public int sortingOrder;
 		public Material material { get { return shared.Length > 0 ? shared[0] : null; } set { shared = new[] { value }; } }
+		public Material sharedMaterial { get { return material; } }
 		public virtual Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
 	}
 
