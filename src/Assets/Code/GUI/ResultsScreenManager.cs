@@ -71,6 +71,8 @@ public class ResultsScreenManager : MonoBehaviour {
 
     // internal:
     private bool transitioning;
+    private bool chose_to_continue;
+    private bool intention_handlers_subscribed;
 
     public static bool IsVisible() {
         if (instance == null) return false;
@@ -297,23 +299,26 @@ public class ResultsScreenManager : MonoBehaviour {
         if (consider_lives == false || Character.GetLives() > 0) {
             continue_options_pane.SetActive(true);
 
-            bool chose_to_continue = false;
+            chose_to_continue = false;
 
             // in parallel, launch continue countdown:
             // this will either bring up the continue interface, or immediately revert if no lives.
-            ArborEventBus.Subscribe<EventContinueIntention>((EventContinueIntention e) => {
-                if (victory_pose != null) {
-                    character_image.sprite = victory_pose; // quirky but win condition
-                }
-                chose_to_continue = true;
-                ContinueCountdown3DUI.End();
-                continue_options_pane.SetActive(false);
-            });
-            ArborEventBus.Subscribe<EventGiveUpIntention>((EventGiveUpIntention e) => {
-                AnalyticsEvent.Custom("did_giveup");
-                ContinueCountdown3DUI.End();
-                continue_options_pane.SetActive(false);
-            });
+            if (!intention_handlers_subscribed) {
+                intention_handlers_subscribed = true;
+                ArborEventBus.Subscribe<EventContinueIntention>((EventContinueIntention e) => {
+                    if (victory_pose != null) {
+                        character_image.sprite = victory_pose; // quirky but win condition
+                    }
+                    chose_to_continue = true;
+                    ContinueCountdown3DUI.End();
+                    continue_options_pane.SetActive(false);
+                });
+                ArborEventBus.Subscribe<EventGiveUpIntention>((EventGiveUpIntention e) => {
+                    AnalyticsEvent.Custom("did_giveup");
+                    ContinueCountdown3DUI.End();
+                    continue_options_pane.SetActive(false);
+                });
+            }
 
             bool continue_countdown_done = false;
             ContinueCountdown3DUI.Launch(delegate() {
