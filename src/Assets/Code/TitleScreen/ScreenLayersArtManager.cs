@@ -59,7 +59,7 @@ public class ScreenLayersArtManager : MonoBehaviour {
 
 			GameObject plane = GameObject.CreatePrimitive(PrimitiveType.Quad);
 			plane.transform.position = Vector3.zero;
-			scale_factor = 1f;
+			if (scale_factor == 0f) scale_factor = 1f;
 			plane.name = "parallax_titlescreen_layer_" + layer_no;
 			plane.transform.position = new Vector3(0f, 0f, -layer_no + base_z_depth);
 			plane.AddComponent<ParallaxGameobject>().factor = parallax_factor;
