@@ -289,7 +289,7 @@ public class UnitCharacterVisuals : MonoBehaviour, IRequiresAestheticData
         Transform orig_t = transform.parent;
         if (orig_t == null) { orig_t = transform; }
 
-        if (Physics.Raycast(orig_t.position + Vector3.up * 0.15f , Vector3.down, out RaycastHit hitinfo, 20f, LayerMask.NameToLayer("raised_wall_model"), QueryTriggerInteraction.Ignore))
+        if (Physics.Raycast(orig_t.position + Vector3.up * 0.15f , Vector3.down, out RaycastHit hitinfo, 20f, LayerMask.GetMask("raised_wall_model"), QueryTriggerInteraction.Ignore))
         {
             shadow_t.position = hitinfo.point + Vector3.up * 0.01f + (transform.up*0.1f);            
             shadow_t.forward = hitinfo.normal;
