@@ -39,13 +39,13 @@ public class UnitKO : MonoBehaviour
         if (unit_aesthetic_data.ContainsKey("ko"))
         {
             string sprite_filename = unit_aesthetic_data["ko"];
-            if(sprite_filename.Trim() == "") { ko_sprite = null; }
+            if(sprite_filename == null || sprite_filename.Trim() == "") { ko_sprite = null; }
             else { ko_sprite = ArborConfig.GetSprite(sprite_filename, "unit_gameplay_aesthetics"); }
         }
         if(unit_aesthetic_data.ContainsKey("damage"))
         {
             string sprite_filename = unit_aesthetic_data["damage"];
-            if (sprite_filename.Trim() == "") { damage_sprite = null; }
+            if (sprite_filename == null || sprite_filename.Trim() == "") { damage_sprite = null; }
             else { damage_sprite = ArborConfig.GetSprite(sprite_filename, "unit_gameplay_aesthetics"); }
         }
 
