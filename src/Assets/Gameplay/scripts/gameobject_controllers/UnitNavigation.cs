@@ -115,10 +115,10 @@ public class UnitNavigation : MonoBehaviour
 
             for (int i = path_index+1;i<current_path.path.Count;i++)
             {
-                Vector2 v = current_path.path[path_index + 1];
+                Vector2 v = current_path.path[i];
                 Vector3 maybe_desired_pos = new Vector3(v.x, transform.position.y, v.y);
-                if (ArborAI.CheckForVisibility(transform.position, HasDesiredPosition.GetDesiredGridPosition3D(maybe_desired_pos), 0.48f, true, gameObject.name)) { path_index = i; }
-                else { path_index--; return; }
+                if (ArborAI.CheckForVisibility(transform.position, HasDesiredPosition.GetDesiredGridPosition3D(maybe_desired_pos), 0.48f, true, gameObject.name)) { path_index = i - 1; }
+                else { return; }
             }
         }
     }
@@ -173,7 +173,7 @@ public class UnitNavigation : MonoBehaviour
                     {
                         float distance_to_teammate = Vector3.Distance(transform.position, hv.transform.position);
 
-                        if (transform.position == hv.transform.position) { transform.position += (Vector3.forward * 0.01f); }
+                        if (transform.position == hv.transform.position) { transform.position += (Vector3.forward * 0.01f); distance_to_teammate = Vector3.Distance(transform.position, hv.transform.position); }
 
                         Vector3 resulting_push = (transform.position - hv.transform.position) / Mathf.Pow(distance_to_teammate, 2f);
 
