@@ -70,7 +70,8 @@ public class HasBrain : MonoBehaviour
 
         foreach(var mutex in mutexes_to_unclaim)
         {
-            this.mutex_to_interest.Remove(mutex);
+            if(this.mutex_to_interest.ContainsKey(mutex) && this.mutex_to_interest[mutex] == interest)
+                this.mutex_to_interest.Remove(mutex);
             this.interest_to_mutex[interest].Remove(mutex);
         }
     }
@@ -224,6 +225,7 @@ public class HasBrain : MonoBehaviour
 
     private void EndInterest(Interest interest)
     {
+        this.running_interests.Remove(interest);
         interest.OnCleanup();
 
 
