@@ -15,7 +15,7 @@ public class HasToast : MonoBehaviour
         var col = GetComponent<Collider>();
         if(col == null)
         {
-            col = gameObject.AddComponent<Collider>();
+            col = gameObject.AddComponent<BoxCollider>();
         }
         col.enabled = true;
         var rg = GetComponent<Rigidbody>();
