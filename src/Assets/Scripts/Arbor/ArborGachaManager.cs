@@ -17,6 +17,7 @@ public class ArborGachaManager : MonoBehaviour
     private Button confirm_purchase_button;
     private Button back_button;
     private List<Rigidbody> gacha_spend_icons = new List<Rigidbody>();
+    private int anim_run_id;
 
     private void Awake()
     {
@@ -110,6 +111,7 @@ public class ArborGachaManager : MonoBehaviour
         if (operation_in_progress)
             yield break;
         operation_in_progress = true;
+        int run_id = ++anim_run_id;
 
         foreach (Rigidbody icon in gacha_spend_icons)
         {
@@ -190,6 +192,8 @@ public class ArborGachaManager : MonoBehaviour
         ArborAudioManager2.RequestVocal("vocal_cardsacquired", "db_aud");
 
         yield return new WaitForSeconds(20f);
+        if (run_id != anim_run_id)
+            yield break;
 
         foreach (Rigidbody icon in gacha_spend_icons)
         {
