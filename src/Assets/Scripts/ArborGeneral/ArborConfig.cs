@@ -227,6 +227,10 @@ public partial class ArborConfig{
 				if(File.Exists(file_path)) {
 					result = File.ReadAllText(file_path);
 				}
+				else {
+					remaining_retries -= 1;
+					continue;
+				}
 			}
 
 
@@ -334,7 +338,7 @@ public partial class ArborConfig{
 				}
 			}
 
-			remaining_retries -= 1;
+			break;
 		}
 
 		ArborDebug.Log("INIT META INITIAL : " + IsMetadataInitialized().ToString());
@@ -591,7 +595,7 @@ public partial class ArborConfig{
 			ArborDebug.Log("[ArborConfig] Error : Attempted to Initialize while we were already initializing.");
 			return;
 		}
-		initializing = false;
+		initializing = true;
 		initialized = false;
 
 		// lucky stopwatch stuff
@@ -667,10 +671,7 @@ public partial class ArborConfig{
 		// Syncs the local cache with the cloud version, downloading whatever changed.
 		IEnumerator sync_with_cloud() {
 			if(ArborConfig.IsMetadataInitialized() == false) {
-				ArborCoroutine.ArborStartCoroutine(ArborConfig.InitializeDefaultProjectMetadata(), null, "");
-				while(ArborConfig.IsMetadataInitialized() == false) {
-					yield return null;
-				}
+				yield return ArborCoroutine.ArborStartCoroutineAlt(ArborConfig.InitializeDefaultProjectMetadata(), null, "");
 			}
 
 			ArborConfig.SetCompletionPercentage(0.05f);
