@@ -273,6 +273,10 @@ public partial class ArborConfig {
 				ArborCoroutine.ArborStartCoroutineLightweight(DownloadSheet(asset));
 				if(ArborConfigManager.IsInBackground() == false) { yield return null; }
 			}
+			else {
+				assets_to_download -= 1;
+				current_download_coroutines_running -= 1;
+			}
 		}
 
 		// let this co-routine live until all of its children are done.
