@@ -7,7 +7,7 @@ using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.UI;
 
 public class ArborPlaytestingEventSystem : MonoBehaviour {
-	private ArborPlaytestingEventSystem instance;
+	private static ArborPlaytestingEventSystem instance;
 
 	EventSystem es;
 	InputSystemUIInputModule im;
