@@ -71,8 +71,8 @@ public class ArborYarnDialogueLoader {
 
 							entry_text = entry_text.Replace("\"", "\"\""); // Escape any quotes in the text
 
-							// Enclose the text field in quotes if there's a comma in it
-							if (entry_text.Contains(",")) {
+							// Enclose the text field in quotes if there's a comma, quote or line break in it
+							if (entry_text.Contains(",") || entry_text.Contains("\"") || entry_text.Contains("\n") || entry_text.Contains("\r")) {
 								entry_text = "\"" + entry_text + "\",";
 							} else {
 								entry_text += ",";
