@@ -503,6 +503,11 @@ public class OrbStatView : MonoBehaviour
         osv.should_move_to_track_entity_gameobject = should_track_gameobject;
         if (should_track_gameobject)
         {
+            osv.rt = osv.GetComponent<RectTransform>();
+            if (canvas_rt == null)
+            {
+                canvas_rt = GameObject.Find("_CharacterStatusCanvas").GetComponent<RectTransform>();
+            }
             osv.GetComponent<RectTransform>().anchoredPosition = osv.GetEntityTrackingPositionOnCanvas();
             osv.transform.localScale = Vector3.zero;
         }
