@@ -47,7 +47,8 @@ public class ContinueCountdown3DUI : MonoBehaviour
     Disappear();
   }
   void _OnSceneChanged(Scene new_scene, Scene old_scene){
-    Disappear();
+    StopAllCoroutines();
+    End();
   }
 
   public static void Launch(DelegateVoidNoParam finished_callback = null){
