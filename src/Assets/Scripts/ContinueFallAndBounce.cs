@@ -18,8 +18,8 @@ public class ContinueFallAndBounce : MonoBehaviour
 
   void Start()
   {
-    bounce_height = transform.position.y;
     rt = GetComponent<RectTransform>();
+    bounce_height = rt.anchoredPosition.y;
   }
   void Update()
   {
