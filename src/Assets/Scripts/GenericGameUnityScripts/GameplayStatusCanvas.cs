@@ -65,6 +65,7 @@ public class GameplayStatusCanvas : MonoBehaviour
         {
             notepad_top = new Vector2(0, -93f-777f);
         }
+        this.notepad_rt.anchoredPosition = Vector2.Lerp(this.notepad_rt.anchoredPosition, notepad_top, 0.2f * Time.deltaTime * 60f);
     }
 
     void DrawHealth()
