@@ -47,7 +47,7 @@ public class UnitNavigationController : MonoBehaviour
     void ProcessMovement()
     {
         Vector2 input_vector = Gamepad.current.leftStick.ReadValue();
-        Vector3 actual_spd = new Vector3(input_vector.x, 0, input_vector.y).normalized * spd * (1f / 60f) * (0.01f);
+        Vector3 actual_spd = new Vector3(input_vector.x, 0, input_vector.y).normalized * spd * Time.deltaTime * (0.01f);
         if(input_vector.magnitude < 0.2f)
         {
             return;
@@ -59,9 +59,9 @@ public class UnitNavigationController : MonoBehaviour
     {
         if(transform.position.y > 0.4f)
         {
-            velocity_y -= gravity;
+            velocity_y -= gravity * Time.deltaTime * 60f;
         }
-        transform.position += Vector3.up * velocity_y;
+        transform.position += Vector3.up * velocity_y * Time.deltaTime * 60f;
         if(Gamepad.current.aButton.wasPressedThisFrame)
         {
             velocity_y = jump_power;
