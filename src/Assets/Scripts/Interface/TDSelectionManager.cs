@@ -347,6 +347,7 @@ public class TDSelectionManager : MonoBehaviour
 
 
             List<ArborMenuViewInfo> info = new List<ArborMenuViewInfo>();
+            Affordance only_affordance = null;
             foreach ( Affordance a in available_affordances )
             {
                 if ( a.force_right_click_only && !ArborInput.GetMouseButtonDown( 1 ) )
@@ -354,6 +355,8 @@ public class TDSelectionManager : MonoBehaviour
 
                 if ( !a.ShouldBeAvailable() )
                     continue;
+
+                only_affordance = a;
 
                 info.Add( new ArborMenuSimpleStringViewInfo( a.GetDisplayName(), () => {
                     a.OnSelected();
@@ -388,11 +391,11 @@ public class TDSelectionManager : MonoBehaviour
             {
                 ArborUIManager.RequestMenu( config );
             }
-            else if ( info.Count == 1 && available_affordances[0].ShouldBeAvailable() )
+            else if ( info.Count == 1 && only_affordance.ShouldBeAvailable() )
             {
-                if ( available_affordances[0].ShouldExecuteWithoutMenuIfOnlyAffordance() )
+                if ( only_affordance.ShouldExecuteWithoutMenuIfOnlyAffordance() )
                 {
-                    available_affordances[0].OnSelected();
+                    only_affordance.OnSelected();
                 }
                 else
                 {
