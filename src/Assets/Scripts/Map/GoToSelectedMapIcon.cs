@@ -60,7 +60,8 @@ public class GoToSelectedMapIcon : MonoBehaviour
 
         this.travelling = true;
 
-        this.path = ArborPath.FindPathBFS2(StageNodeInfo.id_to_info[this.current_node].view, StageNodeInfo.id_to_info[this.desired_node].view)?.Cast<StageNodeView>().ToList();
+        int target_node = this.desired_node;
+        this.path = ArborPath.FindPathBFS2(StageNodeInfo.id_to_info[this.current_node].view, StageNodeInfo.id_to_info[target_node].view)?.Cast<StageNodeView>().ToList();
         if(this.path==null || this.path.Count <= 0)
         {
             this.travelling = false;
@@ -87,7 +88,7 @@ public class GoToSelectedMapIcon : MonoBehaviour
         }
 
 
-        this.current_node = this.desired_node;
+        this.current_node = target_node;
         this.travelling = false;
     }
 }
