@@ -91,13 +91,13 @@ public class ModeSelectBarIcon : MonoBehaviour {
         notification_icon_rt = transform.FindDescendentWithName("notification_icon").GetComponent<RectTransform>();
         transform.GetComponent<Button>().image = transform.FindDescendentWithName("Image").GetComponent<Image>();
         transform.FindDescendentWithName("Image").GetComponent<Image>().sprite = ArborConfig.GetSprite(_icon_data["icon"], "top_bar_icons");
-        DynValue quantity_lua_result = ArborLuaManager.ExecuteLuaScript(_icon_data["quantity_lua"], "mode_select_bar_icon_quantity_" + _icon_data["id"]);
+        DynValue quantity_lua_result = _icon_data.ContainsKey("quantity_lua") ? ArborLuaManager.ExecuteLuaScript(_icon_data["quantity_lua"], "mode_select_bar_icon_quantity_" + _icon_data["id"]) : DynValue.Nil;
         if (quantity_lua_result.IsNil()) {
             actual_quantity_count = -1;
         } else {
             actual_quantity_count = (float)quantity_lua_result.Number;
         }
-        DynValue notification_quantity_lua_result = ArborLuaManager.ExecuteLuaScript(_icon_data["notification_quantity_lua"], "mode_select_bar_icon_notification_quantity_" + _icon_data["id"]);
+        DynValue notification_quantity_lua_result = _icon_data.ContainsKey("notification_quantity_lua") ? ArborLuaManager.ExecuteLuaScript(_icon_data["notification_quantity_lua"], "mode_select_bar_icon_notification_quantity_" + _icon_data["id"]) : DynValue.Nil;
         if (notification_quantity_lua_result.IsNil() || notification_quantity_lua_result.Number <= 0) {
             actual_notification_count = 0;
         } else {
@@ -119,12 +119,14 @@ public class ModeSelectBarIcon : MonoBehaviour {
         if (actual_notification_count <= 0) {
             notification_icon.gameObject.SetActive(false);
         } else {
+            notification_icon.gameObject.SetActive(true);
             visible_notification_count = Mathf.Lerp(visible_notification_count, actual_notification_count, 0.05f);
             notification_text.text = Mathf.RoundToInt(visible_notification_count).ToString();
         }
         if (actual_quantity_count <= -1) {
             quantity_icon.gameObject.SetActive(false);
         } else {
+            quantity_icon.gameObject.SetActive(true);
             visible_quantity_count = Mathf.Lerp(visible_quantity_count, actual_quantity_count, 0.05f);
             quantity_text.text = Mathf.RoundToInt(visible_quantity_count).ToString();
         }
