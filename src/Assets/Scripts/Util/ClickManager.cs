@@ -11,6 +11,7 @@ public class ClickManager : MonoBehaviour
     private static bool clicking 					= false;
     private static bool is_dragging 				= false;
     private static Vector3 initial_drag_position 	= Vector3.zero;
+    private static Vector3 initial_drag_screen_position = Vector3.zero;
     public bool mode_2d = false;
     public bool dragging_uses_raycast = false;
 
@@ -126,7 +127,7 @@ public class ClickManager : MonoBehaviour
         
 
 
-        if (!is_dragging && clicking && Vector3.Distance(initial_drag_position, ArborInput.GetMousePosition()) > Screen.width * 0.05f)
+        if (!is_dragging && clicking && Vector3.Distance(initial_drag_screen_position, ArborInput.GetMousePosition()) > Screen.width * 0.05f)
         {
             is_dragging = true;
         }
@@ -157,6 +158,7 @@ public class ClickManager : MonoBehaviour
         hovered_clickables.Clear();
         //find first one that is a clickable.
         bool wrote_previous_position_data = false;
+        ClickableBehavior first_cb = null;
         
         for(int i = 0; i < num_collisions; ++i)
         {
@@ -175,9 +177,13 @@ public class ClickManager : MonoBehaviour
                 cb = hit.collider.transform.parent.GetComponent<ClickableBehavior>();
             }
 
-            SetHovered(cb);
+            if (cb != null)
+            {
+                if (first_cb == null) first_cb = cb;
+                if (!hovered_clickables.Contains(cb)) hovered_clickables.Add(cb);
+            }
         }
-        if (num_collisions == 0) SetHovered(null);
+        SetHovered(first_cb);
 
 
     }
@@ -205,6 +211,7 @@ public class ClickManager : MonoBehaviour
             }
         }
 
+        bool changed = cb != hovered_clickable;
         hovered_clickable = cb;
         if (cb != null)
         {
@@ -213,6 +220,7 @@ public class ClickManager : MonoBehaviour
                 hovered_clickables.Add(cb);
             }
             
+            if (changed)
             foreach(ClickableBehavior c in hovered_clickable.GetComponents<ClickableBehavior>())
             {
                 c._OnHoverIn();
@@ -232,6 +240,7 @@ public class ClickManager : MonoBehaviour
     void Click()
     {
         clicking = true;
+        initial_drag_screen_position = ArborInput.GetMousePosition();
         if(!dragging_uses_raycast)
         {
             initial_drag_position = ArborInput.GetMousePosition();
