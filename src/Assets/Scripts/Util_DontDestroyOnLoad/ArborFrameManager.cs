@@ -27,6 +27,11 @@ public class ArborFrameManager : MonoBehaviour
         // Sometimes Start() isn't invoked on time.
         Initialize();
 
+        if (cam == null)
+        {
+            return;
+        }
+
         // unity aspect ratio via 1920x1080
         var _targetaspect = 1.78f;
 
