@@ -57,6 +57,12 @@ public class ArborParallaxManager : MonoBehaviour
     /// </summary>
     private static void _OnSceneLoaded(Scene a, LoadSceneMode __)
     {
+        // During boot screen, main may be null, so don't even try.
+        if (Camera.main == null)
+        {
+            return;
+        }
+
         initial_cam_position = Camera.main.transform.position;
         previous_position = Camera.main.transform.position;
     }
