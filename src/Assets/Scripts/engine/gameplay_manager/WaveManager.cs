@@ -98,7 +98,8 @@ public class WaveManager : MonoBehaviour {
 		{
 			return 0.0f;
 		}
-		WaveSetData wave_set = WaveManager.instance.wave_set_dict[instance.GetCurrentWaveSetKey()];
+		WaveSetData wave_set;
+		WaveManager.instance.wave_set_dict.TryGetValue(instance.GetCurrentWaveSetKey(), out wave_set);
 		if(wave_set == null)
 		{
 			return 0.0f;
@@ -164,8 +165,9 @@ public class WaveManager : MonoBehaviour {
 			waiting_for_enemies_to_be_kod = false;
 			return;
 		}
-		WaveSetData wave_set = this.wave_set_dict[GetCurrentWaveSetKey()];
-		if(this.wave_list_index >= wave_set.wave_list.Count || this.wave_index >= wave_set.wave_list[this.wave_list_index].Count)
+		WaveSetData wave_set;
+		this.wave_set_dict.TryGetValue(GetCurrentWaveSetKey(), out wave_set);
+		if(wave_set == null || this.wave_list_index >= wave_set.wave_list.Count || this.wave_index >= wave_set.wave_list[this.wave_list_index].Count)
 		{
 			return;
 		}
@@ -185,7 +187,7 @@ public class WaveManager : MonoBehaviour {
 	{
 		while(true)
 		{
-			if(((UnityEngine.InputSystem.Controls.ButtonControl)Keyboard.current[UnityEngine.InputSystem.Key.I]).wasPressedThisFrame)
+			if(Keyboard.current != null && ((UnityEngine.InputSystem.Controls.ButtonControl)Keyboard.current[UnityEngine.InputSystem.Key.I]).wasPressedThisFrame)
 			{
 				foreach(string key in wave_set_dict.Keys)
 				{
@@ -198,9 +200,10 @@ public class WaveManager : MonoBehaviour {
 			}
 			if(running)
 			{
-				WaveSetData wave_set = this.wave_set_dict[GetCurrentWaveSetKey()];
+				WaveSetData wave_set;
+				this.wave_set_dict.TryGetValue(GetCurrentWaveSetKey(), out wave_set);
 				ui_timer += ArborTimeManager.GetDeltaArborTime();
-				if(wave_list_index < wave_set.wave_list.Count)
+				if(wave_set != null && wave_list_index < wave_set.wave_list.Count)
 				{
 					List<WaveData> wave_list = wave_set.wave_list[wave_list_index];
 					if(wave_index < wave_list.Count)
@@ -223,13 +226,16 @@ public class WaveManager : MonoBehaviour {
 						ArborEventBus.Publish<EventWaveRestingPeriodBegun>(new EventWaveRestingPeriodBegun());
 						while(this.resting_timer > 0.0f 
 							&& (this.wave_list_index < wave_set.wave_list.Count
-								|| this.current_wave_set_index < this.wave_set_keys.Count))
+								|| this.current_wave_set_index < this.wave_set_keys.Count - 1))
 						{
 							this.resting_timer -= ArborTimeManager.GetDeltaArborTime();
 							yield return null;
 						}
 						this.resting = false;
-						ArborEventBus.Publish<EventWaveBegan>(new EventWaveBegan());
+						if(this.wave_list_index < wave_set.wave_list.Count || this.current_wave_set_index < this.wave_set_keys.Count - 1)
+						{
+							ArborEventBus.Publish<EventWaveBegan>(new EventWaveBegan());
+						}
 						
 						var properties = new Dictionary<string, object> {
 						  { "wave_index", this.wave_list_index },
@@ -350,7 +356,7 @@ public class WaveManager : MonoBehaviour {
 			wave_sets.Add(wave_set_dict[wave_set_key]);
 		}	
 		wave_set_keys.Clear();
-		this.wave_set_keys = _wave_set_keys;
+		this.wave_set_keys = _wave_set_keys.FindAll(k => wave_set_dict.ContainsKey(k));
 		this.current_wave_set_index = 0;
 		
 		WaveUIDrawer.IndexWaveSet(wave_sets);
@@ -456,10 +462,6 @@ public class WaveManager : MonoBehaviour {
 		{
 			ArborLuaManager.ExecuteLuaScript(wave_list[wave_index].data["lua_on_start"], "wave_lua_on_start_"+wave_list[wave_index].data["lua_on_start"]);
 		}
-		if(wave_list.Count > 0)
-		{
-			ArborLuaManager.ExecuteLuaScript(wave_list[wave_index].data["lua_on_completed"], "wave_lua_on_complete_"+wave_list[wave_index].data["lua_on_completed"]);
-		}
 		string phone_dialogue_id = wave_list[wave_index].data["phone_dialogue_id"];
 		phone_dialogue_id = phone_dialogue_id.Trim();
 		if(phone_dialogue_id.Trim().Length > 0)
@@ -504,6 +506,10 @@ public class WaveManager : MonoBehaviour {
 				--num_units_to_spawn;
 			}			
 			yield return ArborCoroutine.ArborStartCoroutineAlt2(ArborCoroutine.WaitForArborSeconds(1.0f)); 
+		}
+		if(wave_list.Count > 0)
+		{
+			ArborLuaManager.ExecuteLuaScript(wave_list[wave_index].data["lua_on_completed"], "wave_lua_on_complete_"+wave_list[wave_index].data["lua_on_completed"]);
 		}
 		
 		waves_being_spawned -= 1;
