@@ -99,7 +99,7 @@ public class Item {
 	}
 
 	public static int GetItemCount( EntityInfo unit_data, int item_id ) {
-		if(!unit_data.HasDatum("inventory")) {
+		if(unit_data == null || !unit_data.HasDatum("inventory")) {
 			return 0;
 		}
 		InventorySerializer inv = JsonUtility.FromJson<InventorySerializer>(unit_data.GetDatumString("inventory"));
@@ -126,7 +126,7 @@ public class Item {
 	// returns true if inventory has no items, false otherwise
 	public static bool IsInventoryEmpty( EntityInfo unit_data ) {
 		if(!unit_data.HasDatum("inventory")) {
-			return false;
+			return true;
 		}
 		InventorySerializer inv = JsonUtility.FromJson<InventorySerializer>(unit_data.GetDatumString("inventory"));
 		if(inv == null) {
@@ -176,6 +176,7 @@ public class Item {
 	}
 
 	public static List<string> Query( string tag, string value = null ) {
+		Initialize();
 		List<string> res = new List<string>();
 
 		foreach( int key in _item_data.Keys ) {
@@ -198,6 +199,7 @@ public class Item {
 	}
 
 	public static string GetTagDatum( string item_id, string tag_datum ) {
+		Initialize();
 		if(!_item_data.ContainsKey(Int32.Parse(item_id,CultureInfo.InvariantCulture))) {
 			ArborDebug.LogError("[Item.GetTagDatum] Failed to find item with id [" + item_id + "]");
 			return "";
