@@ -13,6 +13,7 @@ public class ItemCollectionEffectIcon : MonoBehaviour
 
 	// CLASS STORAGE VARIABLES ===================================================
 	SpriteRenderer my_sr;
+	bool anim_started = false;
 
 	// CLASS NECESSARY FUNCTIONS =================================================
 	public static void Create( Transform collecting_unit, Sprite _item_sprite ) {
@@ -43,6 +44,10 @@ public class ItemCollectionEffectIcon : MonoBehaviour
 
 	// on Gameplay update
 	void GameplayUpdate() {
+		if(anim_started) {
+			return;
+		}
+		anim_started = true;
 		StartCoroutine(DoAnim());
 	}
 
