@@ -148,22 +148,22 @@ public class LabGameplayController : MonoBehaviour
 			for(int o = 0; o < num_obstacles; o++) {
 				int obs_x = Random.Range(2,REGION_SIZE-4);
 				int obs_y = Random.Range(2,REGION_SIZE-4);
-				if(!IsSolid.GetSolidAtPoint(obs_x,obs_y) && Random.Range(0f,1f) > 0.2f) {
+				if(!IsSolid.GetSolidAtPoint(obs_x+cur_region.x*REGION_SIZE,obs_y+cur_region.y*REGION_SIZE) && Random.Range(0f,1f) > 0.2f) {
 					GameObject newObject = StageObject.Create(obs_x+cur_region.x*REGION_SIZE,obs_y+cur_region.y*REGION_SIZE);
 					newObject.AddComponent<IsSolid>();
 					newObject.AddComponent<IsPlaceable>();
 				}
-				if(!IsSolid.GetSolidAtPoint(obs_x+1,obs_y) && Random.Range(0f,1f) > 0.2f) {
+				if(!IsSolid.GetSolidAtPoint(obs_x+1+cur_region.x*REGION_SIZE,obs_y+cur_region.y*REGION_SIZE) && Random.Range(0f,1f) > 0.2f) {
 					GameObject newObject = StageObject.Create(obs_x+1+cur_region.x*REGION_SIZE,obs_y+cur_region.y*REGION_SIZE);
 					newObject.AddComponent<IsSolid>();
 					newObject.AddComponent<IsPlaceable>();
 				}
-				if(!IsSolid.GetSolidAtPoint(obs_x+1,obs_y+1) && Random.Range(0f,1f) > 0.2f) {
+				if(!IsSolid.GetSolidAtPoint(obs_x+1+cur_region.x*REGION_SIZE,obs_y+1+cur_region.y*REGION_SIZE) && Random.Range(0f,1f) > 0.2f) {
 					GameObject newObject = StageObject.Create(obs_x+1+cur_region.x*REGION_SIZE,obs_y+1+cur_region.y*REGION_SIZE);
 					newObject.AddComponent<IsSolid>();
 					newObject.AddComponent<IsPlaceable>();
 				}
-				if(!IsSolid.GetSolidAtPoint(obs_x,obs_y+1) && Random.Range(0f,1f) > 0.2f) {
+				if(!IsSolid.GetSolidAtPoint(obs_x+cur_region.x*REGION_SIZE,obs_y+1+cur_region.y*REGION_SIZE) && Random.Range(0f,1f) > 0.2f) {
 					GameObject newObject = StageObject.Create(obs_x+cur_region.x*REGION_SIZE,obs_y+1+cur_region.y*REGION_SIZE);
 					newObject.AddComponent<IsSolid>();
 					newObject.AddComponent<IsPlaceable>();
@@ -182,7 +182,7 @@ public class LabGameplayController : MonoBehaviour
 				if(Random.Range(0f,1f) > 0.3f) {
 					continue;
 				}
-				if(!IsSolid.GetSolidAtPoint(obs_x,obs_y)) {
+				if(!IsSolid.GetSolidAtPoint(obs_x+cur_region.x*REGION_SIZE,obs_y+cur_region.y*REGION_SIZE)) {
 					UnitLuaProxy._Create(unit_id, obs_x+cur_region.x*REGION_SIZE,obs_y+cur_region.y*REGION_SIZE, false, "enemy");
 				}
 			}
