@@ -206,7 +206,7 @@ public class ArborPlayerPrefs : MonoBehaviour
     {
         if(_data.ContainsKey(key))
         {
-            return System.DateTime.Parse(_data[key].ToObject<string>(),CultureInfo.InvariantCulture);
+            return System.DateTime.Parse(_data[key].ToObject<string>(),CultureInfo.InvariantCulture,DateTimeStyles.AssumeUniversal);
         }
         return default_val;
     }
