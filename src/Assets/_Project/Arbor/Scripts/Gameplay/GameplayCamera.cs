@@ -16,11 +16,14 @@ public class GameplayCamera : MonoBehaviour {
  
         g.GetComponent<HasDesiredPosition>().SetDesiredPosition(new Vector3(11.35916f,12.53728f,-12.5175f));
         g.GetComponent<HasDesiredZoom>().SetDesiredZoom(4.1f);
-        ClickManager.ForceMainCamera(g.transform.FindDescendentWithName("Main Camera").GetComponent<Camera>());
+        var own_camera = g.transform.FindDescendentWithName("Main Camera");
+        ClickManager.ForceMainCamera(own_camera.GetComponent<Camera>());
         
         // Make sure a main camera doesn't already exist.
-        if(GameObject.Find("Main Camera")) {
-            GameObject.Destroy(GameObject.Find("Main Camera"));
+        foreach(Camera cam in GameObject.FindObjectsOfType<Camera>()) {
+            if(cam.gameObject.name == "Main Camera" && cam.gameObject != own_camera.gameObject) {
+                GameObject.Destroy(cam.gameObject);
+            }
         }
         return g;
     }
