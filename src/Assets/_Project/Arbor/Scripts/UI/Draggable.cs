@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 
-public class Draggable : ClickableBehavior, IPointerEnterHandler, IPointerExitHandler, IPointerClickHandler, IPointerUpHandler {
+public class Draggable : ClickableBehavior, IPointerEnterHandler, IPointerExitHandler, IPointerClickHandler, IPointerUpHandler, IPointerDownHandler {
 
     // ----------[ INITIALIZATION ]----------
     private bool did_click_on_me = false;
@@ -61,6 +61,13 @@ public class Draggable : ClickableBehavior, IPointerEnterHandler, IPointerExitHa
 
         if(hovered) {
             ArborDebug.Log("DRAGGING [did click]");
+            previous_mouse_click_pos = Input.mousePosition;
+            did_click_on_me = true;
+        }
+    }
+
+    public void OnPointerDown(PointerEventData e) {
+        if(hovered) {
             previous_mouse_click_pos = Input.mousePosition;
             did_click_on_me = true;
         }
