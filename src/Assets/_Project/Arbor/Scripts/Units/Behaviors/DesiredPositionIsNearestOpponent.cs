@@ -31,7 +31,7 @@ public class DesiredPositionIsNearestOpponent : MonoBehaviour {
 
         // Disable the attack units to prevent firing immediately, and the timer preventing firing will either continue or alternatively they will attack melee when they become close to a target.
         if(attack_desired_position_when_close != null) {
-            attack_component = can_fire;
+            attack_component = attack_desired_position_when_close;
         }else if(can_fire != null) { 
             attack_component = can_fire;
         }
