@@ -153,6 +153,7 @@ public class LuaScript : MonoBehaviour {
 	}
 
 	private void OnDestroy() {
+		ArborConfig.UnRegisterOnRefreshedCallback(_OnConfigRefresh);
 		if (on_destroy_function != null) {
 			script.Call(on_destroy_function);
 		}
