@@ -15,7 +15,7 @@ public class HasDataLuaProxy {
 		if(key == "hp") {
 			ArborDebug.Log("SETTING HP: " + key + " " + value + " on entity " + d.GetEntityKey());
 		}
-		d.SetDatum(key, value.ToString());
+		d.SetDatum(key, value.ToString(System.Globalization.CultureInfo.InvariantCulture));
 	}
 
 	public string GetDatumString(string key) {
