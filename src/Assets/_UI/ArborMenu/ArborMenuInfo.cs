@@ -122,7 +122,10 @@ public class ArborMenuInfo
 		if (num_above_menus > 0)
 		{
 			cg.interactable = false;
-			menu_root.FindDescendentWithName("Corner Exit Button").gameObject.SetActive(false);
+			if (menu_root.FindDescendentWithName("Corner Exit Button") != null)
+			{
+				menu_root.FindDescendentWithName("Corner Exit Button").gameObject.SetActive(false);
+			}
 		}
 		else
 		{
