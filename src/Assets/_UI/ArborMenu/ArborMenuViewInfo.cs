@@ -173,6 +173,14 @@ public class ArborVerticalListViewInfo : ArborMenuViewInfo
 			search_bar_if.onValueChanged.AddListener(RefreshVisibleOptions);
 		}
 		float inc_height = 0;
+		foreach (RectTransform old_view in children_views.Values)
+		{
+			if (old_view != null)
+			{
+				GameObject.Destroy(old_view.gameObject);
+			}
+		}
+		children_views.Clear();
 
 		for(int i = 0; i < children.Count; i++)
 		{
