@@ -130,10 +130,19 @@ public static class ArborAuthManager
 			delegate(string s, byte[] b)
 			{
 				request_in_flight = false;
-				CalmeTecAuthUserResponse response = JsonConvert.DeserializeObject<CalmeTecAuthUserResponse>(s);
+				CalmeTecAuthUserResponse response = null;
+				try
+				{
+					response = JsonConvert.DeserializeObject<CalmeTecAuthUserResponse>(s);
+				}
+				catch (JsonException)
+				{
+				}
 				if (response == null || string.IsNullOrEmpty(response.jwt))
 				{
 					ArborDebug.LogError("[ArborAuthManager] Sign-in answer without a token: " + s);
+					if (from_popup)
+						sign_in_ui_visible = false;
 					return;
 				}
 				if (!as_guest)
