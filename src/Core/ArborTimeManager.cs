@@ -123,11 +123,11 @@ public class ArborTimeManager : MonoBehaviour
         
         AdvanceTime();
 
-        if (Keyboard.current[Key.LeftShift].wasPressedThisFrame || Keyboard.current[Key.RightShift].wasPressedThisFrame)
+        if (Keyboard.current != null && (Keyboard.current[Key.LeftShift].wasPressedThisFrame || Keyboard.current[Key.RightShift].wasPressedThisFrame))
         {
             SetSimFramesPerRender(15);
         } 
-        else if (Keyboard.current[Key.LeftShift].wasReleasedThisFrame || Keyboard.current[Key.RightShift].wasReleasedThisFrame)
+        else if (Keyboard.current != null && (Keyboard.current[Key.LeftShift].wasReleasedThisFrame || Keyboard.current[Key.RightShift].wasReleasedThisFrame))
         {
             SetSimFramesPerRender(1);
         }
