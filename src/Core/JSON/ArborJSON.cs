@@ -105,7 +105,10 @@ namespace ArborJSON
 	{
 		readonly JSONNode parent;
 		readonly string key;
+		JSONNode made;
 		public JSONLazy(JSONNode parent, string key) { this.parent = parent; this.key = key; }
+		public override JSONNode this[string k] { set { if (made == null) made = AsObject; made[k] = value; } }
+		public override void Add(string k, JSONNode item) { if (made == null) made = k == null ? (JSONNode)AsArray : AsObject; made.Add(k, item); }
 		protected override bool IsNullish { get { return true; } }
 		public override JSONArray AsArray { get { var a = new JSONArray(); parent[key] = a; return a; } }
 		public override JSONObject AsObject { get { var o = new JSONObject(); parent[key] = o; return o; } }
