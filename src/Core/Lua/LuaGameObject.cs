@@ -23,7 +23,7 @@ public class GameObjectLuaProxy
     
     public static ThisGameObjectLuaProxy Instantiate(GameObject g)
     {
-        Vector3 pos = new Vector3(Camera.main.transform.position.x, 0, Camera.main.transform.position.y);
+        Vector3 pos = new Vector3(Camera.main.transform.position.x, 0, Camera.main.transform.position.z);
         return Instantiate(g, pos);
     }
     
