@@ -29,12 +29,18 @@ public class Stat : MonoBehaviour
 
     public static bool Exists(string stat_id) {
         _Initialize();
+        if (_data == null) {
+            return false;
+        }
         return _data.ContainsKey(stat_id);
     }
 
     public static HashSet<string> GetAllStats() {
         _Initialize();
         HashSet<string> result = new HashSet<string>();
+        if (_data == null) {
+            return result;
+        }
         foreach (string stat_id in _data.Keys) {
             result.Add(stat_id);
         }
