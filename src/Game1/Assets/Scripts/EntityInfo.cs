@@ -72,6 +72,14 @@ public class EntityInfo {
         _instances.Clear();
         _GetValueInterrupts.Clear();
         _SetValueInterrupts.Clear();
+        _on_datum_changed_callbacks.Clear();
+    }
+
+    static void MoveEntry<T>(Dictionary<string, T> dict, string from_key, string to_key) {
+        if (dict.ContainsKey(from_key)) {
+            dict[to_key] = dict[from_key];
+            dict.Remove(from_key);
+        }
     }
 
     //
@@ -412,6 +420,18 @@ public class EntityInfo {
                 ArborPlayerPrefs.DeleteKey(persisted_key_old);
             }
         }
+
+        // Move the persisted datums list to the new key
+        string list_key_old = GetPersistedDatumsListKey(my_used_entity_key);
+        if (my_used_entity_key != "" && ArborPlayerPrefs.HasKey(list_key_old)) {
+            ArborPlayerPrefs.SetString(GetPersistedDatumsListKey(this.entity_key), ArborPlayerPrefs.GetString(list_key_old, null));
+            ArborPlayerPrefs.DeleteKey(list_key_old);
+        }
+
+        // Move interrupts and change callbacks to the new key
+        MoveEntry(_GetValueInterrupts, my_used_entity_key, this.entity_key);
+        MoveEntry(_SetValueInterrupts, my_used_entity_key, this.entity_key);
+        MoveEntry(_on_datum_changed_callbacks, my_used_entity_key, this.entity_key);
     }
 
     /// <summary>
@@ -649,6 +669,7 @@ public class EntityInfo {
             float parsed = float.Parse(_data[this.GetEntityKey()]["max_" + datum_key], CultureInfo.InvariantCulture);
             if (set_val_as_float > parsed) {
                 _data[this.GetEntityKey()][datum_key] = _data[this.GetEntityKey()]["max_" + datum_key];
+                set_to_value = _data[this.GetEntityKey()][datum_key];
             }
         }
 
@@ -818,6 +839,10 @@ public class EntityInfo {
         if (EntityInfo._SetValueInterrupts.ContainsKey(GetEntityKey()))
             EntityInfo._SetValueInterrupts.Remove(GetEntityKey());
 
+        // Kill change callbacks
+        if (_on_datum_changed_callbacks.ContainsKey(GetEntityKey()))
+            _on_datum_changed_callbacks.Remove(GetEntityKey());
+
         // Kill our instance
         if (_instances.ContainsKey(this.entity_key))
             _instances.Remove(this.entity_key);
@@ -937,7 +962,7 @@ public class EntityInfo {
 
         // Only rewrite the persisted value if the Entity has this value present.
         if (_data[this.entity_key].ContainsKey(datum_key)) {
-            ArborPlayerPrefs.SetString(persisted_used_key, persisted_value);
+            ArborPlayerPrefs.SetString(persisted_used_key, persisted_value != null ? persisted_value : _data[this.entity_key][datum_key]);
         }
     }
 
