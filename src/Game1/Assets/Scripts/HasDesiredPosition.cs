@@ -77,7 +77,7 @@ public class HasDesiredPosition : MonoBehaviour {
     /// </summary>
     /// <returns> A float distance value.</returns>
     public float GetRemainingDistance() {
-        return Vector3.Distance(this.transform.position, this.desired_position);
+        return Vector3.Distance(this.transform.position, this.GetDesiredPosition());
     }
 
 
