@@ -321,7 +321,7 @@ public class GameplayManager : MonoBehaviour
         {
             string key = card_info.card_type_id;
             var card_type = ArborCardManager.GetCardType(key);
-            if(card_type.tags.Contains("units"))
+            if(card_type.tags.Contains("units") && available_slots.Count > 0)
             {
                 int unit_id = int.Parse(card_type.attributes["id"], CultureInfo.InvariantCulture);
                 var pos_u = available_slots.Dequeue();
@@ -336,7 +336,7 @@ public class GameplayManager : MonoBehaviour
                 unit.AddComponent<AffExamine>().SetExamineMessage("Hey upgrade!");
             }
 
-            if(card_type.tags.Contains("towers"))
+            if(card_type.tags.Contains("towers") && available_slots.Count > 0)
             {
                 int unit_id = int.Parse(card_type.attributes["id"], CultureInfo.InvariantCulture);
                 var pos_u = available_slots.Dequeue();
@@ -503,9 +503,9 @@ public class GameplayManager : MonoBehaviour
 	{
 		Transform cam_container = Camera.main.transform.parent;
 
-        if(cam_container.gameObject.GetComponent<LimitDesiredPosition>())
+        foreach(var limiter in cam_container.gameObject.GetComponents<LimitDesiredPosition>())
         {
-            Destroy(cam_container.gameObject.GetComponent<LimitDesiredPosition>());
+            Destroy(limiter);
         }
 
 		cam_container.position = new Vector3(999,999,999);
