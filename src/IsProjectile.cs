@@ -67,7 +67,7 @@ public class IsProjectile : MonoBehaviour
     void _Dispose(Vector3 normal_of_collision)
     {
         hit_something = true;
-        dam.UnregisterDidDamageCallback(_HitSomething);
+        if (dam != null) dam.UnregisterDidDamageCallback(_HitSomething);
 
         sr.color = new Color(sr.color.r, sr.color.g, sr.color.b, sr.color.a * 0.5f);
         GetComponent<Collider>().enabled = false;
