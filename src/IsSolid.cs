@@ -69,10 +69,15 @@ public class IsSolid : MonoBehaviour, IGridItem
 
         ArborDebug.Log("WALKABLE ISSUE for stage [" + Stage.GetCurrentStageID() + "] and num positions [" + free_points.Count + "]");
 
-        // Skips the 8 closest positions.
-        List<Vector2Int> points_selected = free_points.GetRange(8, Mathf.Min(number_of_positions, free_points.Count - 8));
+        // Skips the 8 closest positions, or falls back to the closest ones when no others remain.
+        int skip = Mathf.Min(8, free_points.Count);
+        List<Vector2Int> points_selected = free_points.GetRange(skip, Mathf.Min(number_of_positions, free_points.Count - skip));
+        if (points_selected.Count == 0)
+        {
+            points_selected.AddRange(free_points.GetRange(0, Mathf.Min(number_of_positions, free_points.Count)));
+        }
 
-        while (points_selected.Count < number_of_positions)
+        while (points_selected.Count > 0 && points_selected.Count < number_of_positions)
         {
             points_selected.Add(points_selected[0]);
         }
