@@ -121,7 +121,7 @@ public class Character {
 		}
 		Dictionary<string, string> char_data = GetCharacterData(char_id);
 		string lua_contents = null;
-		if (char_data.ContainsKey("misc_character_metadata_lua")) {
+		if (char_data != null && char_data.ContainsKey("misc_character_metadata_lua")) {
 			lua_contents = char_data["misc_character_metadata_lua"];
 		}
 		if (lua_contents == null || lua_contents == "") {
