@@ -161,7 +161,7 @@ public class ArborUIManager : MonoBehaviour {
 			msg.desired_dims = new Vector2(0,325f);
 			view_list.Add(msg);
 		}
-		for (int i = 0; i < option_names.Count; i++) {
+		for (int i = 0; option_names != null && i < option_names.Count; i++) {
 			Action cb = null;
 			if (option_callbacks != null && option_callbacks.Count > i) {
 				cb = option_callbacks[i];
@@ -347,7 +347,7 @@ public class ArborUIManager : MonoBehaviour {
 			ArborButton button = title_bar.AddComponent<ArborButton>();
 			button.on_pointer_down += (ArborButton b) => {
 				RectTransform part_rt = b.GetComponent<RectTransform>().parent.GetComponent<RectTransform>();
-				dragged_cursor_offset = (ArborInput.GetMousePosition() - part_rt.anchoredPosition);
+				dragged_cursor_offset = (ArborInput.GetMousePosition() - new Vector2(part_rt.anchoredPosition.x*Screen.width/base_rt.sizeDelta.x,part_rt.anchoredPosition.y*Screen.height/base_rt.sizeDelta.y));
 				dragged_rt = part_rt;
 			};
 			button.on_pointer_up += (ArborButton b) => {
