@@ -439,7 +439,10 @@ public class ArborInput : MonoBehaviour {
             val = _GetControllerAxis(axis, device.dev);
         } else  if (device.is_keyboard)
             {
-                val = Input.GetAxis(ControllerAxisToKeyboardAxis(axis));
+                string keyboard_axis = ControllerAxisToKeyboardAxis(axis);
+                if (keyboard_axis != "ERROR") {
+                    val = Input.GetAxis(keyboard_axis);
+                }
             }
 
 
@@ -700,6 +703,10 @@ public class ArborInput : MonoBehaviour {
         if(val == 0) {
             return false;
         } 
+
+        if (axis == "horizontal" || axis == "vertical") {
+            return true;
+        }
 
         ArborDebug.LogError("Error: Unknown Control Axis Specified.");
         return false;
