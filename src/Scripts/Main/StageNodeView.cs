@@ -137,6 +137,7 @@ using TMPro;
     }
     void Update()
     {   
-        RenderNode();
+        if(info != null && (info.first_node_in_map || info.cleared))
+            RenderNode();
     }
 }
