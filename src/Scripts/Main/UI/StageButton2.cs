@@ -15,7 +15,7 @@ public class StageButton2 : MonoBehaviour
     
     static float fade_away_distance = 128f;
 
-    bool has_someone_done_late_update_yet = false;
+    static bool has_someone_done_late_update_yet = false;
 
     Vector2 initial_drag_position = Vector3.zero;
 
@@ -100,7 +100,7 @@ public class StageButton2 : MonoBehaviour
         {
             if(!is_dragging)
             {
-                initial_drag_position = ClickManager.GetInitialDragPosition() + Vector3.up*vertical_offset;
+                initial_drag_position = ClickManager.GetInitialDragPosition() - Vector3.up*vertical_offset;
             }
             is_dragging = true;
 
