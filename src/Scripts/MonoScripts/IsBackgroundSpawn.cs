@@ -43,7 +43,8 @@ public class IsBackgroundSpawn : MonoBehaviour
         float.TryParse(GameplayBackground.GetBackgroundDatum(background_id, "parallax_factor"), NumberStyles.Any, CultureInfo.InvariantCulture, out pf);
         // Scale
         float sf = 1;
-        float.TryParse(GameplayBackground.GetBackgroundDatum(background_id, "scale_factor"), NumberStyles.Any, CultureInfo.InvariantCulture, out sf);
+        if (!float.TryParse(GameplayBackground.GetBackgroundDatum(background_id, "scale_factor"), NumberStyles.Any, CultureInfo.InvariantCulture, out sf))
+            sf = 1;
         // Texture Movement
         float tmx = 0;
         float.TryParse(GameplayBackground.GetBackgroundDatum(background_id, "tex_movement_x"), NumberStyles.Any, CultureInfo.InvariantCulture, out tmx);
