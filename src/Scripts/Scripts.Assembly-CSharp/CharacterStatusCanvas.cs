@@ -435,7 +435,7 @@ public class CharacterStatusCanvas : MonoBehaviour
             float blink_signal = (Mathf.Sin(ArborTimeManager.GetTime() * 40f) + 1.0f) / 2f;
             mugshot_im_left.color = Color.Lerp(Color.white, Color.red, blink_signal);
         }
-        else
+        else if (!running_dialogue_request)
         {
             _RefreshPlayerCharacterImage();
             mugshot_im_left.color = Color.white;
@@ -647,7 +647,7 @@ public class CharacterStatusCanvas : MonoBehaviour
 
     void _InventoryUpdated(string inventory_str_rep, string old_inventory_str, string entity_key) 
     {
-        if (player_data == null) {
+        if (player_data == null || player_data != Unit.GetEntityForPlayer()) {
             player_data = Unit.GetEntityForPlayer();
             if (player_data == null) {
                 return;
@@ -1217,6 +1217,7 @@ public class CharacterStatusCanvas : MonoBehaviour
                     option_chosen = true;
                 }
 
+                dialogue_option_panes[option_index].GetComponent<Button>().onClick.RemoveAllListeners();
                 dialogue_option_panes[option_index].GetComponent<Button>().onClick.AddListener(_OnPaneClicked);
 
                 ++option_index;
