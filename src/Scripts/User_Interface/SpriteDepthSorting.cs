@@ -66,7 +66,10 @@ public class SpriteDepthSorting : MonoBehaviour
         {
             shadow_position = shadow_t.position.y;
         }
-        shadow_position = transform.position.y;
+        else
+        {
+            shadow_position = transform.position.y;
+        }
         return shadow_position;
     }
     void Update()
