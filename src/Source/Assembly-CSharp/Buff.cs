@@ -198,7 +198,6 @@ public class Buff : MonoBehaviour {
 		if (!m.Init(csharp_buff, entity)) {
 			Destroy(m);
 		}
-		csharp_buff.Reset();
 		return m;
 	}
 
