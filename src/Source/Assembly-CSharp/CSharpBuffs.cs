@@ -18,6 +18,7 @@ public abstract class CSharpBuff{
 	public bool IsFinished() { return is_finished; }
 	public void Finish() { is_finished = true; }
 	public void Reset() { is_finished = false; }
+	public CSharpBuff Clone() { return (CSharpBuff)MemberwiseClone(); }
 }
 
 public class BuffApplyBuffsInRadius : CSharpBuff {
@@ -60,7 +61,7 @@ public class BuffApplyBuffsInRadius : CSharpBuff {
 			if(d > radius) continue;
 
 			foreach(CSharpBuff csb in child_buffs_to_run) {
-				Buff.CreateBuffOnEntity(e, csb);
+				Buff.CreateBuffOnEntity(e, csb.Clone());
 			}
 
 			victim_entities.Add(e);
