@@ -26,6 +26,7 @@ public class AbilitiesManager : MonoBehaviour
 
 	void InitializeAvailableAbilities()
 	{
+		ability_library.Clear();
 		AddAbilityToLibrary(new AbilityShoot(30.0f, 25.0f, 1.0f), 5.0f, ability_buttons[0]);
 		AddAbilityToLibrary(new AbilityShoot(50.0f, 25.0f, 1.0f), 10.0f, ability_buttons[1]);
 		AddAbilityToLibrary(new AbilityShoot(100.0f, 25.0f, 1.0f), 20.0f, ability_buttons[2]);
@@ -53,6 +54,7 @@ public class AbilitiesManager : MonoBehaviour
 	void OnDestroy()
 	{
 		ArborTimeManager.UnregisterOnGameplayUpdate(GameplayUpdate);
+		ArborConfig.UnRegisterOnRefreshedCallback(_OnConfigRefresh);
 	}
 
 	void OnPositionDecided(Vector2Int pos)
