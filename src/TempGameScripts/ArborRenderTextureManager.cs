@@ -37,6 +37,7 @@ public class ArborRenderTextureManager : MonoBehaviour
     private void _InitializeRTs(){
         foreach(var render_texture in rendertexture_bank){
             if(render_texture.fit_screen_resolution){
+                if(render_texture.rt != null) render_texture.rt.Release();
                 render_texture.rt = new RenderTexture(Screen.width, Screen.height, 0);
                 render_texture.rt.Create();
             }

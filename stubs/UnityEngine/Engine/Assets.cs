@@ -105,6 +105,8 @@ namespace UnityEngine
 	{
 		public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
 		public bool Create() { return true; }
+		/// <summary>No GPU memory stands behind this texture, so there is nothing to free.</summary>
+		public void Release() { }
 	}
 
 	public class Sprite : Object
