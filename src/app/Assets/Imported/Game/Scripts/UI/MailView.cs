@@ -55,7 +55,7 @@ public class MailView : MonoBehaviour {
         while (progress <= 1)
         {
             progress = (Time.time - initial_time) / duration_sec;
-            int num_desired_chars = Mathf.FloorToInt(num_total_chars * progress);
+            int num_desired_chars = Mathf.Min(num_total_chars, Mathf.FloorToInt(num_total_chars * progress));
 
             while (text.text.Length < num_desired_chars)
             {
