@@ -361,6 +361,11 @@ public class TeamLuaProxy
         }
 
 
+        if(t == null)
+        {
+            return Vector3.zero;
+        }
+
         List<HasTeam> opponents = HasTeam.GetVisibleOpponentsWithinRange(team_name, t.transform.position, dst);
         if(opponents.Count <= 0)
         {
