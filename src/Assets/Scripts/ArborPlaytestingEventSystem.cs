@@ -43,7 +43,7 @@ public class ArborPlaytestingEventSystem : MonoBehaviour {
 
 	// Update is called once per frame
 	void Update () {
-		if (Keyboard.current[Key.N].wasPressedThisFrame) {
+		if (Keyboard.current != null && Keyboard.current[Key.N].wasPressedThisFrame) {
 			test();
 		}
 

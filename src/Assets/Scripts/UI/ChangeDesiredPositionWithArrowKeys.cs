@@ -21,6 +21,11 @@ public class ChangeDesiredPositionWithArrowKeys : MonoBehaviour
             return;
         }
 
+        if (UnityEngine.InputSystem.Keyboard.current == null)
+        {
+            return;
+        }
+
         float d_x = 0f;
         float d_y = 0f;
 
