@@ -8,6 +8,10 @@ public class TestLabBackgroundBattleController : MonoBehaviour
         ArborConfig.RegisterOnRefreshedCallback(InitBackgroundBattle);
     }
 
+    void OnDestroy(){
+        ArborConfig.UnRegisterOnRefreshedCallback(InitBackgroundBattle);
+    }
+
     public void InitBackgroundBattle() {
         GameplayManager.LoadGameplay(new LoadGameplayConfig(){
             force_gameplay_scene = false,
