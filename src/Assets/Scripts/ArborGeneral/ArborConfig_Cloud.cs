@@ -1222,7 +1222,7 @@ public partial class ArborConfig {
 	/// <returns>The random clip from V.</returns>
 	/// <param name="table_name">Table name.</param>
 	public static AudioClip GetRandomClipFromDB(string sheet_name) {
-		if(sheet_name.Substring(0,3) != "db_" && sheet_name.Substring(0,3) != "kv_") {
+		if(!sheet_name.StartsWith("db_", StringComparison.Ordinal) && !sheet_name.StartsWith("kv_", StringComparison.Ordinal)) {
 			ArborDebug.LogError("[ArborAudioBank] Error : sheet specified is not in db_ format.");
 			return null;
 		}
