@@ -53,6 +53,15 @@ namespace Tests
 			}
 			Assert.Equal(new[] { false, true, false, false }, seen);
 			Assert.True(ArborCutsceneManager.HasWatchedCutsceneBefore("s1_intro"));
+
+			// skip pressed again while the closing fade runs: the cutscene ends once
+			int finished = 0;
+			ArborCutsceneManager.instance.PlayCutscene("s1_intro", (Action)(() => finished++));
+			Assert.True(game.RunUntil(CutscenePlaying, 120));
+			ArborEventBus.Publish(new EventCutsceneSkipRequest());
+			EndCutscene();
+			game.RunUntil(() => finished > 1, 30);
+			Assert.Equal(1, finished);
 		}
 
 		// J80 J79: a node's lines and options run in order, the chosen option's branch follows, commands reach YarnCommands
