@@ -36,6 +36,9 @@ namespace Tests
 		[Fact]
 		public void WithTheServerDownTheCachedConfigLoads()
 		{
+			// a first start offline, with no metadata cached, still gets through initialization
+			Assert.Contains("[ArborConfig] All Initialization Complete", Game.Run(Game.Offline, Paths.Temp("data"), "until Connected to internet", "wait 90", "click Gotcha", initialized));
+
 			string data = Paths.Temp("data");
 			using (var server = new StandInServer()) Game.Run(server.url, data, initialized);
 			string output = Game.Run(Game.Offline, data, "until Connected to internet", "wait 90", "screen", "click Gotcha", initialized);
@@ -60,6 +63,7 @@ namespace Tests
 			var updated = new ArborJSON.JSONObject();
 			foreach (string key in manifest.Keys.Where(k => k != "sample_dialogue.yarn"))
 				updated[key] = manifest[key].Value + (key == "esc_sample_config-db_strings.json" ? ".1" : "");
+			updated["title_backdrop.jpg"] = "1";
 			File.WriteAllText(manifest_path, updated.ToString());
 			File.WriteAllText(Path.Combine(config, "esc_sample_config-__version__.json"), "{\"version\": \"2099-01-01 00:00:00.000000\"}");
 
