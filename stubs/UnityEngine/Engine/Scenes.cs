@@ -20,7 +20,7 @@ namespace UnityEngine.SceneManagement
 
 	public static class SceneManager
 	{
-		internal static readonly Dictionary<int, string> names = new Dictionary<int, string> { { -1, "DontDestroyOnLoad" } };
+		internal static readonly Dictionary<int, string> names = new Dictionary<int, string> { { dont_destroy_scene, "DontDestroyOnLoad" } };
 		internal const int dont_destroy_scene = -1;
 		internal static int active_scene_handle = 1;
 		static int next_handle = 2;

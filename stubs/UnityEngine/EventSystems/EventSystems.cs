@@ -110,7 +110,7 @@ namespace UnityEngine.EventSystems
 
 		// ---- the pointer, as the host moves it over named objects
 		static GameObject hovered, pressed;
-		static PointerEventData Data(GameObject enter)
+		static PointerEventData Data()
 		{
 			return new PointerEventData(current);
 		}
@@ -143,7 +143,7 @@ namespace UnityEngine.EventSystems
 			if (!Reachable(target)) target = null;
 			if (target == hovered) return;
 			List<GameObject> old_chain = Chain(hovered), new_chain = Chain(target);
-			var data = Data(target);
+			var data = Data();
 			foreach (GameObject go in old_chain) if (go != null && !new_chain.Contains(go)) ExecuteEvents.Execute(go, data, ExecuteEvents.pointerExitHandler);
 			hovered = target;
 			foreach (GameObject go in Enumerable.Reverse(new_chain)) if (!old_chain.Contains(go)) ExecuteEvents.Execute(go, data, ExecuteEvents.pointerEnterHandler);
@@ -156,7 +156,7 @@ namespace UnityEngine.EventSystems
 		{
 			if (!Reachable(target)) target = null;
 			StandInHover(target);
-			GameObject handler = ExecuteEvents.ExecuteHierarchy(target, Data(target), ExecuteEvents.pointerDownHandler);
+			GameObject handler = ExecuteEvents.ExecuteHierarchy(target, Data(), ExecuteEvents.pointerDownHandler);
 			pressed = handler ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
 			if (current != null) current.SetSelectedGameObject(pressed);
 			return pressed;
@@ -167,7 +167,7 @@ namespace UnityEngine.EventSystems
 			if (!Reachable(target)) target = null;
 			StandInHover(target);
 			GameObject was_pressed = pressed;
-			var data = Data(target);
+			var data = Data();
 			if (was_pressed != null) ExecuteEvents.Execute(was_pressed, data, ExecuteEvents.pointerUpHandler);
 			pressed = null;
 			GameObject click_handler = ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);

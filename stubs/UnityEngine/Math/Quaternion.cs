@@ -101,7 +101,7 @@ namespace UnityEngine
             if (d <= -1f + kEpsilon)
             {
                 Vector3 axis = Vector3.Cross(Vector3.right, f);
-                if (axis.sqrMagnitude < 1e-6f) axis = Vector3.Cross(Vector3.up, f);
+                if (axis.sqrMagnitude < kEpsilon) axis = Vector3.Cross(Vector3.up, f);
                 return AngleAxis(180f, axis);
             }
             Vector3 c = Vector3.Cross(f, t);
