@@ -73,8 +73,7 @@ namespace Host
 			}
 			GameObject hp_view = UIChild(hud.transform.Find("right_char").gameObject, "hp_view", typeof(CanvasGroup), typeof(Selectable));
 			OrbChildren(hp_view);
-			var hp_orb = hp_view.AddComponent<OrbStatView>();
-			hp_orb.associated_datum_name = "hp";
+			hp_view.AddComponent<OrbStatView>().associated_datum_name = "hp";
 
 			// The wave UI, Begin Wave, the autoplay panel and the back button hang from the top edge, the tower pane and dialogue from the bottom, the abilities from the right.
 			GameObject wave_ui = Anchor(UIChild(hud, "wave_ui", typeof(Image)), 0.5f, 1f);

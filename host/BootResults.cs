@@ -37,8 +37,7 @@ namespace Host
 			GameObject results = Inactive<ResultsScreenManager>("ResultsScreenManager", r => r.ease_visible_curve = Ease("out"));
 			GameObject cover = EndScreenCanvas(results);
 			GameObject canvas = cover.transform.parent.gameObject;
-			GameObject effects = FullScreen(canvas, "gameover_effects", typeof(Image), typeof(CanvasGroup));
-			effects.GetComponent<CanvasGroup>().alpha = 0f;
+			FullScreen(canvas, "gameover_effects", typeof(Image), typeof(CanvasGroup)).GetComponent<CanvasGroup>().alpha = 0f;
 			Panel(canvas, "character_image", typeof(Image), typeof(CanvasGroup)).sizeDelta = new Vector2(600f, 800f);
 			UIText(cover, "primary_result_text", "Defeat").GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, 400f);
 			UIText(cover, "results_text").GetComponent<RectTransform>().anchoredPosition = new Vector2(-500f, 0f);

@@ -83,8 +83,7 @@ namespace Host
 
 			// ArborCenterTextManager: its own (clear) Text sizes the box, `center_text` types the message; the parent's `bottom_vignette` dims.
 			GameObject center_canvas = UICanvas("CenterTextCanvas");
-			GameObject vignette = Child(center_canvas, "bottom_vignette", typeof(RectTransform), typeof(Image), typeof(CanvasGroup));
-			vignette.GetComponent<CanvasGroup>().alpha = 0f;
+			Child(center_canvas, "bottom_vignette", typeof(RectTransform), typeof(Image), typeof(CanvasGroup)).GetComponent<CanvasGroup>().alpha = 0f;
 			GameObject center_text = Child(center_canvas, "ArborCenterTextManager", typeof(RectTransform), typeof(Text));
 			center_text.GetComponent<Text>().color = Color.clear;
 			center_text.SetActive(false);

@@ -24,8 +24,7 @@ namespace Host
 			}
 			GameObject scroll = Panel(canvas, "Scroll View", typeof(Image)).gameObject;
 			scroll.GetComponent<RectTransform>().sizeDelta = new Vector2(1600f, 300f);
-			RectTransform content = Panel(Panel(scroll, "Viewport", typeof(Image)).gameObject, "Content");
-			manager.scrollview_content_rt = content;
+			manager.scrollview_content_rt = Panel(Panel(scroll, "Viewport", typeof(Image)).gameObject, "Content");
 			for (int i = 0; i < 4; i++)
 			{
 				RectTransform slot = Panel(canvas, "selected_slot_" + i, typeof(Image));

@@ -13,8 +13,7 @@ namespace Host
 			Child(canvas, "character_bg", typeof(RectTransform), typeof(Image), typeof(CanvasGroup));
 			GameObject bar = Child(canvas, "character_select_bar", typeof(RectTransform), typeof(CanvasGroup));
 			bar.SetActive(false);
-			var select_bar = bar.AddComponent<CharacterSelectBar>();
-			select_bar.content_rt = Child(bar, "Content", typeof(RectTransform)).GetComponent<RectTransform>();
+			bar.AddComponent<CharacterSelectBar>().content_rt = Child(bar, "Content", typeof(RectTransform)).GetComponent<RectTransform>();
 			Child(bar, "character_spotlight", typeof(RectTransform), typeof(Image));
 			bar.SetActive(true);
 		}

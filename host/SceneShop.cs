@@ -8,8 +8,7 @@ namespace Host
 	{
 		static void BuildShop()
 		{
-			var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
-			camera.transform.position = new Vector3(0f, 0f, -10f);
+			new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" }.transform.position = new Vector3(0f, 0f, -10f);
 		}
 	}
 }

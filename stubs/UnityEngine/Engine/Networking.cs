@@ -84,8 +84,7 @@ namespace UnityEngine.Networking
 		}
 		public static UnityWebRequest Post(string url, WWWForm form)
 		{
-			var r = new UnityWebRequest(url, "POST", new DownloadHandlerBuffer(), new UploadHandlerRaw(form.data) { contentType = "application/x-www-form-urlencoded" });
-			return r;
+			return new UnityWebRequest(url, "POST", new DownloadHandlerBuffer(), new UploadHandlerRaw(form.data) { contentType = "application/x-www-form-urlencoded" });
 		}
 
 		public void SetRequestHeader(string name, string value) { headers[name] = value; }

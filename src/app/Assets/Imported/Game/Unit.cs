@@ -195,8 +195,7 @@ public static class Unit {
 		Rigidbody rb = unit.AddComponent<Rigidbody>();
 		rb.useGravity = false;
 		rb.constraints = RigidbodyConstraints.FreezeRotation;
-		BoxCollider col = unit.AddComponent<BoxCollider>();
-		col.size = new Vector3(0.6f, 0.8f, 0.6f);
+		unit.AddComponent<BoxCollider>().size = new Vector3(0.6f, 0.8f, 0.6f);
 		unit.AddComponent<HasVelocity>();
 		HasTeam has_team = unit.AddComponent<HasTeam>();
 		unit.AddComponent<HasVision>();
