@@ -100,13 +100,13 @@ namespace Yarn.Compiler
 			foreach (var c in code)
 			{
 				if (c.Op == Op.Jump || c.Op == Op.JumpIfFalse)
-					c.I = labels[c.I];
-				if (c.Op == Op.AddOption && c.S2 == null)
-					c.J = labels[c.J];
+					c.Argument = labels[c.Argument];
+				if (c.Op == Op.AddOption && c.OptionDestination == null)
+					c.OptionLabel = labels[c.OptionLabel];
 			}
 		}
 
-		void Emit(Op op, string s = null, int i = 0) => code.Add(new Instruction { Op = op, S = s, I = i });
+		void Emit(Op op, string s = null, int i = 0) => code.Add(new Instruction { Op = op, Text = s, Argument = i });
 
 		int NewLabel()
 		{
@@ -225,8 +225,8 @@ namespace Yarn.Compiler
 					continue;
 				}
 				string option_text = inner.Substring(0, bar).Trim();
-				var ins = new Instruction { Op = Op.AddOption, S2 = inner.Substring(bar + 1).Trim() };
-				ins.S = AddString(option_text, id, number, out ins.I);
+				var ins = new Instruction { Op = Op.AddOption, OptionDestination = inner.Substring(bar + 1).Trim() };
+				ins.Text = AddString(option_text, id, number, out ins.Argument);
 				id = null;
 				code.Add(ins);
 			}
@@ -248,8 +248,8 @@ namespace Yarn.Compiler
 					Expression(cond.Groups[1].Value, l.number);
 					Emit(Op.JumpIfFalse, null, skip);
 				}
-				var ins = new Instruction { Op = Op.AddOption, J = body };
-				ins.S = AddString(text, id, l.number, out ins.I);
+				var ins = new Instruction { Op = Op.AddOption, OptionLabel = body };
+				ins.Text = AddString(text, id, l.number, out ins.Argument);
 				code.Add(ins);
 				Mark(skip);
 				int next = NewLabel();
@@ -389,7 +389,7 @@ namespace Yarn.Compiler
 			var t = tokens[tok++];
 			switch (t.kind)
 			{
-				case 'n': code.Add(new Instruction { Op = Op.PushNumber, N = float.Parse(t.text, CultureInfo.InvariantCulture) }); return;
+				case 'n': code.Add(new Instruction { Op = Op.PushNumber, Number = float.Parse(t.text, CultureInfo.InvariantCulture) }); return;
 				case 's': Emit(Op.PushString, t.text); return;
 				case 'v': Emit(Op.PushVariable, t.text); return;
 				case 'i':

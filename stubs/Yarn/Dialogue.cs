@@ -192,15 +192,15 @@ namespace Yarn
 			switch (ins.Op)
 			{
 				case Op.Line:
-					var line = new Line(ins.S, PopStrings(ins.I));
+					var line = new Line(ins.Text, PopStrings(ins.Argument));
 					Deliver(() => LineHandler?.Invoke(line));
 					break;
 				case Op.Command:
-					var command = new Command(ExpandSubstitutions(ins.S, PopStrings(ins.I)));
+					var command = new Command(ExpandSubstitutions(ins.Text, PopStrings(ins.Argument)));
 					Deliver(() => CommandHandler?.Invoke(command));
 					break;
 				case Op.AddOption:
-					options.Add((new OptionSet.Option(new Line(ins.S, PopStrings(ins.I)), ins.S2), ins.J));
+					options.Add((new OptionSet.Option(new Line(ins.Text, PopStrings(ins.Argument)), ins.OptionDestination), ins.OptionLabel));
 					break;
 				case Op.ShowOptions:
 					if (options.Count == 0)
@@ -208,20 +208,20 @@ namespace Yarn
 					state = State.WaitingOnOptionSelection;
 					OptionsHandler?.Invoke(new OptionSet(options.Select(o => o.option).ToArray()));
 					break;
-				case Op.PushNumber: stack.Add(new Value(ins.N)); break;
-				case Op.PushString: stack.Add(new Value(ins.S ?? "")); break;
-				case Op.PushBool: stack.Add(new Value(ins.I != 0)); break;
+				case Op.PushNumber: stack.Add(new Value(ins.Number)); break;
+				case Op.PushString: stack.Add(new Value(ins.Text ?? "")); break;
+				case Op.PushBool: stack.Add(new Value(ins.Argument != 0)); break;
 				case Op.PushNull: stack.Add(Value.NULL); break;
-				case Op.PushVariable: stack.Add(VariableStorage.GetValue(ins.S) ?? Value.NULL); break;
-				case Op.StoreVariable: VariableStorage.SetValue(ins.S, Pop()); break;
-				case Op.CallFunction: stack.Add(Library.Call(ins.S, PopValues(ins.I))); break;
+				case Op.PushVariable: stack.Add(VariableStorage.GetValue(ins.Text) ?? Value.NULL); break;
+				case Op.StoreVariable: VariableStorage.SetValue(ins.Text, Pop()); break;
+				case Op.CallFunction: stack.Add(Library.Call(ins.Text, PopValues(ins.Argument))); break;
 				case Op.Operator:
 					var b = Pop();
-					stack.Add(ins.S == "!" ? new Value(!b.AsBool) : ins.S == "neg" ? new Value(-b.AsNumber) : Value.Apply(ins.S, Pop(), b));
+					stack.Add(ins.Text == "!" ? new Value(!b.AsBool) : ins.Text == "neg" ? new Value(-b.AsNumber) : Value.Apply(ins.Text, Pop(), b));
 					break;
-				case Op.Jump: pc = ins.I; break;
-				case Op.JumpIfFalse: if (!Pop().AsBool) pc = ins.I; break;
-				case Op.RunNode: GoToNode(ins.S); break;
+				case Op.Jump: pc = ins.Argument; break;
+				case Op.JumpIfFalse: if (!Pop().AsBool) pc = ins.Argument; break;
+				case Op.RunNode: GoToNode(ins.Text); break;
 				case Op.Stop: pc = current.Instructions.Count; break;
 			}
 		}

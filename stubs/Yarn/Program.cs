@@ -50,13 +50,13 @@ namespace Yarn
 
 	internal enum Op { Line, AddOption, ShowOptions, Command, PushNumber, PushString, PushBool, PushNull, PushVariable, StoreVariable, CallFunction, Operator, Jump, JumpIfFalse, RunNode, Stop }
 
-	// S: text/id/name; S2: option destination node; I: jump target, argument or substitution count; J: option label; N: number.
+	// Text: a line or string id, a name or an operator; Argument: a jump target, an argument or substitution count, or a bool.
 	internal class Instruction
 	{
 		public Op Op;
-		public string S, S2;
-		public int I, J;
-		public float N;
+		public string Text, OptionDestination;
+		public int Argument, OptionLabel;
+		public float Number;
 	}
 
 	public struct Line
