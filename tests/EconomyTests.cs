@@ -171,7 +171,7 @@ namespace Tests
 				string menu = game.Input("wait 120", "click Gotcha", "click player", "wait 30", "click Rank Up", "wait 60", "screen");
 				Assert.Contains("Title Bar Text: Rank Up!", menu);
 				Assert.Contains("inner_text: Required Material", menu);
-				Assert.Contains("Text: 100 | <color=red>75</color>", menu);
+				Assert.Contains("Text: 100 | <color=red>110</color>", menu); // each stat with its value after the rank up
 				string refused = game.Input("click Confirm Rank Up!", "wait 30", "screen");
 				Assert.Contains("inner_text: Not enough recourses!", refused);
 				Assert.Equal(1, player.GetDatumInt("rank"));
@@ -221,7 +221,7 @@ namespace Tests
 			}
 		}
 
-		// J74: the player's portrait offers Stats, which opens the player's stat panel with an orb per ranked stat.
+		// J74: the player's portrait offers Stats, which opens the player's stat panel with an orb per ranked stat, its value and in red its value after a rank up.
 		[Fact]
 		public void PlayerStatsOpenFromThePortrait()
 		{
@@ -231,7 +231,7 @@ namespace Tests
 			string shown = game.Input("click Stats", "wait 60", "screen");
 			ArborUIManager.CloseAllMenuStacks();
 			Assert.Contains("Title Bar Text: stats_Hero", shown);
-			foreach (string value in new[] { "100", "10", "5" }) Assert.Contains("Text: " + value + " | <color=red>75</color>", shown);
+			foreach (string value in new[] { "100 | <color=red>110", "10 | <color=red>11", "5 | <color=red>6" }) Assert.Contains("Text: " + value + "</color>", shown);
 		}
 
 		// J75: the stats sheet: which stats exist, their colour and their orb icon (an https sprite or a Lua label).

@@ -91,13 +91,24 @@ public class UnitStatView : MonoBehaviour
                 string friendly_name = Stat.GetDatumForStat(stat_name, "display_name");
                 string description = Stat.GetDatumForStat(stat_name, "description");
                 string value = associated_entity.GetDatumString(stat_name);
+                // The red line is the value after a rank up: the stat's progression equation at the next rank, from the sheet's base.
+                string base_value = associated_entity.HasDatum("is_tower") ? Tower.GetTowerData(associated_entity.GetDatumInt("id"))[stat_name] : Unit.GetDatumForUnitType(associated_entity.GetDatumInt("id"), stat_name);
+                string next_value = value;
+                if (base_value != null && base_value != "")
+                {
+                    next_value = ArborLuaManager.ExecuteLuaScript(Stat.GetDatumForStat(stat_name, "progression_equation_lua"), "stat_progression_" + stat_name, (script) =>
+                    {
+                        script.Globals["n"] = (object)(associated_entity.GetDatumFloat("rank") + 1);
+                        script.Globals["base"] = (object)float.Parse(base_value, CultureInfo.InvariantCulture);
+                    }).CastToString();
+                }
 
                 UnityEngine.Debug.Log("ORB LIVES ERROR 1");
                 Sprite orb_sprite = ArborConfig.GetSprite(Stat.GetDatumForStat(stat_name, "orb_center"), "stats");
                 UnityEngine.Debug.Log("ORB LIVES ERROR 2");
 
                 stat_slot.GetComponent<Image>().sprite = orb_sprite;
-                stat_slot.FindDescendentWithName("Text").GetComponent<Text>().text = value + "\n<color=red>75</color>";
+                stat_slot.FindDescendentWithName("Text").GetComponent<Text>().text = value + "\n<color=red>" + next_value + "</color>";
 
                 stat_slot.GetComponent<Selectable>().SetTooltip(friendly_name + "\n<size=16>" + description + "</size>", 0.5f);
 
